@@ -1,0 +1,194 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
+using Grasshopper.Kernel.Undo.Actions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Drawing; // zum Zeichnen/Anzeigen der Komponente
+using System.Drawing.Imaging;
+using System.Resources;
+using Motion.Properties;
+using System.Windows.Media;
+using System.Windows;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.GUI;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI.Canvas;
+using Rhino.Geometry;
+using Rhino.Render;
+using System.Drawing.Drawing2D;
+using Grasshopper.Kernel.Data;
+using Rhino;
+
+namespace Motion.Animation
+{
+    public partial class IntervalLock : GH_Component
+    {
+
+        /// <summary>
+        /// Lock state last applied, negated when the members are rechecked.
+        /// </summary>
+        private bool previous;//variable to track whether I've just switched to or from a domain.
+        private List<IGH_ActiveObject> activeObjects = new List<IGH_ActiveObject>();//the list of active objects in the cluster.
+        private Guid? guid1 = null;
+
+        public IntervalLock()
+          : base("IntervalLock", "Lock", "Chaining each member of a cluster to a unique domain.", "Interval", "Lock")
+        {
+        }
+
+        public override Guid ComponentGuid { get { return new Guid("fc94cf1e-a173-4a88-8b61-647782f57ccf"); } }
+        public override GH_Exposure Exposure => GH_Exposure.tertiary;
+        protected override Bitmap Icon => Resources.IntervalLock;
+
+        protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
+        {
+            pManager.AddNumberParameter("Interval", "I", "The domain to which the elements of the cluster should be locked.", GH_ParamAccess.item);
+            pManager.AddIntervalParameter("Reset", "R", "Reset the elements in the cluster to their previous locations.", GH_ParamAccess.list);
+        }
+
+        protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
+        {
+            pManager.AddBooleanParameter("ChangesMade", "L", "The domain to be animated.", GH_ParamAccess.item);
+        }
+
+        public override void AddedToDocument(GH_Document document)
+        {
+            base.AddedToDocument(document);
+
+            document.ObjectsAdded += ObjectsAddedOrChanged;
+            document.ObjectsDeleted += ObjectsAddedOrChanged;
+            document.ObjectsDeleted += Deleted;
+
+            // An existing wire on the time input is kept; auto-wiring only happens for a freshly
+            // placed component.
+            if (Params.Input[0].Sources.Count > 0)
+                return;
+
+            var doc = OnPingDocument();
+            if (doc == null)
+                return;
+
+            // Startwire anpassen
+            var slider = doc.Objects.OfType<MotionSlider>().FirstOrDefault();
+            if (slider != null)
+            {
+                var param = Params.Input[0];
+                param.AddSource(slider);
+                // The wire to the slider is hidden, so the link is invisible on the canvas.
+                param.WireDisplay = GH_ParamWireDisplay.hidden;
+                ExpireSolution(true);
+            }
+
+            // The member list is built after a 5 ms delay so the group and its objects exist in
+            // the document before they are looked up.
+            document.ScheduleSolution(5, d => RefreshActiveObjects());
+        }
+
+        private void ObjectsAddedOrChanged(Object sender, GH_DocObjectEventArgs e)
+        {
+            var document = OnPingDocument();
+            if (document == null)
+                return;
+
+            // Only the first group containing this component is used; if it sits in several groups
+            // the others are ignored.
+            var group = document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.ObjectIDs.Contains(InstanceGuid));
+
+            foreach (var obj in activeObjects)
+            {
+                if (obj == null) continue;
+                obj.Locked = false;
+                obj.ExpireSolution(false);
+            }
+            activeObjects.Clear();
+
+            Guid? groupId = (group != null) ? group.InstanceGuid : (Guid?)null;
+            this.guid1 = groupId;
+
+            if (group != null)
+            {
+                // The component itself is excluded because it is also an active object and would
+                // otherwise lock itself out of solving.
+                activeObjects = group.ObjectIDs.Select(id => document.FindObject(id, true))
+                    .Where(obj => obj != null && obj != this && obj is IGH_ActiveObject)
+                    .Cast<IGH_ActiveObject>()
+                    .ToList(); // component is also ActiveObject
+            }
+
+            if (activeObjects.Count > 0)
+            {
+                var doc = OnPingDocument();
+                if (doc != null)
+                    doc.ScheduleSolution(1, d => check(!previous));
+            }
+        }
+
+        private void Deleted(Object sender, GH_DocObjectEventArgs e)
+        {
+            // A refresh is scheduled only when a deleted object was one of the tracked members;
+            // other deletions are already handled by ObjectsAddedOrChanged.
+            if (activeObjects.Any(comp => e.Objects.Any(obj => obj.InstanceGuid == comp.InstanceGuid))) // if it was part of the activeObjects list
+            {
+                var doc = OnPingDocument();
+                if (doc != null)
+                    doc.ScheduleSolution(5, d => RefreshActiveObjects());
+            }
+        }
+
+        public override void RemovedFromDocument(GH_Document document)
+        {
+            if (document != null)
+                document.ObjectsAdded -= ObjectsAddedOrChanged;
+            if (document != null)
+                document.ObjectsDeleted -= ObjectsAddedOrChanged;
+            if (document != null)
+                document.ObjectsDeleted -= Deleted;
+            activeObjects.Clear();
+            guid1 = null;
+            base.RemovedFromDocument(document);
+        }
+
+        private void RefreshActiveObjects()
+        {
+            activeObjects.Clear();
+
+            var document = OnPingDocument();
+            if (document == null)
+                return;
+
+            var group = document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.ObjectIDs.Contains(InstanceGuid));
+            if (group == null)
+            {
+                guid1 = null;
+                return;
+            }
+
+            guid1 = group.InstanceGuid;
+            activeObjects = group.ObjectIDs
+                .Select(id => document.FindObject(id, true))
+                .Where(obj => obj != null && obj != this && obj is IGH_ActiveObject)
+                .Cast<IGH_ActiveObject>()
+                .ToList();
+        }
+
+        private void check(Boolean b)
+        {
+            try
+            {
+                // Iterating over copies keeps the loop valid if the member list is replaced during
+                // a lock change; a failure on one object is reported to the Rhino command line
+                // instead of aborting the solution.
+                activeObjects.ToList().ForEach(o => o.Locked = b);
+                activeObjects.ToList().ForEach(o => o.ExpireSolution(false));
+            }
+            catch (Exception e)
+            {
+                RhinoApp.WriteLine("Error while accessing component: " + e.Message);
+            }
+        }
+    }
+}
