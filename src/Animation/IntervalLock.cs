@@ -40,54 +40,6 @@ namespace Motion.Animation
         {
         }
 
-        public override Guid ComponentGuid { get { return new Guid("fc94cf1e-a173-4a88-8b61-647782f57ccf"); } }
-        public override GH_Exposure Exposure => GH_Exposure.tertiary;
-        protected override Bitmap Icon => Resources.IntervalLock;
-
-        protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
-        {
-            pManager.AddNumberParameter("Interval", "I", "The domain to which the elements of the cluster should be locked.", GH_ParamAccess.item);
-            pManager.AddIntervalParameter("Reset", "R", "Reset the elements in the cluster to their previous locations.", GH_ParamAccess.list);
-        }
-
-        protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
-        {
-            pManager.AddBooleanParameter("ChangesMade", "L", "The domain to be animated.", GH_ParamAccess.item);
-        }
-
-        public override void AddedToDocument(GH_Document document)
-        {
-            base.AddedToDocument(document);
-
-            document.ObjectsAdded += ObjectsAddedOrChanged;
-            document.ObjectsDeleted += ObjectsAddedOrChanged;
-            document.ObjectsDeleted += Deleted;
-
-            // An existing wire on the time input is kept; auto-wiring only happens for a freshly
-            // placed component.
-            if (Params.Input[0].Sources.Count > 0)
-                return;
-
-            var doc = OnPingDocument();
-            if (doc == null)
-                return;
-
-            // Startwire anpassen
-            var slider = doc.Objects.OfType<MotionSlider>().FirstOrDefault();
-            if (slider != null)
-            {
-                var param = Params.Input[0];
-                param.AddSource(slider);
-                // The wire to the slider is hidden, so the link is invisible on the canvas.
-                param.WireDisplay = GH_ParamWireDisplay.hidden;
-                ExpireSolution(true);
-            }
-
-            // The member list is built after a 5 ms delay so the group and its objects exist in
-            // the document before they are looked up.
-            document.ScheduleSolution(5, d => RefreshActiveObjects());
-        }
-
         private void ObjectsAddedOrChanged(Object sender, GH_DocObjectEventArgs e)
         {
             var document = OnPingDocument();
@@ -137,19 +89,6 @@ namespace Motion.Animation
                 if (doc != null)
                     doc.ScheduleSolution(5, d => RefreshActiveObjects());
             }
-        }
-
-        public override void RemovedFromDocument(GH_Document document)
-        {
-            if (document != null)
-                document.ObjectsAdded -= ObjectsAddedOrChanged;
-            if (document != null)
-                document.ObjectsDeleted -= ObjectsAddedOrChanged;
-            if (document != null)
-                document.ObjectsDeleted -= Deleted;
-            activeObjects.Clear();
-            guid1 = null;
-            base.RemovedFromDocument(document);
         }
 
         private void RefreshActiveObjects()

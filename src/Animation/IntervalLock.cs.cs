@@ -15,6 +15,9 @@ namespace Motion.Animation
 {
 	public partial class IntervalLock : GH_Component
 	{
+		private bool lastTick;
+		private List<IGH_ActiveObject> groupObjects = new List<IGH_ActiveObject>();
+
 		protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
 		{
 			pManager.AddNumberParameter("Animator", "An", "The animator", GH_ParamAccess.item);

@@ -7,6 +7,11 @@ namespace Motion.Utils
 
     public partial class AdjustSearchCountComponent : GH_Component
     {
+        /// <summary>
+        /// The search count shared by the plug-in; 30 until a component sets it.
+        /// </summary>
+        public static int SearchCounts { get; set; } = 30;
+
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             // Defaults to 30 when nothing is connected.

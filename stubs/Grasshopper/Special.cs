@@ -1,0 +1,127 @@
+// Stand-in for the host (Grasshopper's special objects: sliders, groups, scribbles, graph mappers):
+// only the members the plug-in calls.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.GUI.Base
+{
+    public enum GH_SliderAccuracy { Float, Integer, Even, Odd }
+
+    public class GH_SliderBase
+    {
+        private decimal minimum = 0m, maximum = 1m, value = 0.25m;
+        public event EventHandler ValueChanged;
+
+        public GH_SliderAccuracy Type { get; set; } = GH_SliderAccuracy.Float;
+        public int DecimalPlaces { get; set; } = 3;
+        public decimal Minimum { get => minimum; set { minimum = value; if (maximum < minimum) maximum = minimum; Value = this.value; } }
+        public decimal Maximum { get => maximum; set { maximum = value; if (minimum > maximum) minimum = maximum; Value = this.value; } }
+        /// <summary>The value, held to the range and rounded to the accuracy; a change raises ValueChanged.</summary>
+        public decimal Value
+        {
+            get => value;
+            set
+            {
+                var v = Math.Max(minimum, Math.Min(maximum, value));
+                v = Type == GH_SliderAccuracy.Float ? Math.Round(v, DecimalPlaces) : Math.Round(v);
+                if (v == this.value) return;
+                this.value = v;
+                ValueChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+        public decimal Epsilon => Type == GH_SliderAccuracy.Float ? (decimal)Math.Pow(10, -DecimalPlaces) : 1m;
+    }
+}
+
+namespace Grasshopper.Kernel.Special
+{
+    using Grasshopper.GUI.Base;
+    using Grasshopper.Kernel;
+    using Grasshopper.Kernel.Attributes;
+
+    /// <summary>A number slider: its value is its output data; a value change expires and solves it.</summary>
+    public class GH_NumberSlider : GH_Param<GH_Number>
+    {
+        public GH_NumberSlider() : base(new GH_InstanceDescriptionTag("Number Slider", "Slider", "Numeric slider for single values", "Params", "Input"))
+        {
+            Slider.ValueChanged += (s, e) => ExpireSolution(true);
+        }
+        public override Guid ComponentGuid => new Guid("57da07bd-ecab-415d-9d86-af36d7073abc");
+        public GH_SliderBase Slider { get; } = new GH_SliderBase();
+        public decimal CurrentValue => Slider.Value;
+
+        public bool TrySetSliderValue(decimal value) { Slider.Value = value; return true; }
+        public void SetSliderValue(decimal value) => Slider.Value = value;
+        public override void CreateAttributes() { m_attributes = new GH_NumberSliderAttributes(this); }
+        public override void CollectData() { m_data.Clear(); m_data.Append(new GH_Number((double)Slider.Value), new Data.GH_Path(0)); Phase = GH_SolutionPhase.Collected; }
+    }
+
+    public class GH_NumberSliderAttributes : GH_Attributes<GH_NumberSlider>
+    {
+        public GH_NumberSliderAttributes(GH_NumberSlider owner) : base(owner) { }
+        protected override void Layout() { Bounds = new RectangleF(Pivot.X, Pivot.Y, 200, 20); }
+    }
+
+    /// <summary>A named description, for objects built from a name rather than a subclass.</summary>
+    public class GH_InstanceDescriptionTag : GH_InstanceDescription
+    {
+        public GH_InstanceDescriptionTag(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory) { }
+    }
+
+    /// <summary>A group: a box around the objects whose ids it lists.</summary>
+    public class GH_Group : GH_DocumentObject
+    {
+        public GH_Group() : base("Group", "Group", "A group of objects", "Params", "Util") { }
+        public override Guid ComponentGuid => new Guid("c552a431-af5b-46a9-a8a4-0fcbc27ef596");
+        public List<Guid> ObjectIDs { get; } = new List<Guid>();
+        public Color Colour { get; set; } = Color.FromArgb(150, 170, 135, 255);
+        public void AddObject(Guid id) { if (!ObjectIDs.Contains(id)) ObjectIDs.Add(id); }
+        public void RemoveObject(Guid id) => ObjectIDs.Remove(id);
+        public override void CreateAttributes() { m_attributes = new GH_GroupAttributes(this); }
+    }
+
+    public class GH_GroupAttributes : GH_Attributes<GH_Group>
+    {
+        public GH_GroupAttributes(GH_Group owner) : base(owner) { }
+        /// <summary>The union of the members' bounds.</summary>
+        public override RectangleF Bounds
+        {
+            get
+            {
+                var doc = Owner.OnPingDocument();
+                var boxes = Owner.ObjectIDs.Select(id => doc?.FindObject(id, true)).Where(o => o != null).Select(o => o.Attributes.Bounds).ToList();
+                if (boxes.Count == 0) return RectangleF.Empty;
+                var box = boxes.Aggregate(RectangleF.Union);
+                box.Inflate(6, 6);
+                return box;
+            }
+            set { }
+        }
+        protected override void Layout() { }
+    }
+
+    /// <summary>A scribble: text drawn on the canvas.</summary>
+    public class GH_Scribble : GH_DocumentObject
+    {
+        public GH_Scribble() : base("Scribble", "Scribble", "A quick note", "Params", "Util") { }
+        public override Guid ComponentGuid => new Guid("7f5c6c55-f846-4a08-9c9a-cfdc285cc6fe");
+        public string Text { get; set; } = "Double click to edit";
+        public Font Font { get; set; } = new Font(FontFamily.GenericSansSerif, 25f);
+        public override void CreateAttributes() { m_attributes = new GH_ScribbleAttributes(this); }
+    }
+
+    public class GH_ScribbleAttributes : GH_Attributes<GH_Scribble>
+    {
+        public GH_ScribbleAttributes(GH_Scribble owner) : base(owner) { }
+        protected override void Layout()
+        {
+            var size = System.Windows.Forms.TextRenderer.MeasureText(Owner.Text ?? "", Owner.Font);
+            Bounds = new RectangleF(Pivot, size);
+        }
+    }
+}
