@@ -28,6 +28,12 @@ public class ControlForm : System.Windows.Forms.Form
     /// </summary>
     private GH_NumberSlider mSlider;
 
+    public ControlForm(GH_NumberSlider slider)
+    {
+        this.mSlider = slider;
+        InitializeComponent();
+    }
+
     void InitializeComponent()
     {
         this.trackBar = new System.Windows.Forms.TrackBar();

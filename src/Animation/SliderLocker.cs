@@ -66,7 +66,7 @@ namespace Motion.Animation
 
                 if (convertToGenericInput)
                 {
-                    Param_GenericObject genericInput = (Param_GenericObject)sourceObject;
+                    IGH_Param genericInput = (IGH_Param)sourceObject;
 
                     double sliderValue = (double)numberSlider.Slider.Value;
 

@@ -32,6 +32,10 @@ namespace  Motion.Motility
         /// </summary>
         private readonly Dictionary<Guid, List<Guid>> _outputConnections;
         private readonly Dictionary<Guid, List<Guid>> _remoteInputSources;
+        /// <summary>
+        /// The objects this step restores; its name heads their keys in Write and Read.
+        /// </summary>
+        private List<IGH_DocumentObject> RemoteComponents => _components;
         public RemoteComponentsUndoAction(List<IGH_DocumentObject> components, GH_Document document)
         {
             _components = components;

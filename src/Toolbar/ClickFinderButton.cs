@@ -40,6 +40,8 @@ namespace Motion.Toolbar
 
         public bool IsPreviewCapable => true;
 
+        public BoundingBox ClippingBox => boxMesh != null ? boxMesh.GetBoundingBox(true) : BoundingBox.Empty;
+
         public void DrawViewportMeshes(IGH_PreviewArgs args)
         {
         }
@@ -56,6 +58,9 @@ namespace Motion.Toolbar
             ClickFinderButtonToolbarButton = new ToolStripButton();
             ConfigureClickFinderButton();
             AddButtonToToolbars(ClickFinderButtonToolbarButton);
+
+            clickFinderTimer = new Timer { Interval = 50 };
+            clickFinderTimer.Tick += ClickFinder;
         }
 
         public override GH_LoadingInstruction PriorityLoad()

@@ -29,6 +29,22 @@ namespace Motion.Toolbar
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        private SliderControlWPF(GH_NumberSlider ghSlider)
+        {
+            InitializeComponent();
+            _timer1 = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(16) };
+            _resetTimer = new DispatcherTimer();
+            _mouseDownTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            slider.ValueChanged += Slider_ValueChanged;
+            slider.PreviewMouseDown += Slider_MouseDown;
+            slider.PreviewMouseUp += Slider_MouseUp;
+            Closed += Window_Closed;
+            _mouseDownTimer.Tick += MouseDownTimer_Tick;
+            _timer1.Tick += updateValue;
+            ghSlider.Slider.ValueChanged += GhSlider_ValueChanged;
+            OnInitialize(ghSlider);
+        }
+
         public double Value
         {
             get { return _value; }

@@ -22,6 +22,11 @@ namespace Motion.Toolbar
         {
             public ToolbarPosition Position { get; set; }
 
+            // XmlSerializer builds the settings through this constructor.
+            public ToolbarSettings()
+            {
+            }
+
             public ToolbarSettings(ToolbarPosition position)
             {
                 Position = position;

@@ -20,27 +20,44 @@ namespace Grasshopper.GUI.Canvas
         public float Zoom { get; set; } = 1f;
         public PointF Tx { get; set; }
         public Rectangle ScreenPort { get; set; } = new Rectangle(0, 0, 800, 600);
-        public PointF MidPoint => ProjectPoint(new PointF(ScreenPort.Width / 2f, ScreenPort.Height / 2f));
-        /// <summary>From control coordinates to canvas coordinates.</summary>
-        public PointF ProjectPoint(PointF pt) => new PointF(pt.X / Zoom - Tx.X, pt.Y / Zoom - Tx.Y);
+        /// <summary>The canvas point at the centre of the control; setting it pans the canvas there.</summary>
+        public PointF MidPoint
+        {
+            get => UnprojectPoint(new PointF(ScreenPort.Width / 2f, ScreenPort.Height / 2f));
+            set => Tx = new PointF(ScreenPort.Width / 2f / Zoom - value.X, ScreenPort.Height / 2f / Zoom - value.Y);
+        }
         /// <summary>From canvas coordinates to control coordinates.</summary>
-        public PointF UnprojectPoint(PointF pt) => new PointF((pt.X + Tx.X) * Zoom, (pt.Y + Tx.Y) * Zoom);
+        public PointF ProjectPoint(PointF pt) => new PointF((pt.X + Tx.X) * Zoom, (pt.Y + Tx.Y) * Zoom);
+        /// <summary>From control coordinates to canvas coordinates.</summary>
+        public PointF UnprojectPoint(PointF pt) => new PointF(pt.X / Zoom - Tx.X, pt.Y / Zoom - Tx.Y);
         public void ComputeProjection() { }
+        public PointF ClientToControl(PointF pt) => ProjectPoint(pt);
+        /// <summary>Whether the canvas rectangle, grown by the padding, shows on screen.</summary>
+        public bool IsVisible(ref RectangleF rec, float padding)
+        {
+            var visible = RectangleF.FromLTRB(UnprojectPoint(PointF.Empty).X, UnprojectPoint(PointF.Empty).Y,
+                UnprojectPoint(new PointF(ScreenPort.Width, ScreenPort.Height)).X, UnprojectPoint(new PointF(ScreenPort.Width, ScreenPort.Height)).Y);
+            var grown = RectangleF.Inflate(rec, padding, padding);
+            return visible.IntersectsWith(grown);
+        }
     }
 
-    public class GH_CanvasMouseEvent
+    public enum GH_NamedViewType { center, rectangle }
+
+    /// <summary>A stored view of the canvas: a point it centres on and a zoom.</summary>
+    public class GH_NamedView
     {
-        public GH_CanvasMouseEvent(GH_Viewport viewport, MouseEventArgs e)
+        public GH_NamedView(string name, PointF point, float zoom, GH_NamedViewType type) { Name = name; Point = point; Zoom = zoom; Type = type; }
+        public string Name { get; set; }
+        public PointF Point { get; }
+        public float Zoom { get; }
+        public GH_NamedViewType Type { get; }
+        public void SetToViewport(GH_Canvas canvas, int duration)
         {
-            ControlLocation = e.Location;
-            CanvasLocation = viewport.ProjectPoint(e.Location);
-            Button = e.Button;
+            canvas.Viewport.Zoom = Zoom;
+            canvas.Viewport.MidPoint = Point;
+            canvas.Invalidate();
         }
-        public Point ControlLocation { get; }
-        public PointF CanvasLocation { get; }
-        public float CanvasX => CanvasLocation.X;
-        public float CanvasY => CanvasLocation.Y;
-        public MouseButtons Button { get; }
     }
 
     public class GH_Painter
@@ -134,7 +151,7 @@ namespace Grasshopper.GUI.Canvas
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            var attributes = FindAttributes(Viewport.ProjectPoint(e.Location));
+            var attributes = FindAttributes(Viewport.UnprojectPoint(e.Location));
             attributes?.RespondToMouseDoubleClick(this, new GH_CanvasMouseEvent(Viewport, e));
         }
     }
@@ -145,7 +162,7 @@ namespace Grasshopper.GUI.Canvas
         public static Font StandardAdjusted { get; } = new Font(FontFamily.GenericSansSerif, 8f);
         public static Font Small { get; } = new Font(FontFamily.GenericSansSerif, 6f);
         public static int StringWidth(string text, Font font) => TextRenderer.MeasureText(text ?? "", font).Width;
-        public static SizeF MeasureString(string text, Font font) => TextRenderer.MeasureText(text ?? "", font);
+        public static Size MeasureString(string text, Font font) => TextRenderer.MeasureText(text ?? "", font);
     }
 
     public static class GH_TextRenderingConstants
@@ -174,16 +191,17 @@ namespace Grasshopper.GUI.Canvas
         private readonly RectangleF box;
         private readonly GH_Palette palette;
         private readonly string text;
-        private PointF? outputGrip;
+        private PointF? outputGrip, inputGrip;
 
         private GH_Capsule(RectangleF box, GH_Palette palette, string text) { this.box = box; this.palette = palette; this.text = text; }
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette) => new GH_Capsule(box, palette, null);
-        public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette, int radius, int highlight) => new GH_Capsule(box, palette, null);
+        public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette, int[] radii, int highlight) => new GH_Capsule(box, palette, null);
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text) => new GH_Capsule(box, palette, text);
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text, int radius, int highlight) => new GH_Capsule(box, palette, text);
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textbox, GH_Palette palette, string text, Font font, int radius, int highlight) => new GH_Capsule(box, palette, text);
 
         public void AddOutputGrip(PointF grip) { outputGrip = grip; }
+        public void AddInputGrip(float y) { inputGrip = new PointF(box.Left, y); }
         public void AddOutputGrip(float y) { outputGrip = new PointF(box.Right, y); }
 
         private Color Fill
@@ -209,13 +227,16 @@ namespace Grasshopper.GUI.Canvas
             using (var brush = new SolidBrush(locked ? Color.LightGray : selected ? Color.LightGreen : Fill))
                 graphics.FillRectangle(brush, box);
             graphics.DrawRectangle(Pens.Black, box.X, box.Y, box.Width, box.Height);
+            if (inputGrip.HasValue) graphics.FillEllipse(Brushes.Black, inputGrip.Value.X - 3, inputGrip.Value.Y - 3, 6, 6);
             if (outputGrip.HasValue) graphics.FillEllipse(Brushes.Black, outputGrip.Value.X - 3, outputGrip.Value.Y - 3, 6, 6);
             if (text != null) GH_GraphicsUtil.RenderCenteredText(graphics, text, GH_FontServer.Standard, Color.Black, new PointF(box.X + box.Width / 2, box.Y + box.Height / 2));
         }
+        /// <summary>Draws the box in its palette's colour and the text in the given colour.</summary>
         public void Render(Graphics graphics, Color colour)
         {
             if (graphics == null) return;
-            using (var brush = new SolidBrush(colour)) graphics.FillRectangle(brush, box);
+            using (var brush = new SolidBrush(Fill)) graphics.FillRectangle(brush, box);
+            if (text != null) GH_GraphicsUtil.RenderCenteredText(graphics, text, GH_FontServer.Standard, colour, new PointF(box.X + box.Width / 2, box.Y + box.Height / 2));
         }
         public void Dispose() { }
     }
@@ -225,6 +246,27 @@ namespace Grasshopper.GUI
 {
     using Grasshopper.GUI.Canvas;
 
+    public class GH_CanvasMouseEvent
+    {
+        public GH_CanvasMouseEvent(GH_Viewport viewport, MouseEventArgs e)
+        {
+            ControlLocation = e.Location;
+            CanvasLocation = viewport.UnprojectPoint(e.Location);
+            Button = e.Button;
+        }
+        public GH_CanvasMouseEvent(Point controlLocation, PointF canvasLocation, MouseButtons button, int clicks, int delta)
+        {
+            ControlLocation = controlLocation;
+            CanvasLocation = canvasLocation;
+            Button = button;
+        }
+        public Point ControlLocation { get; }
+        public PointF CanvasLocation { get; }
+        public float CanvasX => CanvasLocation.X;
+        public float CanvasY => CanvasLocation.Y;
+        public MouseButtons Button { get; }
+    }
+
     public class GH_TooltipDisplayEventArgs : EventArgs
     {
         public string Title { get; set; }
@@ -232,6 +274,7 @@ namespace Grasshopper.GUI
         public string Description { get; set; }
         public Bitmap Icon { get; set; }
         public Bitmap Diagram { get; set; }
+        public bool Valid => !string.IsNullOrEmpty(Title) || !string.IsNullOrEmpty(Text);
     }
 
     /// <summary>The host's editor window: its first child control holds the host toolbar, then the canvas.</summary>

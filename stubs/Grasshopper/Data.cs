@@ -49,6 +49,7 @@ namespace Grasshopper.Kernel.Data
             return b;
         }
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
+        public void Append(T data) => Append(data, branches.Count == 0 ? new GH_Path(0) : branches.Keys.Last());
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
         public void Insert(T data, GH_Path path, int index)
         {
@@ -94,7 +95,7 @@ namespace Grasshopper
             get
             {
                 var s = new GH_Structure<IGH_Goo>();
-                foreach (var pair in branches) s.AppendRange(pair.Value.Select(v => GH_Convert.ToGoo<IGH_Goo>(v)), pair.Key);
+                foreach (var pair in branches) s.AppendRange(pair.Value.Select(v => Grasshopper.Kernel.GH_Convert.ToGoo<IGH_Goo>(v)), pair.Key);
                 return s;
             }
         }

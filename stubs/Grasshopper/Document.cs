@@ -26,6 +26,7 @@ namespace Grasshopper.Kernel
     public class GH_DocumentProperties
     {
         public string Description { get; set; } = "";
+        public List<Grasshopper.GUI.Canvas.GH_NamedView> Views { get; } = new List<Grasshopper.GUI.Canvas.GH_NamedView>();
     }
 
     public class GH_Document
@@ -105,9 +106,14 @@ namespace Grasshopper.Kernel
         public void DeselectAll() { foreach (var o in objects) o.Attributes.Selected = false; }
         public void SelectAll() { foreach (var o in objects) o.Attributes.Selected = true; }
 
-        /// <summary>Expires an object and everything downstream of it.</summary>
+        /// <summary>Expires everything downstream of an object; an input expires its component.</summary>
         internal void ExpireDownstream(IGH_DocumentObject obj)
         {
+            if (obj is IGH_Param input && input.Kind == GH_ParamKind.input && input.Attributes.GetTopLevel.DocObject is IGH_ActiveObject component && component != obj)
+            {
+                if (component.Phase != GH_SolutionPhase.Blank) component.ExpireSolution(false);
+                return;
+            }
             foreach (var p in Params(obj).Where(p => p.Kind != GH_ParamKind.input))
                 foreach (var r in p.Recipients.ToList())
                 {

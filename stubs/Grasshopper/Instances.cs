@@ -63,6 +63,15 @@ namespace Grasshopper.Kernel
         public IGH_ObjectProxy FindObjectByName(string name) =>
             proxies.FirstOrDefault(p => p.Desc.Name == name || p.CreateInstance().GetType().Name == name);
         public IGH_DocumentObject EmitObject(Guid id) => proxies.FirstOrDefault(p => p.Guid == id)?.CreateInstance();
+        public Graphs.IGH_Graph EmitGraph(Guid id) => id == new Graphs.GH_BezierGraph().GraphTypeID ? new Graphs.GH_BezierGraph() : null;
         public IGH_ObjectProxy EmitObjectProxy(Guid id) => proxies.FirstOrDefault(p => p.Guid == id);
+    }
+}
+
+namespace Grasshopper.Plugin
+{
+    /// <summary>Holds the namespace that the plug-in names in a using; nothing in it is called.</summary>
+    internal static class PluginNamespace
+    {
     }
 }

@@ -53,6 +53,7 @@ namespace Grasshopper.Kernel
         bool Write(GH_IWriter writer);
         bool Read(GH_IReader reader);
         event EventHandler<GH_ObjectChangedEventArgs> ObjectChanged;
+        void OnObjectChanged(GH_ObjectEventType type);
     }
 
     public class GH_ObjectChangedEventArgs : EventArgs
@@ -96,11 +97,11 @@ namespace Grasshopper.Kernel
         Rhino.Geometry.MeshingParameters MeshingParameters { get; }
     }
 
-    public abstract class GH_InstanceDescription : IGH_InstanceDescription
+    public class GH_InstanceDescription : IGH_InstanceDescription
     {
         private Guid instanceGuid = Guid.NewGuid();
         protected GH_InstanceDescription() { }
-        protected GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+        public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
         }
@@ -146,6 +147,8 @@ namespace Grasshopper.Kernel
             if (recompute) document?.NewSolution(false);
         }
         public virtual void ExpirePreview(bool redraw) { }
+        /// <summary>Asks the canvas to draw the object again.</summary>
+        public void OnDisplayExpired(bool redraw) { if (redraw) Instances.ActiveCanvas?.Invalidate(); }
 
         public void RecordUndoEvent(string name)
         {

@@ -10,6 +10,17 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel
 {
     public enum GH_ParamKind { unknown, floating, input, output }
+    public enum GH_StateTagLayoutDirection { Left, Right }
+
+    /// <summary>The tags (flatten, graft, ...) a parameter shows; the stand-in's parameters carry none.</summary>
+    public class GH_StateTagList
+    {
+        public int Count => 0;
+        public System.Drawing.Rectangle BoundingBox => System.Drawing.Rectangle.Empty;
+        public void Layout(System.Drawing.Rectangle box, GH_StateTagLayoutDirection direction) { }
+        public void RenderStateTags(System.Drawing.Graphics graphics) { }
+        public void TooltipSetup(System.Drawing.PointF point, Grasshopper.GUI.GH_TooltipDisplayEventArgs e) { }
+    }
 
     public interface IGH_Param : IGH_ActiveObject
     {
@@ -23,6 +34,7 @@ namespace Grasshopper.Kernel
         IGH_Structure VolatileData { get; }
         int VolatileDataCount { get; }
         Type Type { get; }
+        GH_StateTagList StateTags { get; }
         void AddSource(IGH_Param source);
         void AddSource(IGH_Param source, int index);
         void RemoveSource(IGH_Param source);
@@ -54,6 +66,7 @@ namespace Grasshopper.Kernel
         public GH_ParamWireDisplay WireDisplay { get; set; }
         public GH_ParamKind Kind => kind;
         public Type Type => typeof(T);
+        public GH_StateTagList StateTags => new GH_StateTagList();
         public IGH_Structure VolatileData => m_data;
         public int VolatileDataCount => m_data.DataCount;
         public override Guid ComponentGuid => GetType().GUID;

@@ -10,6 +10,8 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.GUI.Base
 {
     public enum GH_SliderAccuracy { Float, Integer, Even, Odd }
+    public enum GH_SliderGripDisplay { Shape, Numeric, ShapeAndText }
+    public enum GH_SliderRailDisplay { Simple, Etched, Filled }
 
     public class GH_SliderBase
     {
@@ -33,6 +35,36 @@ namespace Grasshopper.GUI.Base
                 ValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+        // Looks of the slider, as its attributes set them.
+        public RectangleF Bounds { get; set; }
+        public bool DrawControlBorder { get; set; }
+        public bool DrawControlBackground { get; set; }
+        public bool DrawControlShadow { get; set; }
+        public Color ControlEdgeColour { get; set; } = Color.Black;
+        public Color ControlBackColour { get; set; } = Color.White;
+        public Color TextColour { get; set; } = Color.Black;
+        public Color GripEdgeColour { get; set; } = Color.Black;
+        public Color GripTopColour { get; set; } = Color.White;
+        public Color GripBottomColour { get; set; } = Color.White;
+        public Color RailFullColour { get; set; } = Color.Black;
+        public Color RailEmptyColour { get; set; } = Color.Gray;
+        public GH_SliderGripDisplay GripDisplay { get; set; }
+        public GH_SliderRailDisplay RailDisplay { get; set; }
+        public System.Windows.Forms.Padding Padding { get; set; }
+
+        /// <summary>Draws the rail, filled up to the value, and the grip with the value.</summary>
+        public void Render(Graphics graphics)
+        {
+            if (graphics == null || Bounds.IsEmpty) return;
+            float fraction = maximum == minimum ? 0f : (float)((value - minimum) / (maximum - minimum));
+            float x = Bounds.Left + fraction * Bounds.Width;
+            float y = Bounds.Top + Bounds.Height / 2f;
+            using (var full = new Pen(RailFullColour, 2f)) graphics.DrawLine(full, Bounds.Left, y, x, y);
+            using (var empty = new Pen(RailEmptyColour, 2f)) graphics.DrawLine(empty, x, y, Bounds.Right, y);
+            using (var grip = new SolidBrush(GripTopColour)) graphics.FillRectangle(grip, x - 4, Bounds.Top, 8, Bounds.Height);
+            using (var text = new SolidBrush(TextColour)) graphics.DrawString(value.ToString(), Grasshopper.GUI.Canvas.GH_FontServer.Small, text, x + 5, Bounds.Top);
+        }
+
         public decimal Epsilon => Type == GH_SliderAccuracy.Float ? (decimal)Math.Pow(10, -DecimalPlaces) : 1m;
     }
 }
@@ -46,7 +78,7 @@ namespace Grasshopper.Kernel.Special
     /// <summary>A number slider: its value is its output data; a value change expires and solves it.</summary>
     public class GH_NumberSlider : GH_Param<GH_Number>
     {
-        public GH_NumberSlider() : base(new GH_InstanceDescriptionTag("Number Slider", "Slider", "Numeric slider for single values", "Params", "Input"))
+        public GH_NumberSlider() : base(new GH_InstanceDescription("Number Slider", "Slider", "Numeric slider for single values", "Params", "Input"))
         {
             Slider.ValueChanged += (s, e) => ExpireSolution(true);
         }
@@ -63,14 +95,32 @@ namespace Grasshopper.Kernel.Special
     public class GH_NumberSliderAttributes : GH_Attributes<GH_NumberSlider>
     {
         public GH_NumberSliderAttributes(GH_NumberSlider owner) : base(owner) { }
-        protected override void Layout() { Bounds = new RectangleF(Pivot.X, Pivot.Y, 200, 20); }
+        protected override void Layout()
+        {
+            Bounds = new RectangleF(Pivot.X, Pivot.Y, 200, 20);
+            Owner.Slider.Bounds = new RectangleF(Pivot.X + 60, Pivot.Y + 2, 135, 16);
+        }
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+        {
+            if (channel != GH_CanvasChannel.Objects) return;
+            using (var capsule = GH_Capsule.CreateTextCapsule(Bounds, Bounds, GH_Palette.Normal, Owner.NickName))
+                capsule.Render(graphics, Selected, Owner.Locked, false);
+            Owner.Slider.Render(graphics);
+        }
     }
 
-    /// <summary>A named description, for objects built from a name rather than a subclass.</summary>
-    public class GH_InstanceDescriptionTag : GH_InstanceDescription
+    /// <summary>A graph mapper: passes numbers on through its graph, mapped from its x range to its y range.</summary>
+    public class GH_GraphMapper : GH_Param<GH_Number>
     {
-        public GH_InstanceDescriptionTag(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory) { }
+        public GH_GraphMapper() : base(new GH_InstanceDescription("Graph Mapper", "Graph", "Represents a numeric mapping function", "Params", "Input")) { }
+        public override Guid ComponentGuid => new Guid("bc984576-7aa6-491f-a91d-e444c33675a7");
+        public Graphs.GH_GraphContainer Container { get; set; }
+        public override void CollectData()
+        {
+            base.CollectData();
+            if (Container == null) return;
+            foreach (var number in m_data.AllData(true).OfType<GH_Number>()) number.Value = Container.ValueAt(number.Value);
+        }
     }
 
     /// <summary>A group: a box around the objects whose ids it lists.</summary>
@@ -123,5 +173,34 @@ namespace Grasshopper.Kernel.Special
             var size = System.Windows.Forms.TextRenderer.MeasureText(Owner.Text ?? "", Owner.Font);
             Bounds = new RectangleF(Pivot, size);
         }
+    }
+}
+
+namespace Grasshopper.Kernel.Graphs
+{
+    public interface IGH_Graph
+    {
+        Guid GraphTypeID { get; }
+        void PrepareForUse();
+        double ValueAt(double t);
+    }
+
+    /// <summary>An ease-in, ease-out curve over the unit square.</summary>
+    public class GH_BezierGraph : IGH_Graph
+    {
+        public Guid GraphTypeID => new Guid("7bb8b4e0-c2d4-4da8-9a9b-1d3f8c1e9f12");
+        public void PrepareForUse() { }
+        public double ValueAt(double t) => t * t * (3 - 2 * t);
+    }
+
+    public class GH_GraphContainer
+    {
+        public GH_GraphContainer(IGH_Graph graph) { Graph = graph; }
+        public IGH_Graph Graph { get; set; }
+        public double X0 { get; set; }
+        public double X1 { get; set; } = 1;
+        public double Y0 { get; set; }
+        public double Y1 { get; set; } = 1;
+        public double ValueAt(double x) => Y0 + (Y1 - Y0) * Graph.ValueAt((x - X0) / (X1 - X0));
     }
 }

@@ -106,10 +106,19 @@ namespace Grasshopper.Kernel.Types
         public void DrawViewportMeshes(GH_PreviewMeshArgs args) => args.Pipeline.DrawMeshShaded(m_value, args.Material);
         public override BoundingBox Boundingbox => m_value?.GetBoundingBox(true) ?? BoundingBox.Empty;
     }
+}
+
+namespace Grasshopper.Kernel
+{
+    using System.Drawing;
+    using Grasshopper.Kernel.Types;
 
     /// <summary>Conversions between raw values and data types, as data access and casting need them.</summary>
     public static class GH_Convert
     {
+        public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+        public static Point ToPoint(PointF point) => Point.Round(point);
+
         public static IGH_Goo ToGoo(object data)
         {
             switch (data)
