@@ -33,6 +33,8 @@ namespace Host
             var document = new GH_Document();
             editor.Canvas.Document = document;
             Instances.RaiseCanvasCreated(editor.Canvas);
+            foreach (var strip in editor.Controls[0].Controls.OfType<ToolStrip>().Where(t => t.Items.Count > 0))
+                Console.WriteLine("Toolbar (" + strip.Dock + "): " + string.Join(", ", strip.Items.Cast<ToolStripItem>().Select(i => i.Tag?.GetType().Name)));
 
             var names = args.Where(a => !a.StartsWith("--")).ToList();
             float y = 50;
