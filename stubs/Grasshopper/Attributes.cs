@@ -17,7 +17,6 @@ namespace Grasshopper.Kernel
         IGH_DocumentObject DocObject { get; }
         IGH_Attributes Parent { get; set; }
         IGH_Attributes GetTopLevel { get; }
-        bool IsTopLevel { get; }
         PointF Pivot { get; set; }
         RectangleF Bounds { get; set; }
         bool Selected { get; set; }
@@ -29,7 +28,6 @@ namespace Grasshopper.Kernel
         GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
         GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e);
-        GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e);
         void SetupTooltip(PointF canvasPoint, GH_TooltipDisplayEventArgs e);
         bool Write(GH_IWriter writer);
         bool Read(GH_IReader reader);
@@ -44,7 +42,6 @@ namespace Grasshopper.Kernel
         public IGH_DocumentObject DocObject => Owner;
         public IGH_Attributes Parent { get; set; }
         public IGH_Attributes GetTopLevel => Parent == null ? this : Parent.GetTopLevel;
-        public bool IsTopLevel => Parent == null;
         public virtual PointF Pivot { get; set; }
         public virtual RectangleF Bounds { get; set; }
         public virtual bool Selected { get; set; }
@@ -76,7 +73,6 @@ namespace Grasshopper.Kernel
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
-        public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual void SetupTooltip(PointF canvasPoint, GH_TooltipDisplayEventArgs e)
         {
             e.Title = DocObject.Name;

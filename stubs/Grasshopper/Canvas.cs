@@ -30,7 +30,6 @@ namespace Grasshopper.GUI.Canvas
         public PointF ProjectPoint(PointF pt) => new PointF((pt.X + Tx.X) * Zoom, (pt.Y + Tx.Y) * Zoom);
         /// <summary>From control coordinates to canvas coordinates.</summary>
         public PointF UnprojectPoint(PointF pt) => new PointF(pt.X / Zoom - Tx.X, pt.Y / Zoom - Tx.Y);
-        public void ComputeProjection() { }
         public PointF ClientToControl(PointF pt) => ProjectPoint(pt);
         /// <summary>Whether the canvas rectangle, grown by the padding, shows on screen.</summary>
         public bool IsVisible(ref RectangleF rec, float padding)
@@ -96,7 +95,6 @@ namespace Grasshopper.GUI.Canvas
         public GH_Painter Painter { get; }
         /// <summary>The graphics of the paint in progress.</summary>
         public Graphics Graphics { get; private set; }
-        public bool IsDocument => document != null;
 
         public event CanvasPrePaintObjectsEventHandler CanvasPrePaintObjects;
         public event CanvasPostPaintObjectsEventHandler CanvasPostPaintObjects;
@@ -168,12 +166,6 @@ namespace Grasshopper.GUI.Canvas
     public static class GH_TextRenderingConstants
     {
         public static StringFormat CenterCenter => new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-    }
-
-    public static class GH_Skin
-    {
-        public static Color canvas_grid = Color.FromArgb(30, 0, 0, 0);
-        public static Color canvas_grey = Color.FromArgb(212, 208, 200);
     }
 
     public static class GH_GraphicsUtil
@@ -262,8 +254,6 @@ namespace Grasshopper.GUI
         }
         public Point ControlLocation { get; }
         public PointF CanvasLocation { get; }
-        public float CanvasX => CanvasLocation.X;
-        public float CanvasY => CanvasLocation.Y;
         public MouseButtons Button { get; }
     }
 

@@ -33,10 +33,6 @@ namespace Grasshopper.Kernel
     {
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
-        public void OnParametersChanged() { }
-        public bool RegisterInputParam(IGH_Param param) { Input.Add(param); return true; }
-        public bool RegisterOutputParam(IGH_Param param) { Output.Add(param); return true; }
-        public bool UnregisterInputParameter(IGH_Param param) { param.RemoveAllSources(); return Input.Remove(param); }
     }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component, IGH_PreviewObject
@@ -122,7 +118,6 @@ namespace Grasshopper.Kernel
             private readonly GH_Component owner;
             internal GH_InputParamManager(GH_Component owner) { this.owner = owner; }
             public IGH_Param this[int index] => owner.Params.Input[index];
-            public int ParamCount => owner.Params.Input.Count;
 
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
             {
@@ -152,8 +147,6 @@ namespace Grasshopper.Kernel
                 => Add<Param_String, GH_String>(new Param_String(), name, nickname, description, access, defaults.Cast<object>().ToArray());
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, params System.Drawing.Color[] defaults)
                 => Add<Param_Colour, GH_Colour>(new Param_Colour(), name, nickname, description, access, defaults.Cast<object>().ToArray());
-            public int AddColorParameter(string name, string nickname, string description, GH_ParamAccess access, params System.Drawing.Color[] defaults)
-                => AddColourParameter(name, nickname, description, access, defaults);
             public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, params Rhino.Geometry.Interval[] defaults)
                 => Add<Param_Interval, GH_Interval>(new Param_Interval(), name, nickname, description, access, defaults.Cast<object>().ToArray());
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, params Rhino.Geometry.Point3d[] defaults)

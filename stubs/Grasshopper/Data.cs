@@ -39,7 +39,6 @@ namespace Grasshopper.Kernel.Data
         public IList<GH_Path> Paths => branches.Keys.ToList();
         public IList get_Branch(GH_Path path) => branches.TryGetValue(path, out var b) ? b : null;
         public List<T> this[GH_Path path] => branches[path];
-        public int PathCount => branches.Count;
         public int DataCount => branches.Values.Sum(b => b.Count);
         public bool IsEmpty => DataCount == 0;
         public void Clear() => branches.Clear();

@@ -50,7 +50,6 @@ namespace Grasshopper.Kernel
 
         public event EventHandler<GH_DocObjectEventArgs> ObjectsAdded;
         public event EventHandler<GH_DocObjectEventArgs> ObjectsDeleted;
-        public event EventHandler<GH_SolutionEventArgs> SolutionStart;
         public event EventHandler<GH_SolutionEventArgs> SolutionEnd;
 
         public bool AddObject(IGH_DocumentObject obj, bool update) => AddObject(obj, update, objects.Count);
@@ -85,7 +84,6 @@ namespace Grasshopper.Kernel
             if (update) NewSolution(false);
             return true;
         }
-        public int RemoveObjects(IEnumerable<IGH_DocumentObject> objs, bool update) => objs.ToList().Count(o => RemoveObject(o, update));
 
         /// <summary>Finds an object, or with topLevelOnly false also a parameter of a component.</summary>
         public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly)
@@ -104,7 +102,6 @@ namespace Grasshopper.Kernel
 
         public List<IGH_DocumentObject> SelectedObjects() => objects.Where(o => o.Attributes.Selected).ToList();
         public void DeselectAll() { foreach (var o in objects) o.Attributes.Selected = false; }
-        public void SelectAll() { foreach (var o in objects) o.Attributes.Selected = true; }
 
         /// <summary>Expires everything downstream of an object; an input expires its component.</summary>
         internal void ExpireDownstream(IGH_DocumentObject obj)
@@ -142,7 +139,6 @@ namespace Grasshopper.Kernel
             try
             {
                 if (expireAllObjects) ExpireSolution();
-                SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
                 foreach (var obj in objects.OfType<IGH_ActiveObject>().ToList()) Solve(obj, new HashSet<IGH_ActiveObject>());
             }
             finally { solving = false; }

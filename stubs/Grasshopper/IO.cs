@@ -29,7 +29,6 @@ namespace GH_IO.Serialization
         private readonly Dictionary<string, object> items = new Dictionary<string, object>();
         public GH_LooseChunk(string name) { Name = name; }
         public string Name { get; }
-        public int ItemCount => items.Count;
 
         public void SetBoolean(string name, bool value) => items[name] = value;
         public void SetInt32(string name, int value) => items[name] = value;

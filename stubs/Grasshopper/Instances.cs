@@ -64,7 +64,6 @@ namespace Grasshopper.Kernel
             proxies.FirstOrDefault(p => p.Desc.Name == name || p.CreateInstance().GetType().Name == name);
         public IGH_DocumentObject EmitObject(Guid id) => proxies.FirstOrDefault(p => p.Guid == id)?.CreateInstance();
         public Graphs.IGH_Graph EmitGraph(Guid id) => id == new Graphs.GH_BezierGraph().GraphTypeID ? new Graphs.GH_BezierGraph() : null;
-        public IGH_ObjectProxy EmitObjectProxy(Guid id) => proxies.FirstOrDefault(p => p.Guid == id);
     }
 }
 

@@ -42,11 +42,9 @@ namespace Grasshopper.Kernel
         IGH_Attributes Attributes { get; set; }
         Guid ComponentGuid { get; }
         GH_Exposure Exposure { get; }
-        Bitmap Icon_24x24 { get; }
         GH_Document OnPingDocument();
         void CreateAttributes();
         void ExpireSolution(bool recompute);
-        void ExpirePreview(bool redraw);
         void AddedToDocument(GH_Document document);
         void RemovedFromDocument(GH_Document document);
         void NewInstanceGuid();
@@ -72,7 +70,6 @@ namespace Grasshopper.Kernel
         void ComputeData();
         void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
         IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
-        GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
     }
 
     public interface IGH_PreviewObject
@@ -135,7 +132,6 @@ namespace Grasshopper.Kernel
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon ?? new Bitmap(24, 24);
         public abstract void CreateAttributes();
         public virtual GH_Document OnPingDocument() => document;
         internal void SetDocument(GH_Document doc) => document = doc;
@@ -146,7 +142,6 @@ namespace Grasshopper.Kernel
             document?.ExpireDownstream(this);
             if (recompute) document?.NewSolution(false);
         }
-        public virtual void ExpirePreview(bool redraw) { }
         /// <summary>Asks the canvas to draw the object again.</summary>
         public void OnDisplayExpired(bool redraw) { if (redraw) Instances.ActiveCanvas?.Invalidate(); }
 
@@ -213,10 +208,7 @@ namespace Grasshopper.Kernel
         public abstract void CollectData();
         public abstract void ComputeData();
         public virtual void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) => messages.Add((level, text));
-        public void ClearRuntimeMessages() => messages.Clear();
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) => messages.Where(m => m.level == level).Select(m => m.text).ToList();
-        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
-            messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : messages.Max(m => m.level == GH_RuntimeMessageLevel.Blank ? GH_RuntimeMessageLevel.Remark : m.level);
         public virtual bool IsPreviewCapable => false;
         public virtual bool Hidden { get; set; }
 

@@ -84,10 +84,7 @@ namespace Grasshopper.Kernel.Special
         }
         public override Guid ComponentGuid => new Guid("57da07bd-ecab-415d-9d86-af36d7073abc");
         public GH_SliderBase Slider { get; } = new GH_SliderBase();
-        public decimal CurrentValue => Slider.Value;
 
-        public bool TrySetSliderValue(decimal value) { Slider.Value = value; return true; }
-        public void SetSliderValue(decimal value) => Slider.Value = value;
         public override void CreateAttributes() { m_attributes = new GH_NumberSliderAttributes(this); }
         public override void CollectData() { m_data.Clear(); m_data.Append(new GH_Number((double)Slider.Value), new Data.GH_Path(0)); Phase = GH_SolutionPhase.Collected; }
     }

@@ -18,7 +18,6 @@ namespace Grasshopper.Kernel.Types
     public interface IGH_GeometricGoo : IGH_Goo
     {
         BoundingBox Boundingbox { get; }
-        IGH_GeometricGoo DuplicateGeometry();
     }
 
     public interface IGH_PreviewData
@@ -52,7 +51,6 @@ namespace Grasshopper.Kernel.Types
         protected GH_GeometricGoo() { }
         protected GH_GeometricGoo(T value) : base(value) { }
         public abstract BoundingBox Boundingbox { get; }
-        public IGH_GeometricGoo DuplicateGeometry() => (IGH_GeometricGoo)Duplicate();
     }
 
     public class GH_Number : GH_Goo<double> { public GH_Number() { } public GH_Number(double v) : base(v) { } }

@@ -60,11 +60,6 @@ namespace Rhino.Display
         public double Camera35mmLensLength { get; set; } = 50.0;
         public DisplayModeDescription DisplayMode { get; } = new DisplayModeDescription("Shaded");
 
-        public void SetCameraLocations(Point3d targetLocation, Point3d cameraLocation)
-        {
-            CameraTarget = targetLocation;
-            CameraLocation = cameraLocation;
-        }
 
         /// <summary>The line through a client pixel, from the near plane (From) to the far plane (To).</summary>
         public bool GetFrustumLine(double screenX, double screenY, out Line worldLine)

@@ -281,7 +281,6 @@ namespace Rhino.Geometry
 
         public BoundingBox BoundingBox => new BoundingBox(GetCorners());
 
-        public Brep ToBrep() => Brep.CreateFromBox(this);
     }
 
     /// <summary>A rectangle on a plane, spanning two plane-coordinate intervals.</summary>
