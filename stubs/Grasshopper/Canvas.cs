@@ -141,17 +141,6 @@ namespace Grasshopper.GUI.Canvas
             }
             finally { Graphics = null; }
         }
-
-        /// <summary>The top-level object whose bounds hold the canvas point, last drawn first.</summary>
-        public IGH_Attributes FindAttributes(PointF canvasPoint) =>
-            document?.Objects.Select(o => o.Attributes).LastOrDefault(a => a.Bounds.Contains(canvasPoint));
-
-        protected override void OnMouseDoubleClick(MouseEventArgs e)
-        {
-            base.OnMouseDoubleClick(e);
-            var attributes = FindAttributes(Viewport.UnprojectPoint(e.Location));
-            attributes?.RespondToMouseDoubleClick(this, new GH_CanvasMouseEvent(Viewport, e));
-        }
     }
 
     public static class GH_FontServer
