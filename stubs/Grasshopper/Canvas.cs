@@ -1,6 +1,6 @@
 // Stand-in for the host (Grasshopper's canvas and editor window): only the members the plug-in calls.
-// The canvas is a Windows Forms control that paints its document's objects; the editor is a form
-// whose first child control holds the host toolbar.
+// The canvas is a Windows Forms control that paints its document's objects and hands the mouse to the
+// object under it; the editor is a form whose first child control holds the host toolbar and the canvas.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -141,6 +141,36 @@ namespace Grasshopper.GUI.Canvas
             }
             finally { Graphics = null; }
         }
+
+        /// <summary>
+        /// Hands the mouse to the top-most object under it: the last drawn whose bounds hold the canvas
+        /// point, groups lying beneath the other objects.
+        /// </summary>
+        private void Respond(MouseEventArgs e, Func<IGH_Attributes, GH_CanvasMouseEvent, GH_ObjectResponse> respond)
+        {
+            var point = Viewport.UnprojectPoint(e.Location);
+            var attributes = document?.Objects.OrderBy(o => !(o is Grasshopper.Kernel.Special.GH_Group)).Select(o => o.Attributes)
+                .LastOrDefault(a => { a.PerformLayout(); return a.Bounds.Contains(point); });
+            if (attributes != null) respond(attributes, new GH_CanvasMouseEvent(Viewport, e));
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            Respond(e, (a, ce) => a.RespondToMouseDown(this, ce));
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            Respond(e, (a, ce) => a.RespondToMouseMove(this, ce));
+        }
+
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            Respond(e, (a, ce) => a.RespondToMouseDoubleClick(this, ce));
+        }
     }
 
     public static class GH_FontServer
@@ -256,18 +286,18 @@ namespace Grasshopper.GUI
         public bool Valid => !string.IsNullOrEmpty(Title) || !string.IsNullOrEmpty(Text);
     }
 
-    /// <summary>The host's editor window: its first child control holds the host toolbar, then the canvas.</summary>
+    /// <summary>The host's editor window: its first child control, the main panel, holds the host toolbar at the top and the canvas filling the rest.</summary>
     public class GH_DocumentEditor : Form
     {
         public GH_DocumentEditor()
         {
             KeyPreview = true;
             Canvas = new GH_Canvas { Dock = DockStyle.Fill };
-            Controls.Add(Canvas);
-            var toolbarHost = new Panel { Dock = DockStyle.Top, Height = 30 };
-            toolbarHost.Controls.Add(new ToolStrip { Dock = DockStyle.Fill });
-            Controls.Add(toolbarHost);
-            Controls.SetChildIndex(toolbarHost, 0);
+            var mainPanel = new Panel { Dock = DockStyle.Fill };
+            // Docking runs from the last child to the first, so the canvas fills what the toolbars leave.
+            mainPanel.Controls.Add(Canvas);
+            mainPanel.Controls.Add(new ToolStrip { Dock = DockStyle.Top });
+            Controls.Add(mainPanel);
         }
         public GH_Canvas Canvas { get; }
     }

@@ -116,7 +116,10 @@ namespace Grasshopper.Kernel.Special
         {
             base.CollectData();
             if (Container == null) return;
-            foreach (var number in m_data.AllData(true).OfType<GH_Number>()) number.Value = Container.ValueAt(number.Value);
+            // The collected numbers are shared with the source, so the mapped values are new ones.
+            foreach (var branch in m_data.Paths.Select(path => m_data[path]))
+                for (int i = 0; i < branch.Count; i++)
+                    if (branch[i] != null) branch[i] = new GH_Number(Container.ValueAt(branch[i].Value));
         }
     }
 

@@ -89,6 +89,14 @@ namespace Motion.Tests
             slider.Slider.Value = 80;
             Assert.Equal(1.0, op.CurrentEventValue);
             Paint();
+
+            // A graph mapper behind the event maps its own copy: the event and its other recipients keep the event's value.
+            var mapper = doc.Add(new GH_GraphMapper { Container = new Grasshopper.Kernel.Graphs.GH_GraphContainer(new Grasshopper.Kernel.Graphs.GH_BezierGraph()) }, 400, 100);
+            mapper.AddSource(ev.Params.Output[0]);
+            slider.Slider.Value = 20;
+            Assert.Equal(0.4, (double)ev.Out(0).Single(), 6);
+            Assert.Equal(0.4, op.CurrentEventValue, 6);
+            Assert.Equal(0.352, mapper.VolatileData.AllData(true).Cast<Grasshopper.Kernel.Types.GH_Number>().Single().Value, 6);
         }
 
         [Fact]
@@ -134,7 +142,7 @@ namespace Motion.Tests
             sender.Attributes.SetupTooltip(sender.Attributes.Pivot, tip);
             Assert.Equal("Motion Sender", tip.Title);
 
-            Assert.Equal(GH_ObjectResponse.Handled, sender.Attributes.RespondToMouseDoubleClick(canvas, new GH_CanvasMouseEvent(canvas.Viewport, Click(sender.Attributes.Pivot))));
+            TestHost.Raise(canvas, "OnMouseDoubleClick", Click(canvas.Viewport.ProjectPoint(sender.Attributes.Pivot)));
             var ev = doc.Objects.OfType<EventComponent>().Single();
             Assert.Equal(sender.Attributes.Pivot.X + 300f, ev.Attributes.Pivot.X);
             Assert.Equal("20-40", ev.NickName);

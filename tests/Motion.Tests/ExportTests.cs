@@ -38,11 +38,12 @@ namespace Motion.Tests
             return (doc, slider, export, folder);
         }
 
-        /// <summary>A mouse down on the button under the component, as the canvas passes it on.</summary>
+        /// <summary>A mouse down on the canvas control over the button under the component, as a user's click arrives.</summary>
         private static void Click(ExportSliderAnimation export, MouseButtons button)
         {
             var box = export.Attributes.Bounds;
-            export.Attributes.RespondToMouseDown(Instances.ActiveCanvas, new GH_CanvasMouseEvent(Point.Empty, new PointF(box.X + box.Width / 2, box.Bottom - 5), button, 1, 0));
+            var at = Instances.ActiveCanvas.Viewport.ProjectPoint(new PointF(box.X + box.Width / 2, box.Bottom - 5));
+            TestHost.Raise(Instances.ActiveCanvas, "OnMouseDown", new MouseEventArgs(button, 1, (int)at.X, (int)at.Y, 0));
         }
 
         /// <summary>Pumps until the export shows its end message; returns the slider values it went through.</summary>

@@ -55,7 +55,7 @@ namespace Motion.Tests
 
         public static GH_Document NewDocument()
         {
-            var editor = new GH_DocumentEditor();
+            var editor = new GH_DocumentEditor { Width = 1000, Height = 700 };
             Instances.DocumentEditor = editor;
             var doc = new GH_Document();
             editor.Canvas.Document = doc;

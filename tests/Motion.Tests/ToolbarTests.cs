@@ -42,6 +42,8 @@ namespace Motion.Tests
             Assert.Same(firstEditor.Controls[0], toolbar.Parent);
             Assert.Equal(DockStyle.Left, toolbar.Dock);
             var items = toolbar.Items.Cast<ToolStripItem>().ToList();
+            Assert.Equal(firstEditor.ClientSize.Height, toolbar.Height);
+            Assert.DoesNotContain(items, i => i.IsOnOverflow);
             foreach (var type in new[] { typeof(ToolbarPositionManagerButton), typeof(CreateUnionSliderButton), typeof(ClickFinderButton), typeof(NamedViewSwitch), typeof(CameraPointsButton) })
                 Assert.Contains(items, i => i.Tag.GetType() == type);
             var orders = items.Select(Order).ToList();
