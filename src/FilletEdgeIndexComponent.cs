@@ -22,6 +22,7 @@ namespace Motion
             pManager.AddPointParameter("Fillets", "F", "Points on the edge that were used as input when filleting the edge.", GH_ParamAccess.list);
             pManager.AddIntegerParameter("Index", "I", "The round edge at this index is used to select the tip and base face in Design FDM.", GH_ParamAccess.item, 1);
             pManager.AddNumberParameter("Tolerance", "T", "Rhino unit distance tolerance.", GH_ParamAccess.item);
+            pManager[3].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)

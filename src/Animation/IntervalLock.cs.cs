@@ -15,7 +15,7 @@ namespace Motion.Animation
 {
 	public partial class IntervalLock : GH_Component
 	{
-		private bool lastTick;
+		private bool? lastTick;
 		private List<IGH_ActiveObject> groupObjects = new List<IGH_ActiveObject>();
 
 		protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
@@ -43,8 +43,8 @@ namespace Motion.Animation
 				bool newTick = domains.Any(domain => domain.IncludesParameter(time));
 				DA.SetData(0, newTick);
 
-				// Only a change in the result reaches the group, so objects are not re-locked and
-				// re-expired on every solve while the time stays in or out of the ranges.
+				// The first result and then only a change in it reaches the group, so objects are not
+				// re-locked and re-expired on every solve while the time stays in or out of the ranges.
 				if (newTick == lastTick) return;
 				lastTick = newTick;
 

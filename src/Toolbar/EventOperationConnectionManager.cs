@@ -36,11 +36,15 @@ namespace Motion.Toolbar
         }
 
         /// <summary>
-        /// The first event operation that is a member of the group, or null.
+        /// The first event operation that is a member of the group, else the first that a member
+        /// of the group feeds, or null.
         /// </summary>
         public EventOperation FindEventOperationInGroup(GH_Group group)
         {
-            return doc.Objects.OfType<EventOperation>().FirstOrDefault(op => group.ObjectIDs.Contains(op.InstanceGuid));
+            var operations = doc.Objects.OfType<EventOperation>().ToList();
+            return operations.FirstOrDefault(op => group.ObjectIDs.Contains(op.InstanceGuid))
+                ?? operations.FirstOrDefault(op => op.Params.Input.SelectMany(p => p.Sources)
+                    .Any(source => group.ObjectIDs.Contains(source.Attributes.GetTopLevel.DocObject.InstanceGuid)));
         }
 
         /// <summary>

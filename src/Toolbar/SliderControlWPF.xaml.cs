@@ -41,7 +41,6 @@ namespace Motion.Toolbar
             Closed += Window_Closed;
             _mouseDownTimer.Tick += MouseDownTimer_Tick;
             _timer1.Tick += updateValue;
-            ghSlider.Slider.ValueChanged += GhSlider_ValueChanged;
             OnInitialize(ghSlider);
         }
 
@@ -174,7 +173,10 @@ namespace Motion.Toolbar
         {
             if (a != null)
             {
+                // The window mirrors only the slider it shows, so the one it replaces is let go.
+                if (_slider != null) _slider.Slider.ValueChanged -= GhSlider_ValueChanged;
                 _slider = a;
+                _slider.Slider.ValueChanged += GhSlider_ValueChanged;
                 slider.Minimum = (double)_slider.Slider.Minimum;
                 slider.Maximum = (double)_slider.Slider.Maximum;
                 Value = (double)_slider.Slider.Value;

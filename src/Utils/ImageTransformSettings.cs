@@ -16,6 +16,12 @@ namespace Motion.Utils
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddNumberParameter("Pan", "Pan", "Pan (X -> Image width[-1, 1], Y -> Image height[-1, 1] )", GH_ParamAccess.item, 0.0);
+            pManager.AddTransformParameter("Camera plane", "CP", "Camera plane transform", GH_ParamAccess.item);
+            pManager.AddTransformParameter("Image transform B", "ITB", "Image transform B", GH_ParamAccess.item);
+            pManager.AddTransformParameter("Image transform A", "ITA", "Image transform A", GH_ParamAccess.item);
+            pManager[1].Optional = true;
+            pManager[2].Optional = true;
+            pManager[3].Optional = true;
         }
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         {

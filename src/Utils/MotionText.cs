@@ -425,16 +425,12 @@ namespace Motion.Utils
                     Interval yRange = Interval.Unset;
                     bool firstCorner = true;
 
-                    // Corners are projected back to plane parameters so the rectangle's intervals
-                    // are plane coordinates; all eight corners are used because the box may have
-                    // depth.
+                    // The box lies in the plane's own frame, so each corner's X and Y are its plane
+                    // coordinates and make the rectangle's intervals; all eight corners are used
+                    // because the box may have depth.
                     foreach (Point3d corner in corners)
                     {
-                        double s, t;
-                        if (!framePlane.ClosestParameter(corner, out s, out t))
-                        {
-                            continue;
-                        }
+                        double s = corner.X, t = corner.Y;
 
                         if (firstCorner)
                         {

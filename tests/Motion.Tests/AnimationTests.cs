@@ -158,7 +158,7 @@ namespace Motion.Tests
         public void IntervalLock_AutoWiresAndLocksItsGroupOutsideTheRanges()
         {
             var doc = TestHost.NewDocument();
-            var slider = doc.Slider(0, 100, 15, new MotionSlider());
+            var slider = doc.Slider(0, 100, 5, new MotionSlider());
             var member = doc.Add(new EventComponent(), 300, 0);
             var locker = doc.Add(new IntervalLock(), 100, 0);
             Assert.Same(slider, locker.Params.Input[0].Sources.Single());
@@ -170,6 +170,12 @@ namespace Motion.Tests
             doc.Add(group);
             locker.Set(1, new Interval(10, 20), new Interval(50, 60));
             doc.Solve();
+            TestHost.Pump(100);
+            // The first result reaches the group even when the time starts outside the ranges.
+            Assert.Equal(false, locker.Out(0).Single());
+            Assert.True(member.Locked);
+
+            slider.Slider.Value = 15;
             TestHost.Pump(100);
             Assert.Equal(true, locker.Out(0).Single());
             Assert.False(member.Locked);

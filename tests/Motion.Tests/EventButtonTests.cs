@@ -83,6 +83,11 @@ namespace Motion.Tests
             var group = doc.Objects.OfType<GH_Group>().Single();
             Assert.Equal(MOTION.DEFAULT_GROUP_NAME, group.NickName);
             Assert.Equal(new[] { m1, m2, (IGH_DocumentObject)e1, e2 }.Select(o => o.InstanceGuid), group.ObjectIDs);
+            // Clicked again, the operation their new group feeds is found, not made again.
+            Select(doc, m1, m2);
+            item.PerformClick();
+            Assert.Same(op, doc.Objects.OfType<EventOperation>().Single());
+            Assert.Equal("No valid connections made", CanvasMessage());
 
             // Grouped mappers: one joins its group's operation, the other gets a new one.
             doc = TestHost.NewDocument();
@@ -200,19 +205,28 @@ namespace Motion.Tests
             var canvas = Instances.ActiveCanvas;
             canvas.Viewport.Tx = new PointF(-100, -50);
             string[] listed = null;
-            TestHost.OnModal(item.PerformClick, form =>
+            void Pick(string picked) => TestHost.OnModal(item.PerformClick, form =>
             {
                 var list = form.Controls.OfType<ListBox>().Single();
                 listed = list.Items.Cast<string>().ToArray();
-                list.SelectedItem = "20-40";
+                list.SelectedItem = picked;
                 form.Controls.OfType<Button>().Single().PerformClick();
             });
+            Pick("20-40");
             Assert.Equal(new[] { "0-10", "20-40" }, listed);
             var interval = doc.Objects.OfType<TimeInterval>().Single();
             Assert.Equal(new PointF(canvas.Width / 2 + 100, canvas.Height / 2 + 50), interval.Attributes.Pivot);
             Assert.Same(first, interval.Params.Input[0].Sources.Single());
             Assert.Equal(GH_ParamWireDisplay.hidden, interval.Params.Input[0].WireDisplay);
             Assert.Equal(new Interval(20, 40), interval.Out(0).Single());
+
+            // A sender that nothing feeds yet still gives its interval; with no sender the interval warns.
+            Pick("0-10");
+            var unfed = doc.Objects.OfType<TimeInterval>().Last();
+            Assert.Equal(new Interval(0, 10), unfed.Out(0).Single());
+            unfed.Params.Input[0].RemoveAllSources();
+            doc.Solve();
+            Assert.Equal("No motion sender is wired in.", unfed.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
 
             // An error, here no active canvas, becomes the warning box.
             Instances.ActiveCanvas = null;

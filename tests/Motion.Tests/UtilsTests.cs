@@ -30,7 +30,7 @@ namespace Motion.Tests
             component.Set(0, box);
             component.Set(1, edge.PointAt(edge.GetLength() / 2), edge.PointAtStart + (edge.PointAtEnd - edge.PointAtStart) * 0.25);
             component.Set(2, 2);
-            component.Set(3, 0.01);
+            // The tolerance is left empty: the document's is used.
             doc.Solve();
             var chain = component.Out(0).Select(Convert.ToInt32).ToList();
             Assert.Equal(new[] { 0, 1, 2, 3 }, chain);
@@ -158,6 +158,13 @@ namespace Motion.Tests
             component.Set(0, 0.5);
             doc.Solve();
             Assert.Equal(new object[] { Transform.Identity, Transform.Identity, Transform.Identity }, component.Out(0));
+
+            Transform Move(int axis, double by) { var move = Transform.Identity; move[axis, 3] = by; return move; }
+            component.Set(1, Move(0, 1));
+            component.Set(2, Move(1, 2));
+            component.Set(3, Move(2, 3));
+            doc.Solve();
+            Assert.Equal(new object[] { Move(0, 1), Move(1, 2), Move(2, 3) }, component.Out(0));
         }
 
         [Fact]
@@ -270,6 +277,15 @@ namespace Motion.Tests
             var rectangle = (Rectangle3d)component.Out(2).Single();
             Assert.Equal(new Interval(all.Min.X, all.Max.X), rectangle.X);
             Assert.Equal(new Interval(all.Min.Y, all.Max.Y), rectangle.Y);
+
+            // Off the world origin the rectangle keeps its plane coordinates.
+            var offset = new Plane(new Point3d(10, 20, 3), Vector3d.XAxis, Vector3d.YAxis);
+            component.Set(1, offset);
+            doc.Solve();
+            var moved = (Rectangle3d)component.Out(2).Single();
+            Assert.Equal(offset.Origin, moved.Plane.Origin);
+            Assert.Equal(rectangle.X.Min, moved.X.Min, 9);
+            Assert.Equal(rectangle.Y.Max, moved.Y.Max, 9);
         }
 
         [Fact]
