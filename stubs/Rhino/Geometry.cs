@@ -166,15 +166,6 @@ namespace Rhino.Geometry
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
         public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
 
-        /// <summary>Plane coordinates (s, t) of the point projected onto the plane.</summary>
-        public bool ClosestParameter(Point3d point, out double s, out double t)
-        {
-            Vector3d d = point - Origin;
-            s = Vector3d.Multiply(d, XAxis);
-            t = Vector3d.Multiply(d, YAxis);
-            return true;
-        }
-
         internal Point3d ToPlaneCoordinates(Point3d point)
         {
             Vector3d d = point - Origin;
