@@ -173,12 +173,21 @@ namespace Motion.Animation
                 return;
             }
             MotionSender motionSender = Owner as MotionSender;
+            if (motionSender == null)
+            {
+                return;
+            }
             // The nickname is read as a start and end frame joined by a dash. "0-99" gives the
             // interval 0 to 99.
             string[] rangeParts = motionSender.NickName.Split(new char[] { '-' });
-            Interval range = new Interval(double.Parse(rangeParts[0]), double.Parse(rangeParts[1]));
-            // Unset or invalid ranges draw nothing. Only the frame count and duration are skipped;
-            // the capsule is already drawn.
+            double start, end;
+            // Nicknames not of that form, and unset or invalid ranges, draw nothing. Only the frame
+            // count and duration are skipped; the capsule is already drawn.
+            if (rangeParts.Length != 2 || !double.TryParse(rangeParts[0], out start) || !double.TryParse(rangeParts[1], out end))
+            {
+                return;
+            }
+            Interval range = new Interval(start, end);
             if (range == Interval.Unset || !range.IsValid)
             {
                 return;
@@ -193,10 +202,10 @@ namespace Motion.Animation
             double frames = Math.Round(range.T1 - range.T0 + 1.0);
             string text = string.Format(GetResourceText(20852), frames, Math.Round(frames / MotionSenderSettings.FramesPerSecond, 2));
             PointF location = new PointF(Bounds.Right - 80f, Bounds.Bottom + 5f);
-            Font font = new Font(GH_FontServer.Standard.FontFamily, 8f);
             SizeF size = GH_FontServer.MeasureString(text, GH_FontServer.StandardAdjusted);
             RectangleF textRect = new RectangleF(location, size);
             textRect.Inflate(6f, 3f);
+            using (Font font = new Font(GH_FontServer.Standard.FontFamily, 8f))
             using (SolidBrush textBrush = new SolidBrush(Color.Black))
             {
                 graphics.DrawString(text, font, textBrush, textRect);
@@ -208,7 +217,10 @@ namespace Motion.Animation
             if (Owner is MotionSender)
             {
                 Color color = Color.Gray;
-                GH_GraphicsUtil.RenderCenteredText(graphics, "Input", new Font("Microsoft Sans Serif", 10f), color, new PointF(location.X, location.Y));
+                using (Font font = new Font("Microsoft Sans Serif", 10f))
+                {
+                    GH_GraphicsUtil.RenderCenteredText(graphics, "Input", font, color, new PointF(location.X, location.Y));
+                }
             }
         }
 
@@ -399,7 +411,7 @@ namespace Motion.Animation
                     doc.AddObject(nodes.TargetComponent, false, int.MaxValue);
                     // On this component the event output feeds the third input, not the first.
                     nodes.TargetComponent.Params.Input[2].AddSource(Event.Params.Output[0]);
-                    nodes.TargetComponent.Params.Input[0].WireDisplay = GH_ParamWireDisplay.faint;
+                    nodes.TargetComponent.Params.Input[2].WireDisplay = GH_ParamWireDisplay.faint;
                     SenderHolder.Sender.Attributes.Selected = false;
                     nodes.TargetComponent.Attributes.Selected = true;
                     Event.Attributes.Selected = true;

@@ -152,6 +152,24 @@ namespace Motion.Tests
             TestHost.Pump(200);
             Assert.Equal(3, doc.ObjectCount);
             Assert.Equal(0.5, ev.Out(0).Single());
+
+            // In seconds mode a selected sender shows its duration; a nickname that is no range, and a
+            // selected remote parameter that is no sender, draw without it.
+            Motion.Toolbar.MotionSenderSettings.SecondsInputMode = true;
+            try
+            {
+                sender.Attributes.Selected = true;
+                Paint();
+                sender.NickName = "intro";
+                Assert.Null(Record.Exception(Paint));
+                sender.Attributes.Selected = false;
+                doc.Add(new RemoteParam(), 100, 200).Attributes.Selected = true;
+                Assert.Null(Record.Exception(Paint));
+            }
+            finally
+            {
+                Motion.Toolbar.MotionSenderSettings.SecondsInputMode = false;
+            }
         }
 
         [Fact]
