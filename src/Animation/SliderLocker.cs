@@ -49,11 +49,11 @@ namespace Motion.Animation
             Params.Input[0].WireDisplay = Grasshopper.Kernel.GH_ParamWireDisplay.hidden;
 
             // find the GH_NumberSlider in the document
-            IGH_DocumentObject sliderObject = OnPingDocument().Objects.Where(o => o.ToString().Contains("GH_NumberSlider")).ToList()[0];
+            IGH_DocumentObject sliderObject = OnPingDocument().Objects.FirstOrDefault(o => o.ToString().Contains("GH_NumberSlider"));
 
-            // Only the first document object whose text contains GH_NumberSlider is used, and the
-            // index above throws if there is none.
-            bool convertToNumberSlider = sliderObject.GetType().ToString().Contains("GH_NumberSlider");
+            // Only the first document object whose text contains GH_NumberSlider is used; with none
+            // the output stays false.
+            bool convertToNumberSlider = sliderObject != null && sliderObject.GetType().ToString().Contains("GH_NumberSlider");
 
             if (convertToNumberSlider)
             {
@@ -70,12 +70,13 @@ namespace Motion.Animation
 
                     double sliderValue = (double)numberSlider.Slider.Value;
 
-                    // Limits are read as "min-max", e.g. "2-5" gives 2 and 5, both inclusive;
-                    // without a '-' there is no second element.
+                    // Limits are read as "min-max", e.g. "2-5" gives 2 and 5, both inclusive; a
+                    // nickname not of that form (no '-', text, or a negative limit) gives false.
                     string[] nameArr = genericInput.NickName.Split('-');
+                    double min, max;
 
                     // check if set value is between defined limits
-                    doLockOutput = sliderValue >= Convert.ToDouble(nameArr[0]) && sliderValue <= Convert.ToDouble(nameArr[1]);
+                    doLockOutput = nameArr.Length == 2 && double.TryParse(nameArr[0], out min) && double.TryParse(nameArr[1], out max) && sliderValue >= min && sliderValue <= max;
                 }
             }
 
