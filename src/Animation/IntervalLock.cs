@@ -29,7 +29,7 @@ namespace Motion.Animation
     {
 
         /// <summary>
-        /// Lock state last applied, negated when the members are rechecked.
+        /// Tick last computed by the solution, negated to lock the members when they are rechecked.
         /// </summary>
         private bool previous;//variable to track whether I've just switched to or from a domain.
         private List<IGH_ActiveObject> activeObjects = new List<IGH_ActiveObject>();//the list of active objects in the cluster.

@@ -47,6 +47,7 @@ namespace Motion.Animation
 				// re-locked and re-expired on every solve while the time stays in or out of the ranges.
 				if (newTick == lastTick) return;
 				lastTick = newTick;
+				previous = newTick;
 
 				// The group is looked up lazily because it may not exist yet when the component is
 				// placed.
