@@ -34,7 +34,7 @@ namespace Motion.Animation
         return;
 
       // Event / Time
-      Font font = new Font(FontFamily.GenericSansSerif, 8f);
+      using Font font = new Font(FontFamily.GenericSansSerif, 8f);
 
       // The 30-unit box is right-aligned to the component and starts 5 units above its top edge.
       var eventButton1 = new RectangleF(Bounds.Right - 30f, Bounds.Top - 5f, 30, font.Height);

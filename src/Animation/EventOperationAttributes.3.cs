@@ -13,6 +13,10 @@ namespace Motion.Animation;
 
 public class EventOperationAttributes : GH_ComponentAttributes
 {
+  public EventOperationAttributes(IGH_Component owner) : base(owner)
+  {
+  }
+
   public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
   {
     base.RespondToMouseDoubleClick(sender, e);
@@ -89,7 +93,7 @@ public class EventOperationAttributes : GH_ComponentAttributes
 
     if (Owner is EventOperation ope)
     {
-      var font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 8f);
+      using var font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 8f);
 
       var strEvent = string.Format("({0:0.###})", ope.CurrentEventValue);
       System.Drawing.RectangleF rectEventValue = new(Bounds.Right - 30, Bounds.Top - 5, 30, font.Height);

@@ -204,6 +204,7 @@ namespace Motion.Animation
             {
                 graphics.DrawString(mappedText, statusFont, mappedBrush, mappedTextArea);
             }
+            statusFont.Dispose();
         }
     }
 }

@@ -83,10 +83,12 @@ namespace Motion.Animation
                     // The seconds text sits in a 95-unit box ending 5 units left of the frame
                     // text, right-aligned so it grows leftward and never overlaps it.
                     var textRect = new RectangleF(textX - 100f, textY, 95f, textHeight);
-                    var format = new StringFormat();
-                    format.Alignment = StringAlignment.Far;
-                    format.LineAlignment = StringAlignment.Center;
-                    graphics.DrawString(secondsText, GH_FontServer.Small, textBrush, textRect, format);
+                    using (var format = new StringFormat())
+                    {
+                        format.Alignment = StringAlignment.Far;
+                        format.LineAlignment = StringAlignment.Center;
+                        graphics.DrawString(secondsText, GH_FontServer.Small, textBrush, textRect, format);
+                    }
                 }
             }
         }
