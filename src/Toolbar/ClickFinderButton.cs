@@ -133,23 +133,18 @@ namespace Motion.Toolbar
 
                 Rhino.RhinoDoc.ActiveDoc.Views.Redraw();
 
-                foreach (RhinoView rhinoView in Rhino.RhinoDoc.ActiveDoc.Views)
-                {
-                    // These are static pipeline events, so the handlers apply to every viewport.
-                    DisplayPipeline.CalculateBoundingBox += GetBoundingBox;
-                    DisplayPipeline.DrawForeground += DrawPreview;
-                }
+                // These are static pipeline events, so the handlers are attached once and apply to
+                // every viewport.
+                DisplayPipeline.CalculateBoundingBox += GetBoundingBox;
+                DisplayPipeline.DrawForeground += DrawPreview;
             }
 
             else
             {
                 clickFinderTimer.Stop();
 
-                foreach (RhinoView rhinoView in Rhino.RhinoDoc.ActiveDoc.Views)
-                {
-                    DisplayPipeline.CalculateBoundingBox -= GetBoundingBox;
-                    DisplayPipeline.DrawForeground -= DrawPreview;
-                }
+                DisplayPipeline.CalculateBoundingBox -= GetBoundingBox;
+                DisplayPipeline.DrawForeground -= DrawPreview;
 
                 boxMesh = null;
                 clickFinderMaterial = null;
@@ -174,11 +169,12 @@ namespace Motion.Toolbar
                     SelectObject(allObjects[item]);
 
                     // Setting Checked in code does not raise Click, so the mode is shut down by
-                    // hand here. The display handlers stay attached, but the inactive flag and
-                    // null mesh stop them from drawing.
+                    // hand here, display handlers included.
                     ClickFinderButtonToolbarButton.Checked = false;
                     _clickFinderActive = false;
                     clickFinderTimer.Stop();
+                    DisplayPipeline.CalculateBoundingBox -= GetBoundingBox;
+                    DisplayPipeline.DrawForeground -= DrawPreview;
                     boxMesh = null;
                     clickFinderMaterial = null;
 
@@ -318,7 +314,7 @@ namespace Motion.Toolbar
 
             //gets mouse cursor position
             System.Drawing.Point point = Cursor.Position;
-            System.Drawing.Rectangle rectangle = activeView.Bounds;
+            System.Drawing.Rectangle rectangle = activeView.ScreenRectangle;
 
             //checks valid mouse position
             if (point.X > rectangle.Left && point.X < rectangle.Left + rectangle.Width && point.Y > rectangle.Top && point.Y < rectangle.Top + rectangle.Height)
@@ -361,7 +357,7 @@ namespace Motion.Toolbar
                 System.Drawing.Point point = Cursor.Position;
                 Rhino.Display.RhinoView activeView = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView;
                 Rhino.Display.RhinoViewport viewport = activeView.ActiveViewport;
-                System.Drawing.Rectangle rectangle = activeView.Bounds;
+                System.Drawing.Rectangle rectangle = activeView.ScreenRectangle;
                 closestDistance = double.MaxValue;
 
                 foreach ((int index, double distance) item in intersections)

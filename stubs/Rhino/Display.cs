@@ -21,8 +21,11 @@ namespace Rhino.Display
 
         public RhinoViewport ActiveViewport { get; }
 
-        /// <summary>Screen rectangle of the view: at the screen origin, the viewport's size.</summary>
+        /// <summary>Rectangle of the view relative to its parent window: at its origin, the viewport's size.</summary>
         public Rectangle Bounds => new Rectangle(Point.Empty, ActiveViewport.Size);
+
+        /// <summary>Screen rectangle of the view: its parent window's client area starts at (100, 50).</summary>
+        public Rectangle ScreenRectangle => new Rectangle(new Point(100, 50), ActiveViewport.Size);
 
         /// <summary>Null: the stand-in's only display mode (Shaded) has no realtime renderer.</summary>
         public Rhino.Render.RealtimeDisplayMode RealtimeDisplayMode => null;

@@ -127,9 +127,15 @@ namespace Motion.Tests
             var item = (ToolStripButton)TestHost.Item<ClickFinderButton>();
             var scene = BoundingBox.Empty;
             EventHandler<CalculateBoundingBoxEventArgs> collect = (s, e) => scene = e.BoundingBox;
+            int attached() => ((Delegate)typeof(DisplayPipeline).GetField("DrawForeground", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
 
+            // Switched on with a second view open: the pipeline events are static, so the handlers are attached once.
+            var views = (List<RhinoView>)typeof(Rhino.DocObjects.Tables.ViewTable).GetField("views", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Rhino.RhinoDoc.ActiveDoc.Views);
+            views.Add((RhinoView)Activator.CreateInstance(typeof(RhinoView), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Rhino.RhinoDoc.ActiveDoc, views[0].ActiveViewport }, null));
             item.PerformClick();
+            views.RemoveAt(1);
             Assert.True(item.Checked);
+            Assert.Equal(1, attached());
             DisplayPipeline.CalculateBoundingBox += collect;
             Rhino.RhinoDoc.ActiveDoc.Views.Redraw();
             DisplayPipeline.CalculateBoundingBox -= collect;
@@ -138,8 +144,8 @@ namespace Motion.Tests
 
             // A left press with the cursor at the middle of the view picks the box at the origin.
             var mouseState = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("MouseState", BindingFlags.Static | BindingFlags.NonPublic);
-            var bounds = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.Bounds;
-            Cursor.Position = new Point(bounds.Width / 2, bounds.Height / 2);
+            var bounds = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ScreenRectangle;
+            Cursor.Position = new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
             mouseState.SetValue(null, MouseButtons.Left);
             try { TestHost.Pump(200); }
             finally { mouseState.SetValue(null, MouseButtons.None); }
@@ -147,10 +153,13 @@ namespace Motion.Tests
             Assert.Equal(new[] { near }, doc.SelectedObjects());
             Assert.Equal(2f, Instances.ActiveCanvas.Viewport.Zoom);
             Assert.Equal(near.Attributes.Pivot.X, Instances.ActiveCanvas.Viewport.MidPoint.X, 3);
+            // The pick ends the mode with its handlers detached, so toggling again leaves none.
+            Assert.Equal(0, attached());
 
             item.PerformClick();
             item.PerformClick();
             Assert.False(item.Checked);
+            Assert.Equal(0, attached());
         }
 
         [Fact]
