@@ -101,12 +101,12 @@ namespace Motion.Toolbar
                     var arguments = new GH_CanvasMouseEvent(loc, ghCanvas.Viewport.UnprojectPoint(loc), MouseButtons.Left, 2, 0);
                     p.RespondToMouseDoubleClick(ghCanvas, arguments);
                     // The callback runs after the double-click has added the new components, so
-                    // they are looked up by selection rather than by reference; the callback also
-                    // closes over this iteration's sender.
+                    // they are looked up by selection and by their wires from this iteration's
+                    // sender, which the callback closes over, rather than by reference.
                     ghCanvas.Document.ScheduleSolution(5, doc =>
                     {
-                        // Only objects still selected are moved, and each moved one is deselected,
-                        // so a later callback for another sender does not move them again.
+                        // Only objects still selected and fed by this sender (the event directly,
+                        // the mapper through it) are moved, and each moved one is deselected.
                         var objs = doc.Objects
                             .Where(obj => obj.Attributes.Selected)
                             .OrderByDescending(obj => obj.InstanceGuid)
@@ -119,7 +119,7 @@ namespace Motion.Toolbar
                             if (found)
                             {
                                 var eventObject = obj as EventComponent;
-                                if (eventObject != null)
+                                if (eventObject != null && eventObject.Params.Input[0].Sources.Contains(motionSender))
                                 {
                                     // The event component sits 10 units below the target point;
                                     // the graph mapper sits 100 right and 65 above it.
@@ -130,7 +130,8 @@ namespace Motion.Toolbar
                                 else
                                 {
                                     var mapper = obj as GH_GraphMapper;
-                                    if (mapper != null)
+                                    if (mapper != null && mapper.Sources.Any(s => s.Attributes.GetTopLevel.DocObject is EventComponent ev
+                                        && ev.Params.Input[0].Sources.Contains(motionSender)))
                                     {
                                         mapper.Attributes.Pivot = new PointF(
                                             targetPos.X + 100, targetPos.Y - 65);

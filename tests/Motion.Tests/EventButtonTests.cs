@@ -153,6 +153,14 @@ namespace Motion.Tests
                 }
                 Assert.Empty(doc.SelectedObjects());
 
+                // An event component selected with the senders is not theirs and stays where it is.
+                var other = doc.Add(new EventComponent(), 700, 700);
+                Select(doc, doc.Add(new MotionSender { NickName = "20-30" }, 100, 500), doc.Add(new MotionSender { NickName = "30-40" }, 100, 700), other);
+                item.PerformClick();
+                TestHost.Pump(300);
+                Assert.Equal(new PointF(700, 700), other.Attributes.Pivot);
+                Assert.Equal(4, doc.Objects.OfType<GH_GraphMapper>().Count(m => m.Attributes.Pivot.X == 500));
+
                 item.PerformClick();
                 Assert.Equal("Please select one or more Motion Senders.", CanvasMessage());
                 CustomMotionToolbar.customMotionToolbar.Items.Remove(item);
