@@ -122,9 +122,9 @@ namespace Motion.Toolbar
 
                     parentUnion.ExpireSolution(true);
                     canvas.Refresh();
-                    // The count passed excludes the controller, so it is one less than the
-                    // selection even when the controller was not selected.
-                    this.ShowMessage(String.Format(Localization.Resources.CreateUnionSlider_Button_Message_UnionSliderIntegrated, globalMin, globalMax, (sliders.Count - 1)));
+                    // The count passed excludes the controller, so it is the number of sliders
+                    // just added.
+                    this.ShowMessage(String.Format(Localization.Resources.CreateUnionSlider_Button_Message_UnionSliderIntegrated, globalMin, globalMax, sliders.Count(s => s != parentUnion)));
                 }
                 else
                 {

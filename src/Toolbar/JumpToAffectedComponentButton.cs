@@ -128,8 +128,10 @@ namespace Motion.Toolbar
                 return;
 
             // The event-component check comes first. An event component that is also driven by
-            // another event therefore jumps to its own targets, not to its parent.
-            if (selectedObject is Motion.Animation.EventComponent eventComponent)
+            // another event therefore jumps to its own targets, not to its parent, unless it has
+            // no targets.
+            if (selectedObject is Motion.Animation.EventComponent eventComponent
+                && (eventComponent.sirBBTS9pH?.Any() == true || !IsControlledByEvent(eventComponent)))
             {
                 // Selected component is the event component itself
                 JumpToControlledComponent(eventComponent, activeCanvas);

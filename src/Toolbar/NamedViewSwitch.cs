@@ -232,6 +232,7 @@ namespace Motion.Toolbar
                 gr.Transform = transform;
             };
             canvas.CanvasPrePaintObjects += CanvasPrePaintObjects;
+            canvas.Refresh();
 
             var timer = new System.Windows.Forms.Timer();
             timer.Interval = 1500;
