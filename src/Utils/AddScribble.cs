@@ -200,8 +200,7 @@ namespace Motion.Utils
                 {
                     " ",
                     "\t",
-                    "\n",
-                    "."
+                    "\n"
                 };
                 string[] words = content.Split(tab, StringSplitOptions.RemoveEmptyEntries);
                 List<List<string>> list2 = new List<List<string>>();
@@ -210,13 +209,13 @@ namespace Motion.Utils
                 int num4 = 0;
                 for (int i = 0; i < words.Length; i++)
                 {
-                    // Each word gets a period appended, and words are joined with no space.
-                    // Spaces, tabs, newlines and periods in the input are all treated as
-                    // separators and are not kept.
-                    string word = words[i] + ".";
+                    // Each word gets a space appended, so words stay apart when joined.
+                    // Spaces, tabs and newlines in the input are all treated as separators and
+                    // are not kept; periods stay with their words.
+                    string word = words[i] + " ";
                     // A word is kept on the current line only if the running length stays within
                     // the width and the word itself is shorter than the width. Example with width
-                    // 10: "ab." (3) and "cd." (3) total 6, then "efghij." (7) would make 13, so it
+                    // 10: "ab " (3) and "cd " (3) total 6, then "efghij " (7) would make 13, so it
                     // starts a new line. A word of 10 or more characters always takes a new line.
                     // If the very first word is that long, the first line holds only the line
                     // break.

@@ -46,10 +46,10 @@ namespace Motion.Tests
             var doc = TestHost.NewDocument();
             var component = doc.Add(new AddScribble(), 100, 500);
             component.Set(1, true);
-            component.Set(2, "Hello world");
+            component.Set(2, "Hello world.");
             doc.Solve();
             var single = doc.Objects.OfType<GH_Scribble>().Single();
-            Assert.Equal("Hello.world.", single.Text);
+            Assert.Equal("Hello world. ", single.Text);
             Assert.Equal(component.Attributes.Pivot.X, single.Attributes.Pivot.X);
             Assert.True(single.Attributes.Pivot.Y < component.Attributes.Pivot.Y);
 
@@ -356,7 +356,7 @@ namespace Motion.Tests
             component.Set(2, "ab cd efghij klmnopqrst");
             component.Set(6, 10);
             doc.Solve();
-            Assert.Equal(string.Join(Environment.NewLine, "ab.cd.", "efghij.", "klmnopqrst."), doc.Objects.OfType<GH_Scribble>().Last().Text);
+            Assert.Equal(string.Join(Environment.NewLine, "ab cd ", "efghij ", "klmnopqrst "), doc.Objects.OfType<GH_Scribble>().Last().Text);
             component.Set(6, 0);
             doc.Solve();
             Assert.Equal("ab cd efghij klmnopqrst", doc.Objects.OfType<GH_Scribble>().Last().Text);
