@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Grasshopper;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
@@ -11,8 +12,8 @@ using Rhino.Geometry;
 namespace Motion.Utils
 {
     /// <summary>
-    /// Placing happens on every solve, so recomputing adds another copy of the tab's components and
-    /// groups.
+    /// Placing happens on every solve, but a panel whose group the document already holds is not
+    /// placed again, so recomputing or reopening adds no second copy.
     /// </summary>
     public class ComponentArrange : GH_Component
     {
@@ -106,7 +107,7 @@ namespace Motion.Utils
             {
                 var components = tab.Value;
 
-                bool check = components.Count == 0;
+                bool check = components.Count == 0 || _document.Objects.OfType<GH_Group>().Any(g => g.Name == $"{tabName} Grouping {tab.Key}");
                 if (check)
                 {
                     continue;

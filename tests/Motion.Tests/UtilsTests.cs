@@ -136,6 +136,12 @@ namespace Motion.Tests
             Assert.Equal(columns.Select(c => c.Key).OrderBy(x => x), columns.Select(c => c.Key));
             var panels = placed.GroupBy(o => o.SubCategory).Select(p => p.Select(o => o.InstanceGuid).ToList());
             Assert.Equal(panels, doc.Objects.OfType<GH_Group>().Select(g => g.ObjectIDs));
+
+            // A recompute places nothing a second time.
+            component.ExpireSolution(false);
+            doc.Solve();
+            Assert.Equal(placed, doc.Objects.OfType<ArrangedA>());
+            Assert.Equal(panels, doc.Objects.OfType<GH_Group>().Select(g => g.ObjectIDs));
         }
 
         [Fact]
