@@ -82,12 +82,14 @@ namespace Motion.Utils
                 return;
             }
 
-            var hFOVrad = right * 2.0;
-            var vFOVrad = top * 2.0;
+            // Each angle is twice the half angle whose tangent is the near rectangle's half side
+            // over the near distance.
+            var hFOVrad = 2.0 * Math.Atan(right / near);
+            var vFOVrad = 2.0 * Math.Atan(top / near);
 
             // Math.Atan returns radians, so both outputs are in radians, not degrees.
-            DA.SetData(0, Math.Atan(hFOVrad));
-            DA.SetData(1, Math.Atan(vFOVrad));
+            DA.SetData(0, hFOVrad);
+            DA.SetData(1, vFOVrad);
         }
 
         protected override Bitmap Icon

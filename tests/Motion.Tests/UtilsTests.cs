@@ -152,8 +152,8 @@ namespace Motion.Tests
             doc.Solve();
             double horizontal = (double)component.Out(0).Single(), vertical = (double)component.Out(1).Single();
             var viewport = RhinoDoc.ActiveDoc.Views.Find("Perspective", false).ActiveViewport;
-            Assert.Equal((double)viewport.Size.Width / viewport.Size.Height, Math.Tan(horizontal) / Math.Tan(vertical), 9);
-            Assert.Equal(24 / viewport.Camera35mmLensLength, Math.Tan(vertical), 9);
+            Assert.Equal((double)viewport.Size.Width / viewport.Size.Height, Math.Tan(horizontal / 2) / Math.Tan(vertical / 2), 9);
+            Assert.Equal(12 / viewport.Camera35mmLensLength, Math.Tan(vertical / 2), 9);
         }
 
         [Fact]
