@@ -18,6 +18,7 @@ namespace Motion.Utils
             pManager.AddTextParameter("ViewName", "VN", "可选，视图名称\n1、通过 ViewName 指定一个名字\n2、没有输入视图名称则默认为鼠标所在的视图。", GH_ParamAccess.item);
             pManager.AddNumberParameter("Coordinate", "C", "相机位置的2D坐标\n使用(x,y)表达，单位与模型空间一致\n坐标起始点是目标点", GH_ParamAccess.list);
             pManager.AddPointParameter("Center", "C", "圆心(相机目标点)", GH_ParamAccess.item);
+            pManager[0].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
@@ -35,10 +36,11 @@ namespace Motion.Utils
             #endregion
 
             #region 输入
-            // If any input is missing, the solve stops here and no output is set.
+            // Without a view name the active view, the one the mouse last worked in, is used. If
+            // any other input is missing, the solve stops here and no output is set.
             if (!DA.GetData(0, ref ViewName))
             {
-                return;
+                ViewName = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView?.ActiveViewport.Name;
             }
             if (!DA.GetDataList(1, doubles))
             {

@@ -306,6 +306,12 @@ namespace Motion.Tests
             var size = RhinoDoc.ActiveDoc.Views.Find("Perspective", false).ActiveViewport.Size;
             Assert.Equal(new Point3d(40, 20, 0), component.Out(0).Single());
             Assert.Equal(new Point3d(40 * 200.0 / size.Width, 20 * 300.0 / size.Height, 0), component.Out(1).Single());
+
+            // Without a view name the active view is used.
+            component.Set(0);
+            doc.Solve();
+            size = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Size;
+            Assert.Equal(new Point3d(40 * 200.0 / size.Width, 20 * 300.0 / size.Height, 0), component.Out(1).Single());
         }
 
         [Fact]
