@@ -87,32 +87,33 @@ namespace Motion.Utils
 
             Rhino.Display.RhinoViewport viewport = capTurgetView.ActiveViewport;
             Rhino.Geometry.Point3d cameraLocation = viewport.CameraLocation;
-            Rhino.Display.ZBufferCapture zBuffer = new Rhino.Display.ZBufferCapture(viewport);
-
-            for (int i = 0; i < viewport.Size.Width; i++)
+            using (Rhino.Display.ZBufferCapture zBuffer = new Rhino.Display.ZBufferCapture(viewport))
             {
-                for (int j = 0; j < viewport.Size.Height; j++)
+                for (int i = 0; i < viewport.Size.Width; i++)
                 {
-                    Rhino.Geometry.Point3d point = zBuffer.WorldPointAt(i, j);
-                    double depth = point.DistanceTo(cameraLocation);
-                    // A zero distance stops the whole solve before any output is set, so all three
-                    // outputs stay empty for this run.
-                    if (depth == 0)
+                    for (int j = 0; j < viewport.Size.Height; j++)
                     {
-                        return;
-                    }
+                        Rhino.Geometry.Point3d point = zBuffer.WorldPointAt(i, j);
+                        double depth = point.DistanceTo(cameraLocation);
+                        // A zero distance stops the whole solve before any output is set, so all
+                        // three outputs stay empty for this run.
+                        if (depth == 0)
+                        {
+                            return;
+                        }
 
-                    numRays = numRays + 1;
-                    totalDepth = totalDepth + depth;
+                        numRays = numRays + 1;
+                        totalDepth = totalDepth + depth;
 
-                    if (depth < minDepth)
-                    {
-                        minDepth = depth;
-                    }
+                        if (depth < minDepth)
+                        {
+                            minDepth = depth;
+                        }
 
-                    if (depth > maxDepth)
-                    {
-                        maxDepth = depth;
+                        if (depth > maxDepth)
+                        {
+                            maxDepth = depth;
+                        }
                     }
                 }
             }
@@ -148,9 +149,8 @@ namespace Motion.Utils
                 capTurgetView.Redraw();
 
                 using (Rhino.Display.ZBufferCapture capture = new Rhino.Display.ZBufferCapture(viewport))
+                using (System.Drawing.Bitmap image = capture.GrayscaleDib())
                 {
-                    System.Drawing.Bitmap image = capture.GrayscaleDib();
-
                     // A trailing separator makes GetDirectoryName return the folder itself rather
                     // than its parent, so the check below tests the intended folder.
                     if (!filepath.EndsWith(Path.DirectorySeparatorChar.ToString()) && !filepath.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
@@ -168,7 +168,6 @@ namespace Motion.Utils
                     string fileName = string.Format("ZDepth_Mask{0}.jpg", frameIndex);
                     string imagePath = Path.Combine(filepath, fileName);
                     image.Save(imagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
-                    image.Dispose();
                 }
             }
             catch (Exception ex)
