@@ -162,9 +162,9 @@ namespace Motion.Utils
             }
 
             Rhino.DocObjects.Font.FontStyle style = Rhino.DocObjects.Font.FontStyle.Upright;
-            // Only 1 and 2 are tried as FontStyle values; index 3 is listed as a named value on
-            // the input but still falls back to Upright here.
-            if (styleIndex >= 1 && styleIndex <= 2)
+            // Only 1 to 3, the named values on the input, are tried as FontStyle values; anything
+            // else stays Upright.
+            if (styleIndex >= 1 && styleIndex <= 3)
             {
                 var requestedStyle = (Rhino.DocObjects.Font.FontStyle)styleIndex;
                 if (Enum.IsDefined(typeof(Rhino.DocObjects.Font.FontStyle), requestedStyle))

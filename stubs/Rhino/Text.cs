@@ -100,6 +100,7 @@ namespace Rhino.DocObjects
         {
             Upright = 1,
             Italic = 2,
+            Oblique = 3,
         }
 
         /// <summary>The stand-in draws every font alike, so nothing of the description is kept.</summary>
