@@ -67,7 +67,8 @@ namespace Motion.Utils
             }
 
             DA.GetData(1, ref material);
-            var dMat = material as GH_Material;
+            // A wire that gives no material falls back to the same WhiteSmoke as the default.
+            var dMat = material as GH_Material ?? new GH_Material(System.Drawing.Color.WhiteSmoke);
             if (!geoGoo.IsValid)
             {
                 return;

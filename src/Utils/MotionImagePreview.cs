@@ -38,7 +38,7 @@ namespace Motion.Utils
 
             var shaderParam = new Param_OGLShader();
             // The persistent white material is used when nothing is connected to the material
-            // input.
+            // input; SolveInstance falls back to white when a wire gives no material.
             shaderParam.SetPersistentData(new GH_Material(UT_Display.WhiteMaterial));
             pManager.AddParameter(shaderParam, "Material", "M",
                 "Material used to render the geometry.", GH_ParamAccess.item);
@@ -78,7 +78,7 @@ namespace Motion.Utils
             if (!DA.GetData(0, ref inp_geo))
                 return;
             DA.GetData(1, ref _inp_mat);
-            GH_Material inp_mat = _inp_mat as GH_Material;
+            GH_Material inp_mat = _inp_mat as GH_Material ?? new GH_Material(UT_Display.WhiteMaterial);
 
             if (!inp_geo.IsValid)
                 return;
@@ -98,8 +98,6 @@ namespace Motion.Utils
             previewMesh.Material = inp_mat;
             m_previewData.Add(previewMesh);
             // The clipping box must contain every item, or viewports may clip it.
-            m_bbox.Union(inp_geo.Boundingbox);
-            m_previewData.Add(previewMesh);
             m_bbox.Union(inp_geo.Boundingbox);
         }
 

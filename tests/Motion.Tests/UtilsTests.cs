@@ -234,12 +234,19 @@ namespace Motion.Tests
             var args = new PreviewArgs { Document = doc };
             component.DrawViewportMeshes(args);
             component.DrawViewportWires(args);
-            Assert.Equal(new object[] { material, material }, drawn);
+            Assert.Equal(new object[] { material }, drawn);
 
             component.ClickLastMenuItem();
             drawn.Clear();
             component.DrawViewportWires(args);
-            Assert.Equal(new object[] { material.Diffuse, material.Diffuse }, drawn);
+            Assert.Equal(new object[] { material.Diffuse }, drawn);
+
+            // A wired material input that gives no material shades white.
+            component.Params.Input[1].AddSource(doc.Add(new Param_OGLShader()));
+            doc.Solve();
+            drawn.Clear();
+            component.DrawViewportMeshes(args);
+            Assert.Equal(Color.White, ((DisplayMaterial)drawn.Single()).Diffuse);
         }
 
         [Fact]
