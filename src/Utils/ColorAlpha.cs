@@ -140,17 +140,15 @@ namespace Motion.Utils
                 }
             }
 
-            // The whole document is expired only when at least one lock state flipped. A solve
-            // that leaves every lock unchanged therefore requests no further solution.
+            // Only when at least one lock state flipped does this component's own document
+            // schedule a new solution, after the running one, that expires this component and so
+            // its recipients. A solve that leaves every lock unchanged requests no further solution.
             if (!changed) return;
 
-            GH_Canvas canvas = Instances.ActiveCanvas;
-            if (canvas == null) return;
-
-            GH_Document document = canvas.Document;
+            GH_Document document = this.OnPingDocument();
             if (document == null) return;
 
-            document.ExpireSolution();
+            document.ScheduleSolution(1, d => this.ExpireSolution(false));
         }
 
         /// <summary>

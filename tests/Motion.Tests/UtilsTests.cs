@@ -86,6 +86,8 @@ namespace Motion.Tests
         public void ColorAlpha_SetsAlphaOnTheChosenScaleAndLocksRecipientsAtZero()
         {
             var doc = TestHost.NewDocument();
+            var other = doc.Add(new Param_Number());
+            other.SetPersistentData(1.0);
             var component = doc.Add(new ColorAlpha());
             var recipient = doc.Add(new Param_Colour());
             recipient.AddSource(component.Params.Output[0]);
@@ -108,6 +110,11 @@ namespace Motion.Tests
 
             Assert.False(recipient.Locked);
             alpha.Slider.Value = 0;
+            Assert.Equal(0, result().A);
+            Assert.True(recipient.Locked);
+            // The flip leaves the rest of the document solved, and its own new solution settles.
+            Assert.Equal(new object[] { 1.0 }, other.VolatileData.AllData(true).Select(g => g.ScriptVariable()));
+            TestHost.Pump();
             Assert.Equal(0, result().A);
             Assert.True(recipient.Locked);
         }
