@@ -46,10 +46,10 @@ namespace Motion.Tests
             var doc = TestHost.NewDocument();
             var component = doc.Add(new AddScribble(), 100, 500);
             component.Set(1, true);
-            component.Set(2, "Hello world");
+            component.Set(2, "Hello world.");
             doc.Solve();
             var single = doc.Objects.OfType<GH_Scribble>().Single();
-            Assert.Equal("Hello.world.", single.Text);
+            Assert.Equal("Hello world. ", single.Text);
             Assert.Equal(component.Attributes.Pivot.X, single.Attributes.Pivot.X);
             Assert.True(single.Attributes.Pivot.Y < component.Attributes.Pivot.Y);
 
@@ -86,6 +86,8 @@ namespace Motion.Tests
         public void ColorAlpha_SetsAlphaOnTheChosenScaleAndLocksRecipientsAtZero()
         {
             var doc = TestHost.NewDocument();
+            var other = doc.Add(new Param_Number());
+            other.SetPersistentData(1.0);
             var component = doc.Add(new ColorAlpha());
             var recipient = doc.Add(new Param_Colour());
             recipient.AddSource(component.Params.Output[0]);
@@ -108,6 +110,11 @@ namespace Motion.Tests
 
             Assert.False(recipient.Locked);
             alpha.Slider.Value = 0;
+            Assert.Equal(0, result().A);
+            Assert.True(recipient.Locked);
+            // The flip leaves the rest of the document solved, and its own new solution settles.
+            Assert.Equal(new object[] { 1.0 }, other.VolatileData.AllData(true).Select(g => g.ScriptVariable()));
+            TestHost.Pump();
             Assert.Equal(0, result().A);
             Assert.True(recipient.Locked);
         }
@@ -136,6 +143,12 @@ namespace Motion.Tests
             Assert.Equal(columns.Select(c => c.Key).OrderBy(x => x), columns.Select(c => c.Key));
             var panels = placed.GroupBy(o => o.SubCategory).Select(p => p.Select(o => o.InstanceGuid).ToList());
             Assert.Equal(panels, doc.Objects.OfType<GH_Group>().Select(g => g.ObjectIDs));
+
+            // A recompute places nothing a second time.
+            component.ExpireSolution(false);
+            doc.Solve();
+            Assert.Equal(placed, doc.Objects.OfType<ArrangedA>());
+            Assert.Equal(panels, doc.Objects.OfType<GH_Group>().Select(g => g.ObjectIDs));
         }
 
         [Fact]
@@ -146,8 +159,8 @@ namespace Motion.Tests
             doc.Solve();
             double horizontal = (double)component.Out(0).Single(), vertical = (double)component.Out(1).Single();
             var viewport = RhinoDoc.ActiveDoc.Views.Find("Perspective", false).ActiveViewport;
-            Assert.Equal((double)viewport.Size.Width / viewport.Size.Height, Math.Tan(horizontal) / Math.Tan(vertical), 9);
-            Assert.Equal(24 / viewport.Camera35mmLensLength, Math.Tan(vertical), 9);
+            Assert.Equal((double)viewport.Size.Width / viewport.Size.Height, Math.Tan(horizontal / 2) / Math.Tan(vertical / 2), 9);
+            Assert.Equal(12 / viewport.Camera35mmLensLength, Math.Tan(vertical / 2), 9);
         }
 
         [Fact]
@@ -228,12 +241,19 @@ namespace Motion.Tests
             var args = new PreviewArgs { Document = doc };
             component.DrawViewportMeshes(args);
             component.DrawViewportWires(args);
-            Assert.Equal(new object[] { material, material }, drawn);
+            Assert.Equal(new object[] { material }, drawn);
 
             component.ClickLastMenuItem();
             drawn.Clear();
             component.DrawViewportWires(args);
-            Assert.Equal(new object[] { material.Diffuse, material.Diffuse }, drawn);
+            Assert.Equal(new object[] { material.Diffuse }, drawn);
+
+            // A wired material input that gives no material shades white.
+            component.Params.Input[1].AddSource(doc.Add(new Param_OGLShader()));
+            doc.Solve();
+            drawn.Clear();
+            component.DrawViewportMeshes(args);
+            Assert.Equal(Color.White, ((DisplayMaterial)drawn.Single()).Diffuse);
         }
 
         [Fact]
@@ -300,6 +320,12 @@ namespace Motion.Tests
             var size = RhinoDoc.ActiveDoc.Views.Find("Perspective", false).ActiveViewport.Size;
             Assert.Equal(new Point3d(40, 20, 0), component.Out(0).Single());
             Assert.Equal(new Point3d(40 * 200.0 / size.Width, 20 * 300.0 / size.Height, 0), component.Out(1).Single());
+
+            // Without a view name the active view is used.
+            component.Set(0);
+            doc.Solve();
+            size = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Size;
+            Assert.Equal(new Point3d(40 * 200.0 / size.Width, 20 * 300.0 / size.Height, 0), component.Out(1).Single());
         }
 
         [Fact]
@@ -356,7 +382,7 @@ namespace Motion.Tests
             component.Set(2, "ab cd efghij klmnopqrst");
             component.Set(6, 10);
             doc.Solve();
-            Assert.Equal(string.Join(Environment.NewLine, "ab.cd.", "efghij.", "klmnopqrst."), doc.Objects.OfType<GH_Scribble>().Last().Text);
+            Assert.Equal(string.Join(Environment.NewLine, "ab cd ", "efghij ", "klmnopqrst "), doc.Objects.OfType<GH_Scribble>().Last().Text);
             component.Set(6, 0);
             doc.Solve();
             Assert.Equal("ab cd efghij klmnopqrst", doc.Objects.OfType<GH_Scribble>().Last().Text);
