@@ -200,9 +200,9 @@ namespace Motion.Export
                     // frame is zero-based, so the first frame shows as "1 / total".
                     Message = string.Format("{0} / {1}", frame + 1, total);
                     OnDisplayExpired(true);
-                    // Escape is polled once per frame through the modifier-key state. Cancellation
+                    // Escape is polled once per frame through the host's key state. Cancellation
                     // takes effect at the animator's next token check.
-                    if (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Escape && _cancellationTokenSource != null)
+                    if (GH_Document.IsEscapeKeyDown() && _cancellationTokenSource != null)
                     {
                         _cancellationTokenSource.Cancel();
                         cancelled = true;

@@ -1,6 +1,7 @@
 // Stand-in for the host (Grasshopper's canvas and editor window): only the members the plug-in calls.
-// The canvas is a Windows Forms control that paints its document's objects and hands the mouse to the
-// object under it; the editor is a form whose first child control holds the host toolbar and the canvas.
+// The canvas is a Windows Forms control that paints its document's objects, hands the mouse to the
+// object under it and keeps whether Escape is held; the editor is a form whose first child control holds
+// the host toolbar and the canvas.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -170,6 +171,19 @@ namespace Grasshopper.GUI.Canvas
         {
             base.OnMouseDoubleClick(e);
             Respond(e, (a, ce) => a.RespondToMouseDoubleClick(this, ce));
+        }
+
+        /// <summary>The stand-in's keyboard state: Escape is held from its key down on the canvas to its key up.</summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.KeyCode == Keys.Escape) GH_Document.EscapeHeld = true;
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            if (e.KeyCode == Keys.Escape) GH_Document.EscapeHeld = false;
         }
     }
 

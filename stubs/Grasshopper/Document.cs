@@ -48,6 +48,10 @@ namespace Grasshopper.Kernel
         public GH_UndoServer UndoServer { get; } = new GH_UndoServer();
         public bool IsRenderMeshPipelineViewport(Rhino.Display.DisplayPipeline pipeline) => false;
 
+        /// <summary>Whether Escape is held down (see the canvas's key events).</summary>
+        public static bool IsEscapeKeyDown() => EscapeHeld;
+        internal static bool EscapeHeld;
+
         public event EventHandler<GH_DocObjectEventArgs> ObjectsAdded;
         public event EventHandler<GH_DocObjectEventArgs> ObjectsDeleted;
         public event EventHandler<GH_SolutionEventArgs> SolutionEnd;

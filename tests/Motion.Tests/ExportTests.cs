@@ -44,13 +44,13 @@ namespace Motion.Tests
             TestHost.Raise(Instances.ActiveCanvas, "OnMouseDown", new MouseEventArgs(button, 1, (int)at.X, (int)at.Y, 0));
         }
 
-        /// <summary>Pumps until the export shows its end message; returns the slider values it went through.</summary>
+        /// <summary>Pumps until the export shows its end or cancel message; returns the slider values it went through.</summary>
         private static List<decimal> Run(MotionSlider slider, ExportSliderAnimation export, Action start)
         {
             var seen = new List<decimal>();
             slider.Slider.ValueChanged += (s, e) => seen.Add(slider.Slider.Value);
             start();
-            for (int i = 0; i < 200 && !(export.Message ?? "").StartsWith("Saved in"); i++) TestHost.Pump(50);
+            for (int i = 0; i < 200 && !(export.Message ?? "").StartsWith("Saved in") && !(export.Message ?? "").StartsWith("Cancelled"); i++) TestHost.Pump(50);
             return seen;
         }
 
@@ -73,6 +73,14 @@ namespace Motion.Tests
             seen = Run(slider, export, () => Click(export, MouseButtons.Left));
             Assert.Equal(new[] { "Frame_00001.png", "Frame_00002.png", "Frame_00003.png" }, Files(folder));
             Assert.Equal(new decimal[] { 1, 2, 3, 1 }, seen);
+
+            // Escape held down during the export cancels it after the frame in progress.
+            (doc, slider, export, folder) = Setup(4);
+            TestHost.Raise(Instances.ActiveCanvas, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            try { Run(slider, export, () => Click(export, MouseButtons.Left)); }
+            finally { TestHost.Raise(Instances.ActiveCanvas, "OnKeyUp", new KeyEventArgs(Keys.Escape)); }
+            Assert.StartsWith("Cancelled after", export.Message);
+            Assert.Equal(new[] { "Frame_00000.png" }, Files(folder));
         }
 
         [Fact]
