@@ -142,7 +142,6 @@ namespace Motion.Export
             }
 
             var viewTable = RhinoDoc.ActiveDoc.Views;
-            var currentView = viewTable.ActiveView;
             // The view is looked up by the name taken from input 0, which is stored in FilePath.
             var namedView = viewTable.Find(parameters.FilePath, false);
             if (namedView == null)
@@ -175,9 +174,8 @@ namespace Motion.Export
                 }
             }
 
-            // The display mode comes from the active view, which may differ from the named view
-            // being exported.
-            var description = currentView.ActiveViewport.DisplayMode;
+            // The display mode comes from the named view being exported.
+            var description = namedView.ActiveViewport.DisplayMode;
             var displayString = description.EnglishName;
             var useDefaultName = displayString == "Rendered" || displayString == "Raytraced";
             viewTable.RedrawEnabled = true;

@@ -255,9 +255,8 @@ namespace Motion.Export
                     return;
                 }
 
-                // The display mode is read from the active view, not from the named view that is
-                // captured, so the two can differ.
-                DisplayModeDescription dm = doc.Views.ActiveView.ActiveViewport.DisplayMode;
+                // The display mode is read from the named view that is captured.
+                DisplayModeDescription dm = rhinoView.ActiveViewport.DisplayMode;
                 string englishName = dm.EnglishName;
                 // Both the standard and preview raytraced modes count as raytraced.
                 bool isRaytracedMode = englishName == "Raytraced" || englishName == "Raytraced (Preview)";
@@ -362,10 +361,9 @@ namespace Motion.Export
                 {
                     if (cycles != null)
                     {
-                        // oldPasses is overwritten on every frame, but after the first frame it
-                        // already holds the value 2 set below, so the restore at the end of the
-                        // animation sets the pass count to 2.
-                        oldPasses = cycles.Passes;
+                        // oldPasses is stored on the first frame only; later frames would read
+                        // the 2 set below, and the end of the animation restores the stored count.
+                        if (oldPasses < 0) oldPasses = cycles.Passes;
                         cycles.ShowCaptureProgress = true;
                         cycles.Passes = 2;
                         cycles.UseRealtimeDisplay = true;

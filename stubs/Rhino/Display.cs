@@ -24,8 +24,14 @@ namespace Rhino.Display
         /// <summary>Screen rectangle of the view: at the screen origin, the viewport's size.</summary>
         public Rectangle Bounds => new Rectangle(Point.Empty, ActiveViewport.Size);
 
-        /// <summary>Null: the stand-in's only display mode (Shaded) has no realtime renderer.</summary>
-        public Rhino.Render.RealtimeDisplayMode RealtimeDisplayMode => null;
+        private Rhino.Render.RealtimeDisplayMode realtime;
+
+        /// <summary>The view's realtime renderer (one kept per view) while its display mode is a raytraced one; otherwise null.</summary>
+        public Rhino.Render.RealtimeDisplayMode RealtimeDisplayMode =>
+            ActiveViewport.DisplayMode.EnglishName.StartsWith("Raytraced") ? realtime ?? (realtime = new Rhino.Render.RealtimeDisplayMode()) : null;
+
+        /// <summary>Takes the view out of its document's view table.</summary>
+        public bool Close() => Document.Views.Remove(this);
 
         /// <summary>Raises the pipeline events for this view, unless the document's redraw is disabled.</summary>
         public void Redraw()
@@ -58,7 +64,7 @@ namespace Rhino.Display
         public Point3d CameraLocation { get; private set; }
         public Point3d CameraTarget { get; private set; }
         public double Camera35mmLensLength { get; set; } = 50.0;
-        public DisplayModeDescription DisplayMode { get; } = new DisplayModeDescription("Shaded");
+        public DisplayModeDescription DisplayMode { get; set; } = new DisplayModeDescription("Shaded");
 
 
         /// <summary>The line through a client pixel, from the near plane (From) to the far plane (To).</summary>
@@ -147,7 +153,12 @@ namespace Rhino.Display
         internal DisplayModeDescription(string englishName) { EnglishName = englishName; }
 
         public string EnglishName { get; }
+
+        /// <summary>A display mode of that name; the stand-in does not keep a list of modes.</summary>
+        public static DisplayModeDescription FindByName(string englishName) => new DisplayModeDescription(englishName);
     }
+
+    public enum DefinedViewportProjection { None = 0, Top = 1 }
 
     public class DisplayMaterial
     {
@@ -291,7 +302,7 @@ namespace Rhino.Display
 
 namespace Rhino.Render
 {
-    /// <summary>Settings of a realtime renderer; the stand-in never has one running.</summary>
+    /// <summary>Settings of a realtime renderer, kept by a view in a raytraced display mode; nothing renders.</summary>
     public class RealtimeDisplayMode
     {
         public int Passes { get; set; }

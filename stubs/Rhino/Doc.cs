@@ -1,5 +1,5 @@
 // Stand-in for the host (RhinoCommon): only the members the plug-in calls.
-// One static document with one view, "Perspective", and the application's command line.
+// One static document with one view, "Perspective" (more can be added), and the application's command line.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -95,6 +95,15 @@ namespace Rhino.DocObjects.Tables
         internal ViewTable() { }
 
         internal void Add(RhinoView view) => views.Add(view);
+        internal bool Remove(RhinoView view) => views.Remove(view);
+
+        /// <summary>A view whose viewport is named by the title, of the position's size; the projection is not modelled: the camera is Perspective's.</summary>
+        public RhinoView Add(string title, DefinedViewportProjection projection, Rectangle position, bool floating)
+        {
+            var view = new RhinoView(RhinoDoc.ActiveDoc, new RhinoViewport(title, new Point3d(0, -50, 0), Point3d.Origin, position.Size));
+            views.Add(view);
+            return view;
+        }
 
         public RhinoView ActiveView => views.FirstOrDefault();
 

@@ -9,6 +9,8 @@ using Grasshopper;
 using Grasshopper.Kernel;
 using Motion.Animation;
 using Motion.Export;
+using Rhino;
+using Rhino.Display;
 using Rhino.Geometry;
 using Xunit;
 
@@ -81,6 +83,42 @@ namespace Motion.Tests
             finally { TestHost.Raise(Instances.ActiveCanvas, "OnKeyUp", new KeyEventArgs(Keys.Escape)); }
             Assert.StartsWith("Cancelled after", export.Message);
             Assert.Equal(new[] { "Frame_00000.png" }, Files(folder));
+        }
+
+        [Fact]
+        public void ExportOfAnotherView_ChecksThatViewsDisplayModeAndRestoresItsPasses()
+        {
+            var top = RhinoDoc.ActiveDoc.Views.Add("Top", DefinedViewportProjection.Top, new Rectangle(0, 0, 400, 300), false);
+            var active = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+            try
+            {
+                // A Cycles capture (progress on) of a raytraced view while the active view is shaded.
+                top.ActiveViewport.DisplayMode = DisplayModeDescription.FindByName("Raytraced");
+                top.RealtimeDisplayMode.Passes = 50;
+                var (doc, slider, export, folder) = Setup(2);
+                export.Set(0, "Top");
+                export.Set(5, true);
+                doc.Solve();
+                Run(slider, export, () => Click(export, MouseButtons.Left));
+                Assert.StartsWith("Saved in", export.Message);
+                Assert.Equal(3, Files(folder).Length);
+                Assert.Equal(50, top.RealtimeDisplayMode.Passes);
+
+                // A plain capture of a shaded view while the active view is raytraced.
+                top.ActiveViewport.DisplayMode = DisplayModeDescription.FindByName("Shaded");
+                active.DisplayMode = DisplayModeDescription.FindByName("Raytraced");
+                (doc, slider, export, folder) = Setup(2);
+                export.Set(0, "Top");
+                doc.Solve();
+                Run(slider, export, () => Click(export, MouseButtons.Left));
+                Assert.StartsWith("Saved in", export.Message);
+                Assert.Equal(3, Files(folder).Length);
+            }
+            finally
+            {
+                top.Close();
+                active.DisplayMode = DisplayModeDescription.FindByName("Shaded");
+            }
         }
 
         [Fact]
