@@ -81,7 +81,7 @@ namespace Motion
             DataTree<int> filletCounts = getFilletCounts(brepEdges);
             DataTree<int> filletCountsMatched = new DataTree<int>();
 
-            // Each branch is one chain of edge indices. A branch is copied whenever one of its
+            // Each branch is one chain of edge indices. A branch is copied once when one of its
             // edges qualified. The output path uses the chain number, so unmatched chains leave
             // gaps in the numbering.
             for (int b = 0; b < filletCounts.BranchCount; b++)
@@ -91,7 +91,7 @@ namespace Motion
                 {
                     for (int m = 0; m < matchedEdges.Count; m++)
                     {
-                        if (edge_index == matchedEdges[m])
+                        if (edge_index == matchedEdges[m] && !filletCountsMatched.PathExists(new GH_Path(b)))
                             filletCountsMatched.AddRange(branch, new GH_Path(b));
                     }
                 }

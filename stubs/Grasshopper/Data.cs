@@ -79,6 +79,7 @@ namespace Grasshopper
         public List<List<T>> Branches => branches.Values.ToList();
         public List<T> Branch(GH_Path path) => branches.TryGetValue(path, out var b) ? b : null;
         public List<T> Branch(int index) => Branches[index];
+        public bool PathExists(GH_Path path) => branches.ContainsKey(path);
         public GH_Path Path(int index) => Paths[index];
         public int DataCount => branches.Values.Sum(b => b.Count);
         public List<T> AllData() => branches.Values.SelectMany(b => b).ToList();

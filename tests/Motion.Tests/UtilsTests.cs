@@ -38,6 +38,14 @@ namespace Motion.Tests
             component.Set(2, 3);
             doc.Solve();
             Assert.Empty(component.Out(0));
+
+            // Two edges of the same chain each carrying enough points give the chain once.
+            var next = box.Edges[1];
+            component.Set(1, edge.PointAt(edge.GetLength() / 2), edge.PointAtStart + (edge.PointAtEnd - edge.PointAtStart) * 0.25,
+                next.PointAt(next.GetLength() / 2), next.PointAtStart + (next.PointAtEnd - next.PointAtStart) * 0.25);
+            component.Set(2, 2);
+            doc.Solve();
+            Assert.Equal(new[] { 0, 1, 2, 3 }, component.Out(0).Select(Convert.ToInt32));
         }
 
         [Fact]
