@@ -112,7 +112,7 @@ namespace  Motion.Motility
         /// <summary>
         /// Each entry is stored under a key built from the field name and its position. For
         /// example, the second source of the first output-map entry goes under
-        /// "_outputConnectionsValuesValue01". Read rebuilds exactly these key strings, so any
+        /// "_outputConnectionsValuesValue0_1". Read rebuilds exactly these key strings, so any
         /// rename here must also be made in Read.
         /// </summary>
         public bool Write(GH_IWriter writer)
@@ -129,7 +129,7 @@ namespace  Motion.Motility
                 // nameof(kvp.Value) evaluates to "Value", which is the literal that Read uses for
                 // the same key.
                 for (var i = 0; i < kvp.Value.Count; i++)
-                    writer.SetGuid(nameof(_inputConnections) + nameof(_inputConnections.Values) + nameof(kvp.Value) + j + i,
+                    writer.SetGuid(nameof(_inputConnections) + nameof(_inputConnections.Values) + nameof(kvp.Value) + j + "_" + i,
                         kvp.Value[i]);
                 j++;
             }
@@ -141,7 +141,7 @@ namespace  Motion.Motility
                 writer.SetGuid(nameof(_outputConnections) + nameof(_outputConnections.Keys) + j, kvp.Key);
                 writer.SetInt32(nameof(_outputConnections) + nameof(_outputConnections.Values) + j, kvp.Value.Count);
                 for (var i = 0; i < kvp.Value.Count; i++)
-                    writer.SetGuid(nameof(_outputConnections) + nameof(_outputConnections.Values) + nameof(kvp.Value) + j + i,
+                    writer.SetGuid(nameof(_outputConnections) + nameof(_outputConnections.Values) + nameof(kvp.Value) + j + "_" + i,
                         kvp.Value[i]);
                 j++;
             }
@@ -152,7 +152,7 @@ namespace  Motion.Motility
                 writer.SetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Keys) + j, kvp.Key);
                 writer.SetInt32(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + j, kvp.Value.Count);
                 for (var i = 0; i < kvp.Value.Count; i++)
-                    writer.SetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + nameof(kvp.Value) + j + i,
+                    writer.SetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + nameof(kvp.Value) + j + "_" + i,
                         kvp.Value[i]);
                 j++;
             }
@@ -187,7 +187,7 @@ namespace  Motion.Motility
                 var inputsCount = reader.GetInt32(nameof(_inputConnections) + nameof(_inputConnections.Values) + j);
                 var inputs = new List<Guid>();
                 for (var i = 0; i < inputsCount; i++)
-                    inputs.Add(reader.GetGuid(nameof(_inputConnections) + nameof(_inputConnections.Values) + "Value" + j + i));
+                    inputs.Add(reader.GetGuid(nameof(_inputConnections) + nameof(_inputConnections.Values) + "Value" + j + "_" + i));
                 _inputConnections[inputParam] = inputs;
             }
 
@@ -199,7 +199,7 @@ namespace  Motion.Motility
                 var outputsConut = reader.GetInt32(nameof(_outputConnections) + nameof(_outputConnections.Values) + j);
                 var outputs = new List<Guid>();
                 for (var i = 0; i < outputsConut; i++)
-                    outputs.Add(reader.GetGuid(nameof(_outputConnections) + nameof(_outputConnections.Values) + "Value" + j + i));
+                    outputs.Add(reader.GetGuid(nameof(_outputConnections) + nameof(_outputConnections.Values) + "Value" + j + "_" + i));
                 _outputConnections[outputParam] = outputs;
             }
             var remoteInputSourcesCount = reader.GetInt32(nameof(_remoteInputSources) + nameof(_remoteInputSources.Count));
@@ -210,7 +210,7 @@ namespace  Motion.Motility
                 var remoteInputSourcesCount2 = reader.GetInt32(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + j);
                 var remoteInputSources = new List<Guid>();
                 for (var i = 0; i < remoteInputSourcesCount2; i++)
-                    remoteInputSources.Add(reader.GetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + "Value" + j + i));
+                    remoteInputSources.Add(reader.GetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + "Value" + j + "_" + i));
                 _remoteInputSources[remoteInputSource] = remoteInputSources;
             }
             return true;

@@ -238,6 +238,18 @@ namespace Motion.Tests
             read.Undo(doc);
             Assert.Same(slider, sender.Sources.Single());
             Assert.Same(sender, ev.Params.Input[0].Sources.Single());
+
+            // Twelve parameters each wired to the same twelve: entry 1's twelfth wire and entry 11's second keep their own keys.
+            var wired = Enumerable.Range(0, 12).Select(i => (IGH_DocumentObject)doc.Add(new Param_GenericObject())).ToList();
+            var recipients = Enumerable.Range(0, 12).Select(i => doc.Add(new Param_GenericObject())).ToList();
+            foreach (var recipient in recipients) wired.ForEach(p => recipient.AddSource((IGH_Param)p));
+            chunk = new GH_LooseChunk("undo");
+            Assert.True(new RemoteComponentsUndoAction(wired, doc).Write(chunk));
+            read = new RemoteComponentsUndoAction(new List<IGH_DocumentObject>(), doc);
+            Assert.True(read.Read(chunk));
+            wired.ForEach(p => doc.RemoveObject(p, false));
+            read.Undo(doc);
+            foreach (var recipient in recipients) Assert.Equal(wired, recipient.Sources);
         }
     }
 }
