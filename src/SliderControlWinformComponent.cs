@@ -60,9 +60,9 @@ public class SliderControlWinformComponent : GH_Component
 
     public void OpenControlWindow(Object sender, EventArgs e)
     {
-        // Null means no solve has found a number slider on the input, so the user gets a message
-        // instead of a window.
-        if(_slider is not null)
+        // Null means no solve has found a number slider on the input, and a slider no longer
+        // wired in is stale, so the user gets a message instead of a window.
+        if(_slider is not null && Params.Input[0].Sources.Contains(_slider))
         {
             ControlForm controlForm = new ControlForm(_slider);
 

@@ -133,7 +133,7 @@ namespace Motion.Export
             if (slider == null) return;
 
             // The folder path is trimmed so stray spaces in the text input do not fail the
-            // existence check.
+            // existence check or misplace the frames.
             var folder = parameters.FileName.Trim();
             if (!Directory.Exists(folder))
             {
@@ -224,7 +224,7 @@ namespace Motion.Export
                     {
                         animator.Width = parameters.Width;
                         animator.Height = parameters.Height;
-                        animator.Folder = parameters.FileName;
+                        animator.Folder = folder;
                         // Defensive: the source is normally created just above, but it is
                         // recreated if it was cleared in the meantime.
                         if (_cancellationTokenSource == null) _cancellationTokenSource = new CancellationTokenSource();

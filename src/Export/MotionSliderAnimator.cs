@@ -320,9 +320,8 @@ namespace Motion.Export
                     m_currentValue++;
                     Rhino.RhinoApp.Wait();
                 }
-                // Resets the slider to the custom range start, or to 0 rather than the slider
-                // minimum.
-                m_owner.Slider.Value = UseCustomRange ? (int)CustomRange.Min : 0;
+                // Resets the slider to the custom range start, or to the slider minimum.
+                m_owner.Slider.Value = UseCustomRange ? (int)CustomRange.Min : m_owner.Slider.Minimum;
                 doc.Views.Redraw();
             }
             catch (Exception ex)
