@@ -133,7 +133,7 @@ namespace Motion.Export
             if (slider == null) return;
 
             // The folder path is trimmed so stray spaces in the text input do not fail the
-            // existence check.
+            // existence check or misplace the frames.
             var folder = parameters.FileName.Trim();
             if (!Directory.Exists(folder))
             {
@@ -142,7 +142,6 @@ namespace Motion.Export
             }
 
             var viewTable = RhinoDoc.ActiveDoc.Views;
-            var currentView = viewTable.ActiveView;
             // The view is looked up by the name taken from input 0, which is stored in FilePath.
             var namedView = viewTable.Find(parameters.FilePath, false);
             if (namedView == null)
@@ -175,9 +174,8 @@ namespace Motion.Export
                 }
             }
 
-            // The display mode comes from the active view, which may differ from the named view
-            // being exported.
-            var description = currentView.ActiveViewport.DisplayMode;
+            // The display mode comes from the named view being exported.
+            var description = namedView.ActiveViewport.DisplayMode;
             var displayString = description.EnglishName;
             var useDefaultName = displayString == "Rendered" || displayString == "Raytraced";
             viewTable.RedrawEnabled = true;
@@ -200,9 +198,9 @@ namespace Motion.Export
                     // frame is zero-based, so the first frame shows as "1 / total".
                     Message = string.Format("{0} / {1}", frame + 1, total);
                     OnDisplayExpired(true);
-                    // Escape is polled once per frame through the modifier-key state. Cancellation
+                    // Escape is polled once per frame through the host's key state. Cancellation
                     // takes effect at the animator's next token check.
-                    if (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Escape && _cancellationTokenSource != null)
+                    if (GH_Document.IsEscapeKeyDown() && _cancellationTokenSource != null)
                     {
                         _cancellationTokenSource.Cancel();
                         cancelled = true;
@@ -226,7 +224,7 @@ namespace Motion.Export
                     {
                         animator.Width = parameters.Width;
                         animator.Height = parameters.Height;
-                        animator.Folder = parameters.FileName;
+                        animator.Folder = folder;
                         // Defensive: the source is normally created just above, but it is
                         // recreated if it was cleared in the meantime.
                         if (_cancellationTokenSource == null) _cancellationTokenSource = new CancellationTokenSource();

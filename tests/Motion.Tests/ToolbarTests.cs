@@ -130,10 +130,9 @@ namespace Motion.Tests
             int attached() => ((Delegate)typeof(DisplayPipeline).GetField("DrawForeground", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
 
             // Switched on with a second view open: the pipeline events are static, so the handlers are attached once.
-            var views = (List<RhinoView>)typeof(Rhino.DocObjects.Tables.ViewTable).GetField("views", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Rhino.RhinoDoc.ActiveDoc.Views);
-            views.Add((RhinoView)Activator.CreateInstance(typeof(RhinoView), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Rhino.RhinoDoc.ActiveDoc, views[0].ActiveViewport }, null));
+            var second = Rhino.RhinoDoc.ActiveDoc.Views.Add("Top", DefinedViewportProjection.Top, new Rectangle(0, 0, 400, 300), false);
             item.PerformClick();
-            views.RemoveAt(1);
+            second.Close();
             Assert.True(item.Checked);
             Assert.Equal(1, attached());
             DisplayPipeline.CalculateBoundingBox += collect;
