@@ -73,9 +73,6 @@ namespace Grasshopper.GUI.Canvas
 
     public class GH_CanvasDocumentChangedEventArgs : EventArgs
     {
-        public GH_CanvasDocumentChangedEventArgs(GH_Document oldDocument, GH_Document newDocument) { OldDocument = oldDocument; NewDocument = newDocument; }
-        public GH_Document OldDocument { get; }
-        public GH_Document NewDocument { get; }
     }
 
     public class GH_Canvas : Control
@@ -107,9 +104,8 @@ namespace Grasshopper.GUI.Canvas
             set
             {
                 if (document == value) return;
-                var old = document;
                 document = value;
-                DocumentChanged?.Invoke(this, new GH_CanvasDocumentChangedEventArgs(old, value));
+                DocumentChanged?.Invoke(this, new GH_CanvasDocumentChangedEventArgs());
                 Invalidate();
             }
         }

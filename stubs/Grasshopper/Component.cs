@@ -55,7 +55,6 @@ namespace Grasshopper.Kernel
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
         protected abstract void SolveInstance(IGH_DataAccess DA);
         protected virtual void BeforeSolveInstance() { }
-        protected virtual void AfterSolveInstance() { }
 
         public override void CreateAttributes() { m_attributes = new GH_ComponentAttributes(this); }
 
@@ -92,7 +91,6 @@ namespace Grasshopper.Kernel
                 try { SolveInstance(access); }
                 catch (Exception ex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.Message); Phase = GH_SolutionPhase.Failed; }
             }
-            AfterSolveInstance();
             foreach (var p in paramServer.Output) p.Phase = GH_SolutionPhase.Computed;
             if (Phase != GH_SolutionPhase.Failed) Phase = GH_SolutionPhase.Computed;
         }

@@ -196,7 +196,6 @@ namespace Rhino.Geometry
         public Mesh()
         {
             Vertices = new MeshVertexList(this);
-            Faces = new MeshFaceList(this);
             VertexColors = new MeshVertexColorList(this);
         }
 
@@ -205,7 +204,6 @@ namespace Rhino.Geometry
         internal readonly List<Color> ColorData = new List<Color>();
 
         public MeshVertexList Vertices { get; }
-        public MeshFaceList Faces { get; }
         public MeshVertexColorList VertexColors { get; }
 
         /// <summary>Valid when it has faces, every index points at a vertex, and colours (if any) match the vertices.</summary>
@@ -324,14 +322,6 @@ namespace Rhino.Geometry.Collections
 
         public int Count => mesh.VertexData.Count;
         public Point3d[] ToPoint3dArray() => mesh.VertexData.ToArray();
-    }
-
-    public class MeshFaceList
-    {
-        private readonly Mesh mesh;
-        internal MeshFaceList(Mesh mesh) { this.mesh = mesh; }
-
-        public int Count => mesh.FaceData.Count;
     }
 
     public class MeshVertexColorList
