@@ -33,7 +33,7 @@ namespace Motion.Animation
         /// </summary>
         private bool previous;//variable to track whether I've just switched to or from a domain.
         private List<IGH_ActiveObject> activeObjects = new List<IGH_ActiveObject>();//the list of active objects in the cluster.
-        private Guid? guid1 = null;
+        private Guid? groupId = null;
 
         public IntervalLock()
           : base("IntervalLock", "Lock", "Chaining each member of a cluster to a unique domain.", "Interval", "Lock")
@@ -50,16 +50,15 @@ namespace Motion.Animation
             // the others are ignored.
             var group = document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.ObjectIDs.Contains(InstanceGuid));
 
-            foreach (var obj in activeObjects)
+            foreach (var activeObject in activeObjects)
             {
-                if (obj == null) continue;
-                obj.Locked = false;
-                obj.ExpireSolution(false);
+                if (activeObject == null) continue;
+                activeObject.Locked = false;
+                activeObject.ExpireSolution(false);
             }
             activeObjects.Clear();
 
-            Guid? groupId = (group != null) ? group.InstanceGuid : (Guid?)null;
-            this.guid1 = groupId;
+            this.groupId = (group != null) ? group.InstanceGuid : (Guid?)null;
 
             if (group != null)
             {
@@ -75,7 +74,7 @@ namespace Motion.Animation
             {
                 var doc = OnPingDocument();
                 if (doc != null)
-                    doc.ScheduleSolution(1, d => check(!previous));
+                    doc.ScheduleSolution(1, d => LockActiveObjects(!previous));
             }
         }
 
@@ -102,11 +101,11 @@ namespace Motion.Animation
             var group = document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.ObjectIDs.Contains(InstanceGuid));
             if (group == null)
             {
-                guid1 = null;
+                groupId = null;
                 return;
             }
 
-            guid1 = group.InstanceGuid;
+            groupId = group.InstanceGuid;
             activeObjects = group.ObjectIDs
                 .Select(id => document.FindObject(id, true))
                 .Where(obj => obj != null && obj != this && obj is IGH_ActiveObject)
@@ -114,14 +113,14 @@ namespace Motion.Animation
                 .ToList();
         }
 
-        private void check(Boolean b)
+        private void LockActiveObjects(Boolean locked)
         {
             try
             {
                 // Iterating over copies keeps the loop valid if the member list is replaced during
                 // a lock change; a failure on one object is reported to the Rhino command line
                 // instead of aborting the solution.
-                activeObjects.ToList().ForEach(o => o.Locked = b);
+                activeObjects.ToList().ForEach(o => o.Locked = locked);
                 activeObjects.ToList().ForEach(o => o.ExpireSolution(false));
             }
             catch (Exception e)
