@@ -109,11 +109,11 @@ namespace Motion.Animation
 			var doc = OnPingDocument();
 			if (doc == null) return;
 
-			var s = doc.Objects.OfType<MotionSlider>().FirstOrDefault();
-			if (s != null)
+			var slider = doc.Objects.OfType<MotionSlider>().FirstOrDefault();
+			if (slider != null)
 			{
 				var input = Params.Input[0];
-				input.AddSource(s);
+				input.AddSource(slider);
 				input.WireDisplay = GH_ParamWireDisplay.hidden;
 
 				ExpireSolution(true);
