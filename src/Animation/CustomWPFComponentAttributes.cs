@@ -22,10 +22,10 @@ namespace Motion.Animation
         public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
             // custom functionality on mouseDoubleClick
-            SliderControlWPFComponent Slider = Owner as SliderControlWPFComponent;
-            if (Slider != null)
+            SliderControlWPFComponent sliderControl = Owner as SliderControlWPFComponent;
+            if (sliderControl != null)
             {
-                Slider.OpenControlWindow(null, null); // this component has a method to open a window
+                sliderControl.OpenControlWindow(null, null); // this component has a method to open a window
             }
 
             return GH_ObjectResponse.Handled;
