@@ -57,9 +57,9 @@ namespace Motion.Animation
                     // First Item from this one
                     if (mapper.Sources.Count > 0)
                     {
-                        var takeSrc = mapper.Sources[0];
-                        var takeParentObj = takeSrc.Attributes.GetTopLevel?.DocObject;
-                        eventComp = takeParentObj as EventComponent;
+                        var mapperSource = mapper.Sources[0];
+                        var upstreamObj = mapperSource.Attributes.GetTopLevel?.DocObject;
+                        eventComp = upstreamObj as EventComponent;
                     }
                 }
                 else if (parentObj is GH_Component component)
@@ -70,8 +70,8 @@ namespace Motion.Animation
 
                     if (inputParam.Sources.Count > 0)
                     {
-                        var takeParentObj = inputParam.Sources[0].Attributes.GetTopLevel?.DocObject;
-                        eventComp = takeParentObj as EventComponent;
+                        var upstreamObj = inputParam.Sources[0].Attributes.GetTopLevel?.DocObject;
+                        eventComp = upstreamObj as EventComponent;
                     }
                 }
 
