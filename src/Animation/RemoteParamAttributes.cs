@@ -121,22 +121,22 @@ namespace Motion.Animation
 
         private void Render(GH_Canvas canvas, Graphics graphics, RectangleF bounds)
         {
-            GH_Capsule gH_Capsule = null;
+            GH_Capsule capsule = null;
             // The capsule holds drawing resources, so it is disposed even if rendering throws.
             try
             {
-                gH_Capsule = GH_Capsule.CreateTextCapsule(bounds, _textBox, GH_Palette.Grey, Owner.NickName);
-                gH_Capsule.AddInputGrip(InputGrip.Y);
-                gH_Capsule.AddOutputGrip(OutputGrip.Y);
+                capsule = GH_Capsule.CreateTextCapsule(bounds, _textBox, GH_Palette.Grey, Owner.NickName);
+                capsule.AddInputGrip(InputGrip.Y);
+                capsule.AddOutputGrip(OutputGrip.Y);
                 IGH_PreviewObject previewObject = Owner as IGH_PreviewObject;
                 bool hidden = previewObject != null && previewObject.Hidden;
-                gH_Capsule.Render(graphics, Selected, Owner.Locked, hidden);
+                capsule.Render(graphics, Selected, Owner.Locked, hidden);
             }
             finally
             {
-                if (gH_Capsule != null)
+                if (capsule != null)
                 {
-                    gH_Capsule.Dispose();
+                    capsule.Dispose();
                 }
             }
 
@@ -147,7 +147,7 @@ namespace Motion.Animation
             }
         }
 
-        private PointF GetLabelLocation(RectangleF a)
+        private PointF GetLabelLocation(RectangleF bounds)
         {
             if (!(Owner is MotionSender))
             {
@@ -155,7 +155,7 @@ namespace Motion.Animation
                 return PointF.Empty;
             }
             // The label sits left of the capsule, 2 units below the output grip.
-            return new PointF(a.X - 10f, OutputGrip.Y + 2f);
+            return new PointF(bounds.X - 10f, OutputGrip.Y + 2f);
         }
 
         private void RenderStateTags(Graphics graphics)
@@ -394,7 +394,7 @@ namespace Motion.Animation
                     SenderHolder.Sender.Attributes.Selected = false;
                     nodes.SourceComponent.Attributes.Selected = true;
                     Event.Attributes.Selected = true;
-                    doc.ScheduleSolution(10, nodes.HideGraphOnSolve);
+                    doc.ScheduleSolution(10, nodes.ExpireSourceOnSolve);
                     return;
                 }
 
@@ -415,7 +415,7 @@ namespace Motion.Animation
                     SenderHolder.Sender.Attributes.Selected = false;
                     nodes.TargetComponent.Attributes.Selected = true;
                     Event.Attributes.Selected = true;
-                    doc.ScheduleSolution(10, nodes.HideSourceOnSolve);
+                    doc.ScheduleSolution(10, nodes.ExpireTargetOnSolve);
                     return;
                 }
 
@@ -435,7 +435,7 @@ namespace Motion.Animation
                     SenderHolder.Sender.Attributes.Selected = false;
                     nodes.ResultComponent.Attributes.Selected = true;
                     Event.Attributes.Selected = true;
-                    doc.ScheduleSolution(10, nodes.ShowResultOnSolve);
+                    doc.ScheduleSolution(10, nodes.ExpireResultOnSolve);
                 }
             }
         }
@@ -458,19 +458,19 @@ namespace Motion.Animation
                 Owner.Event.ExpireSolution(true);
             }
 
-            internal void HideGraphOnSolve(GH_Document d)
+            internal void ExpireSourceOnSolve(GH_Document d)
             {
                 SourceComponent.ExpireSolution(true);
                 Owner.Event.ExpireSolution(true);
             }
 
-            internal void HideSourceOnSolve(GH_Document d)
+            internal void ExpireTargetOnSolve(GH_Document d)
             {
                 TargetComponent.ExpireSolution(true);
                 Owner.Event.ExpireSolution(true);
             }
 
-            internal void ShowResultOnSolve(GH_Document d)
+            internal void ExpireResultOnSolve(GH_Document d)
             {
                 ResultComponent.ExpireSolution(true);
                 Owner.Event.ExpireSolution(true);
