@@ -53,30 +53,30 @@ namespace Motion.Animation
 
             // Only the first document object whose text contains GH_NumberSlider is used; with none
             // the output stays false.
-            bool convertToNumberSlider = sliderObject != null && sliderObject.GetType().ToString().Contains("GH_NumberSlider");
+            bool isNumberSlider = sliderObject != null && sliderObject.GetType().ToString().Contains("GH_NumberSlider");
 
-            if (convertToNumberSlider)
+            if (isNumberSlider)
             {
                 GH_NumberSlider numberSlider = (GH_NumberSlider)sliderObject;
 
                 // object connected to the input
                 IGH_DocumentObject sourceObject = Params.Input[0].Sources[0].Attributes.GetTopLevel.DocObject;
 
-                bool convertToGenericInput = sourceObject.GetType().ToString().Contains("GH_NumberSlider");
+                bool sourceIsNumberSlider = sourceObject.GetType().ToString().Contains("GH_NumberSlider");
 
-                if (convertToGenericInput)
+                if (sourceIsNumberSlider)
                 {
-                    IGH_Param genericInput = (IGH_Param)sourceObject;
+                    IGH_Param sourceParam = (IGH_Param)sourceObject;
 
                     double sliderValue = (double)numberSlider.Slider.Value;
 
                     // Limits are read as "min-max", e.g. "2-5" gives 2 and 5, both inclusive; a
                     // nickname not of that form (no '-', text, or a negative limit) gives false.
-                    string[] nameArr = genericInput.NickName.Split('-');
+                    string[] limitParts = sourceParam.NickName.Split('-');
                     double min, max;
 
                     // check if set value is between defined limits
-                    doLockOutput = nameArr.Length == 2 && double.TryParse(nameArr[0], out min) && double.TryParse(nameArr[1], out max) && sliderValue >= min && sliderValue <= max;
+                    doLockOutput = limitParts.Length == 2 && double.TryParse(limitParts[0], out min) && double.TryParse(limitParts[1], out max) && sliderValue >= min && sliderValue <= max;
                 }
             }
 
