@@ -152,21 +152,21 @@ namespace Motion.Toolbar
             }
         }
 
-        private void ClickFinder(object a, EventArgs b)
+        private void ClickFinder(object sender, EventArgs e)
         {
             // The button state is polled on each call instead of using a click event. Holding the
             // left button keeps trying to pick until a box is hit.
             if (Control.MouseButtons == MouseButtons.Left)
             {
-                bool flag = FindClickedObject(out Line line);
+                bool cursorInView = FindClickedObject(out Line line);
 
-                if (flag == false) return;
+                if (cursorInView == false) return;
 
-                int item = CalculateClosestHit(line);
+                int hitIndex = CalculateClosestHit(line);
 
-                if (item >= 0)
+                if (hitIndex >= 0)
                 {
-                    SelectObject(allObjects[item]);
+                    SelectObject(allObjects[hitIndex]);
 
                     // Setting Checked in code does not raise Click, so the mode is shut down by
                     // hand here, display handlers included.
@@ -207,26 +207,26 @@ namespace Motion.Toolbar
             allBoundingBoxes = new List<BoundingBox>();
             boxMesh = new Mesh();
 
-            foreach (IGH_DocumentObject obj in Instances.ActiveCanvas.Document.Objects)
+            foreach (IGH_DocumentObject documentObject in Instances.ActiveCanvas.Document.Objects)
             {
                 // allObjects and allBoundingBoxes are filled together, so index i in one always
                 // matches index i in the other. CalculateClosestHit depends on this.
-                if (obj is IGH_PreviewObject previewObject && previewObject.Hidden == false)
+                if (documentObject is IGH_PreviewObject previewObject && previewObject.Hidden == false)
                 {
-                    allObjects.Add(obj);
+                    allObjects.Add(documentObject);
 
                     List<Point3d> points = new List<Point3d>();
 
-                    if (obj is IGH_Component component)
+                    if (documentObject is IGH_Component component)
                     {
                         foreach (IGH_Param outputParam in component.Params.Output)
                         {
-                            foreach (IGH_Goo d in outputParam.VolatileData.AllData(true)) CollectPoints(d, points);
+                            foreach (IGH_Goo goo in outputParam.VolatileData.AllData(true)) CollectPoints(goo, points);
                         }
                     }
-                    else if (obj is IGH_Param param)
+                    else if (documentObject is IGH_Param param)
                     {
-                        foreach (IGH_Goo d in param.VolatileData.AllData(true)) CollectPoints(d, points);
+                        foreach (IGH_Goo goo in param.VolatileData.AllData(true)) CollectPoints(goo, points);
                     }
 
                     BoundingBox bbox;
@@ -304,7 +304,7 @@ namespace Motion.Toolbar
         private bool FindClickedObject(out Line line)
         {
             line = default(Line);
-            bool flag = false;
+            bool cursorInView = false;
 
             Rhino.RhinoDoc doc = Rhino.RhinoDoc.ActiveDoc;
 
@@ -313,21 +313,21 @@ namespace Motion.Toolbar
             Rhino.Display.RhinoViewport viewport = activeView.ActiveViewport;
 
             //gets mouse cursor position
-            System.Drawing.Point point = Cursor.Position;
+            System.Drawing.Point cursorPosition = Cursor.Position;
             System.Drawing.Rectangle rectangle = activeView.ScreenRectangle;
 
             //checks valid mouse position
-            if (point.X > rectangle.Left && point.X < rectangle.Left + rectangle.Width && point.Y > rectangle.Top && point.Y < rectangle.Top + rectangle.Height)
+            if (cursorPosition.X > rectangle.Left && cursorPosition.X < rectangle.Left + rectangle.Width && cursorPosition.Y > rectangle.Top && cursorPosition.Y < rectangle.Top + rectangle.Height)
             {
                 //gets view relative mouse pos
-                viewport.GetFrustumLine(point.X - rectangle.Left, point.Y - rectangle.Top, out Line frustumLine);
+                viewport.GetFrustumLine(cursorPosition.X - rectangle.Left, cursorPosition.Y - rectangle.Top, out Line frustumLine);
                 // The picking line starts at the far end of the frustum line and runs back toward
                 // the near end, so LineBox parameters are measured from the far end.
                 line = new Line(frustumLine.PointAt(1.0), -frustumLine.Direction);
-                flag = true;
+                cursorInView = true;
             }
 
-            return flag;
+            return cursorInView;
         }
 
         private int CalculateClosestHit(Line line)
@@ -335,15 +335,15 @@ namespace Motion.Toolbar
             int result = -1;
             double closestDistance = double.MaxValue;
             List<(int index, double distance)> intersections = new List<(int index, double distance)>();
-            bool flag;
+            bool intersects;
 
             for (int i = 0; i < allBoundingBoxes.Count; i++)
             {
                 // Only intersections with a positive parameter are kept. A 0.01 tolerance lets
                 // grazing hits on box faces count.
-                flag = Rhino.Geometry.Intersect.Intersection.LineBox(line, allBoundingBoxes[i], 0.01, out Interval lineParameters);
+                intersects = Rhino.Geometry.Intersect.Intersection.LineBox(line, allBoundingBoxes[i], 0.01, out Interval lineParameters);
 
-                if (flag && lineParameters.Min > 0 && lineParameters.Min < double.MaxValue)
+                if (intersects && lineParameters.Min > 0 && lineParameters.Min < double.MaxValue)
                 {
                     intersections.Add((i, lineParameters.Min));
                 }
@@ -354,27 +354,27 @@ namespace Motion.Toolbar
             // nested inside another still be chosen by clicking near its outline.
             if (intersections.Count > 1)
             {
-                System.Drawing.Point point = Cursor.Position;
+                System.Drawing.Point cursorPosition = Cursor.Position;
                 Rhino.Display.RhinoView activeView = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView;
                 Rhino.Display.RhinoViewport viewport = activeView.ActiveViewport;
                 System.Drawing.Rectangle rectangle = activeView.ScreenRectangle;
                 closestDistance = double.MaxValue;
 
-                foreach ((int index, double distance) item in intersections)
+                foreach ((int index, double distance) intersection in intersections)
                 {
-                    Line[] edges = BoundingBoxEdges(allBoundingBoxes[item.index]);
+                    Line[] edges = BoundingBoxEdges(allBoundingBoxes[intersection.index]);
 
                     foreach (var edge in edges)
                     {
-                        Point2d point2 = viewport.WorldToClient(edge.From);
-                        Point2d point3 = viewport.WorldToClient(edge.To);
-                        Point2d cursor = new Point2d((double)(point.X - rectangle.Left), (double)(point.Y - rectangle.Top));
-                        double distanceToEdge = DistanceToEdge(cursor, point2, point3);
+                        Point2d edgeStart = viewport.WorldToClient(edge.From);
+                        Point2d edgeEnd = viewport.WorldToClient(edge.To);
+                        Point2d cursor = new Point2d((double)(cursorPosition.X - rectangle.Left), (double)(cursorPosition.Y - rectangle.Top));
+                        double distanceToEdge = DistanceToEdge(cursor, edgeStart, edgeEnd);
 
                         if (distanceToEdge < closestDistance)
                         {
                             closestDistance = distanceToEdge;
-                            result = item.index;
+                            result = intersection.index;
                         }
                     }
                 }
@@ -407,53 +407,53 @@ namespace Motion.Toolbar
             };
         }
 
-        private double DistanceToEdge(Point2d point, Point2d p1, Point2d p2)
+        private double DistanceToEdge(Point2d point, Point2d start, Point2d end)
         {
-            double dx = p2.X - p1.X;
-            double dy = p2.Y - p1.Y;
+            double dx = end.X - start.X;
+            double dy = end.Y - start.Y;
 
             // A zero-length edge, where both ends project to one pixel, would make the division
             // below divide by zero.
             if (dx == 0 && dy == 0)
             {
-                return point.DistanceTo(p1);
+                return point.DistanceTo(start);
             }
 
-            // This is the projection parameter along p1→p2. For example, p1=(0,0), p2=(10,0) and
-            // point=(4,3) give dot=0.4, projection (4,0) and distance 3. Values below 0 or above 1
-            // clamp to the end points.
-            double dot = ((point.X - p1.X) * dx + (point.Y - p1.Y) * dy) / (dx * dx + dy * dy);
+            // This is the projection parameter along start→end. For example, start=(0,0),
+            // end=(10,0) and point=(4,3) give dot=0.4, projection (4,0) and distance 3. Values
+            // below 0 or above 1 clamp to the end points.
+            double dot = ((point.X - start.X) * dx + (point.Y - start.Y) * dy) / (dx * dx + dy * dy);
 
             if (dot < 0)
             {
-                return point.DistanceTo(p1);
+                return point.DistanceTo(start);
             }
 
             if (dot > 1)
             {
-                return point.DistanceTo(p2);
+                return point.DistanceTo(end);
             }
 
-            Point2d projection = new Point2d(p1.X + (dot * dx), p1.Y + (dot * dy));
+            Point2d projection = new Point2d(start.X + (dot * dx), start.Y + (dot * dy));
             return point.DistanceTo(projection);
         }
 
-        private void SelectObject(IGH_DocumentObject obj)
+        private void SelectObject(IGH_DocumentObject documentObject)
         {
             GH_Canvas canvas = Instances.ActiveCanvas;
 
             //zooms to clicked object
             canvas.Viewport.Zoom = 2f;
             // Zoom is set before MidPoint so the pivot is centred at the new scale.
-            canvas.Viewport.MidPoint = obj.Attributes.Pivot;
+            canvas.Viewport.MidPoint = documentObject.Attributes.Pivot;
 
             // Clearing the old selection first leaves the picked object as the only one selected.
             canvas.Document.DeselectAll();
-            obj.Attributes.Selected = true;
+            documentObject.Attributes.Selected = true;
             canvas.Refresh();
         }
 
-        private void GetBoundingBox(object a, CalculateBoundingBoxEventArgs b)
+        private void GetBoundingBox(object sender, CalculateBoundingBoxEventArgs e)
         {
             if (_clickFinderActive == true)
             {
@@ -461,19 +461,19 @@ namespace Motion.Toolbar
                 {
                     // Adding the mesh extents to the scene bounds keeps the boxes from being
                     // clipped by the viewport's near and far planes.
-                    b.IncludeBoundingBox(boxMesh.GetBoundingBox(accurate: true));
+                    e.IncludeBoundingBox(boxMesh.GetBoundingBox(accurate: true));
                 }
             }
         }
 
-        private void DrawPreview(object a, DrawEventArgs b)
+        private void DrawPreview(object sender, DrawEventArgs e)
         {
 
             // The material is null after the mode ends, so this check prevents drawing with it.
             if (_clickFinderActive == true && boxMesh != null && clickFinderMaterial != null)
             {
-                b.Display.DrawMeshShaded(boxMesh, clickFinderMaterial);
-                b.Display.DrawMeshWires(boxMesh, clickFinderColor, 3);
+                e.Display.DrawMeshShaded(boxMesh, clickFinderMaterial);
+                e.Display.DrawMeshWires(boxMesh, clickFinderColor, 3);
             }
         }
     }
