@@ -368,7 +368,7 @@ namespace Motion.Toolbar
                     {
                         Point2d edgeStart = viewport.WorldToClient(edge.From);
                         Point2d edgeEnd = viewport.WorldToClient(edge.To);
-                        Point2d cursor = new Point2d((double)(cursorPosition.X - rectangle.Left), (double)(cursorPosition.Y - rectangle.Top));
+                        Point2d cursor = new Point2d(cursorPosition.X - rectangle.Left, cursorPosition.Y - rectangle.Top);
                         double distanceToEdge = DistanceToEdge(cursor, edgeStart, edgeEnd);
 
                         if (distanceToEdge < closestDistance)
