@@ -467,8 +467,7 @@ namespace Motion.Toolbar
 
                 if (orderProperty != null)
                 {
-                    object result = orderProperty.GetValue(button, null);
-                    return (int)result;
+                    return (int)orderProperty.GetValue(button, null);
                 }
             }
             return 0;
