@@ -484,7 +484,7 @@ namespace Motion.Toolbar
                 // Buttons go right after the second separator counted from the end. For items [A,
                 // sep, B, sep], that separator is at index 1, so insertion starts at index 2.
                 int separatorIndex = FindInsertIndex();
-                if (!(separatorIndex == -1)) InsertButtons(buttons, separatorIndex);
+                if (separatorIndex != -1) InsertButtons(buttons, separatorIndex);
             }
             // The custom toolbar is hidden even when the host toolbar was not found.
             CustomMotionToolbar.customMotionToolbar.Visible = false;
