@@ -490,11 +490,11 @@ namespace Motion.Toolbar
             CustomMotionToolbar.customMotionToolbar.Visible = false;
         }
 
-        private void InsertButtons(List<ToolStripItem> buttons, int position)
+        private void InsertButtons(List<ToolStripItem> buttons, int separatorIndex)
         {
             // The index advances with each insert, so the sorted order is kept. Insertion stops at
             // the first button that is not found in the collection afterwards.
-            int insertIndex = position + 1;
+            int insertIndex = separatorIndex + 1;
 
             foreach (ToolStripItem button in buttons)
             {
