@@ -71,11 +71,11 @@ namespace Motion.Toolbar
         /// </summary>
         public void AddToExistingGroupOrCreate(EventOperation eventOperation, List<ConnectableObject> connectables)
         {
-            var ids = new List<IGH_DocumentObject> { eventOperation };
-            ids.AddRange(connectables.Select(c => c.Object));
-            ids.AddRange(connectables.SelectMany(c => c.GetRelatedEventComponents()));
+            var objectsToGroup = new List<IGH_DocumentObject> { eventOperation };
+            objectsToGroup.AddRange(connectables.Select(c => c.Object));
+            objectsToGroup.AddRange(connectables.SelectMany(c => c.GetRelatedEventComponents()));
 
-            var group = doc.Objects.OfType<GH_Group>().FirstOrDefault(g => ids.Any(obj => g.ObjectIDs.Contains(obj.InstanceGuid)));
+            var group = doc.Objects.OfType<GH_Group>().FirstOrDefault(g => objectsToGroup.Any(obj => g.ObjectIDs.Contains(obj.InstanceGuid)));
             if (group == null)
             {
                 group = new GH_Group { NickName = MOTION.DEFAULT_GROUP_NAME };
@@ -84,7 +84,7 @@ namespace Motion.Toolbar
                 doc.AddObject(group, false);
             }
 
-            foreach (var obj in ids)
+            foreach (var obj in objectsToGroup)
             {
                 if (!group.ObjectIDs.Contains(obj.InstanceGuid))
                     group.AddObject(obj.InstanceGuid);
