@@ -467,8 +467,7 @@ namespace Motion.Toolbar
 
                 if (orderProperty != null)
                 {
-                    object result = orderProperty.GetValue(button, null);
-                    return (int)result;
+                    return (int)orderProperty.GetValue(button, null);
                 }
             }
             return 0;
@@ -485,17 +484,17 @@ namespace Motion.Toolbar
                 // Buttons go right after the second separator counted from the end. For items [A,
                 // sep, B, sep], that separator is at index 1, so insertion starts at index 2.
                 int separatorIndex = FindInsertIndex();
-                if (!(separatorIndex == -1)) InsertButtons(buttons, separatorIndex);
+                if (separatorIndex != -1) InsertButtons(buttons, separatorIndex);
             }
             // The custom toolbar is hidden even when the host toolbar was not found.
             CustomMotionToolbar.customMotionToolbar.Visible = false;
         }
 
-        private void InsertButtons(List<ToolStripItem> buttons, int position)
+        private void InsertButtons(List<ToolStripItem> buttons, int separatorIndex)
         {
             // The index advances with each insert, so the sorted order is kept. Insertion stops at
             // the first button that is not found in the collection afterwards.
-            int insertIndex = position + 1;
+            int insertIndex = separatorIndex + 1;
 
             foreach (ToolStripItem button in buttons)
             {
