@@ -71,7 +71,7 @@ namespace Motion.Toolbar
                         // _pendingSliderValue.
                         if (elapsed.TotalMilliseconds >= 16)
                         {
-                            UpdateTextBoxText(rounded);
+                            WriteToGhSlider(rounded);
                             _lastUpdate = now;
                         }
                     }
@@ -204,7 +204,7 @@ namespace Motion.Toolbar
                 TimeSpan elapsed = now - _lastUpdate;
                 if (elapsed.TotalMilliseconds >= 16)
                 {
-                    UpdateTextBoxText(e.NewValue);
+                    WriteToGhSlider(e.NewValue);
                     _lastUpdate = now;
                 }
             }
@@ -350,7 +350,7 @@ namespace Motion.Toolbar
 
             if (elapsed.TotalMilliseconds >= 16)
             {
-                UpdateTextBoxText(_pendingSliderValue);
+                WriteToGhSlider(_pendingSliderValue);
                 _lastUpdate = now;
             }
         }
@@ -359,14 +359,14 @@ namespace Motion.Toolbar
         /// Writes to the Grasshopper slider as a decimal, and ExpireSolution(true) triggers a
         /// recalculation.
         /// </summary>
-        void UpdateTextBoxText(double n)
+        void WriteToGhSlider(double value)
         {
             if (_slider == null || SameValueCalled)
             {
                 return;
             }
 
-            _slider.Slider.Value = (decimal)n;
+            _slider.Slider.Value = (decimal)value;
             _slider.ExpireSolution(true);
         }
 
@@ -387,7 +387,7 @@ namespace Motion.Toolbar
             // The flag is cleared first so the setter's throttling applies to later changes again.
             // The final drag value is then sent without the 16 ms check.
             _isMouseOverControl = false;
-            UpdateTextBoxText(_pendingSliderValue);
+            WriteToGhSlider(_pendingSliderValue);
         }
 
         private void MouseDownTimer_Tick(object sender, EventArgs e)
