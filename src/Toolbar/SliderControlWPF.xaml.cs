@@ -13,16 +13,16 @@ namespace Motion.Toolbar
     {
         GH_NumberSlider _slider;
         private double _value;
-        private DispatcherTimer _timer1;
+        private DispatcherTimer _dragTimer;
         private DateTime _lastUpdate = DateTime.MinValue;
-        private bool _isMouseOverControl = false;
+        private bool _isSliderMouseDown = false;
         private double _pendingSliderValue = 0;
         private DispatcherTimer _resetTimer;
         private DispatcherTimer _timerV1;
         private Button _lastPressedButton = null;
         private bool _autoIncrease = false;
         private bool _autoDecrease = false;
-        private DispatcherTimer _mouseDownTimer;
+        private DispatcherTimer _autoStepTimer;
 
         private static SliderControlWPF _instance;
         private static readonly Regex _regex = new Regex(@"[^0-9.-]+");
@@ -32,15 +32,15 @@ namespace Motion.Toolbar
         private SliderControlWPF(GH_NumberSlider ghSlider)
         {
             InitializeComponent();
-            _timer1 = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(16) };
+            _dragTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(16) };
             _resetTimer = new DispatcherTimer();
-            _mouseDownTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            _autoStepTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
             slider.ValueChanged += Slider_ValueChanged;
             slider.PreviewMouseDown += Slider_MouseDown;
             slider.PreviewMouseUp += Slider_MouseUp;
             Closed += Window_Closed;
-            _mouseDownTimer.Tick += MouseDownTimer_Tick;
-            _timer1.Tick += updateValue;
+            _autoStepTimer.Tick += AutoStepTimer_Tick;
+            _dragTimer.Tick += updateValue;
             OnInitialize(ghSlider);
         }
 
@@ -62,7 +62,7 @@ namespace Motion.Toolbar
 
                     // While the mouse is held on the slider, the write-back waits for release or
                     // the one-shot timer.
-                    if (!_isMouseOverControl)
+                    if (!_isSliderMouseDown)
                     {
                         DateTime now = DateTime.Now;
                         TimeSpan elapsed = now - _lastUpdate;
@@ -128,7 +128,7 @@ namespace Motion.Toolbar
         /// For example, with range 0 to 10 and a current value of 12.4, the value becomes 12 and
         /// then 10.
         /// </summary>
-        void UpdatedSliderMain()
+        void SyncFromGhSlider()
         {
             if (_slider != null)
             {
@@ -159,23 +159,23 @@ namespace Motion.Toolbar
         }
 
         /// <summary>
-        /// SameValueCalled is raised while the window mirrors the Grasshopper slider. This keeps
-        /// the resulting Value changes from being written back and recomputing again.
+        /// _isSyncingFromGhSlider is raised while the window mirrors the Grasshopper slider. This
+        /// keeps the resulting Value changes from being written back and recomputing again.
         /// </summary>
         private void GhSlider_ValueChanged(object sender, EventArgs e)
         {
-            SameValueCalled = true;
-            UpdatedSliderMain();
-            SameValueCalled = false;
+            _isSyncingFromGhSlider = true;
+            SyncFromGhSlider();
+            _isSyncingFromGhSlider = false;
         }
 
-        void OnInitialize(GH_NumberSlider a)
+        void OnInitialize(GH_NumberSlider ghSlider)
         {
-            if (a != null)
+            if (ghSlider != null)
             {
                 // The window mirrors only the slider it shows, so the one it replaces is let go.
                 if (_slider != null) _slider.Slider.ValueChanged -= GhSlider_ValueChanged;
-                _slider = a;
+                _slider = ghSlider;
                 _slider.Slider.ValueChanged += GhSlider_ValueChanged;
                 slider.Minimum = (double)_slider.Slider.Minimum;
                 slider.Maximum = (double)_slider.Slider.Maximum;
@@ -183,20 +183,20 @@ namespace Motion.Toolbar
             }
         }
 
-        bool SameValueCalled = false;
+        bool _isSyncingFromGhSlider = false;
 
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // Changes made while mirroring the Grasshopper slider are not sent back to it.
-            if (SameValueCalled) return;
+            if (_isSyncingFromGhSlider) return;
 
             _pendingSliderValue = e.NewValue;
 
-            if (_isMouseOverControl)
+            if (_isSliderMouseDown)
             {
                 // Each move restarts the timer, so it only fires after the drag pauses.
-                _timer1.Stop();
-                _timer1.Start();
+                _dragTimer.Stop();
+                _dragTimer.Start();
             }
             else
             {
@@ -277,11 +277,11 @@ namespace Motion.Toolbar
 
                 if (_autoIncrease)
                 {
-                    _mouseDownTimer.Start();
+                    _autoStepTimer.Start();
                 }
                 else
                 {
-                    _mouseDownTimer.Stop();
+                    _autoStepTimer.Stop();
                 }
                 return;
             }
@@ -309,11 +309,11 @@ namespace Motion.Toolbar
 
                 if (_autoDecrease)
                 {
-                    _mouseDownTimer.Start();
+                    _autoStepTimer.Start();
                 }
                 else
                 {
-                    _mouseDownTimer.Stop();
+                    _autoStepTimer.Stop();
                 }
                 return;
             }
@@ -336,11 +336,11 @@ namespace Motion.Toolbar
 
         private void updateValue(object sender, EventArgs e)
         {
-            _timer1.Stop(); // Stop the DispatcherTimer after it fires once
+            _dragTimer.Stop(); // Stop the DispatcherTimer after it fires once
 
             // If the mouse was released before the timer fired, the release handler has already
             // sent the value.
-            if (!_isMouseOverControl)
+            if (!_isSliderMouseDown)
             {
                 return;
             }
@@ -361,7 +361,7 @@ namespace Motion.Toolbar
         /// </summary>
         void WriteToGhSlider(double value)
         {
-            if (_slider == null || SameValueCalled)
+            if (_slider == null || _isSyncingFromGhSlider)
             {
                 return;
             }
@@ -373,24 +373,24 @@ namespace Motion.Toolbar
         private void Window_Closed(object sender, EventArgs e)
         {
             _resetTimer.Stop();
-            _timer1.Stop();
-            _mouseDownTimer.Stop();
+            _dragTimer.Stop();
+            _autoStepTimer.Stop();
         }
 
         private void Slider_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _isMouseOverControl = true;
+            _isSliderMouseDown = true;
         }
 
         private void Slider_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // The flag is cleared first so the setter's throttling applies to later changes again.
             // The final drag value is then sent without the 16 ms check.
-            _isMouseOverControl = false;
+            _isSliderMouseDown = false;
             WriteToGhSlider(_pendingSliderValue);
         }
 
-        private void MouseDownTimer_Tick(object sender, EventArgs e)
+        private void AutoStepTimer_Tick(object sender, EventArgs e)
         {
             // At an end of the range the timer keeps running, but Value stops changing, so no
             // further recalculation fires.
