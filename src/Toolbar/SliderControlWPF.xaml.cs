@@ -326,12 +326,12 @@ namespace Motion.Toolbar
 
         private void minButton_Click(object sender, RoutedEventArgs e)
         {
-            Value = (double)slider.Minimum;
+            Value = slider.Minimum;
         }
 
         private void maxButton_Click(object sender, RoutedEventArgs e)
         {
-            Value = (double)slider.Maximum;
+            Value = slider.Maximum;
         }
 
         private void updateValue(object sender, EventArgs e)
