@@ -34,7 +34,7 @@ namespace Motion.Toolbar
         private bool TransparentState = false;
         /// <summary>
         /// Assigning through the setter writes the file at once. The click handler sets the backing
-        /// field directly and relies on SetPreviewTransparencyState to save.
+        /// field directly and relies on ApplySwitchState to save.
         /// </summary>
         public static bool IsActiveState { get => isActive; private set { isActive = value; Save(); } }
         private static bool isActive = false;
@@ -54,7 +54,7 @@ namespace Motion.Toolbar
             btnNamedViewSwitch = new ToolStripButton();
             SetButtonImage();
 
-            PopulateToolbarMenuItems();
+            ReloadNamedViews();
 
             AddButtonToToolbars(btnNamedViewSwitch);
         }
@@ -83,7 +83,7 @@ namespace Motion.Toolbar
             {
                 // The key handler is attached only when the saved state is on. Otherwise the
                 // button click attaches it later.
-                editor.KeyDown += Canvas_KeyDown;
+                editor.KeyDown += Editor_KeyDown;
             }
         }
 
@@ -100,7 +100,7 @@ namespace Motion.Toolbar
             btnNamedViewSwitch.BackColor = TransparentState ? Color.FromArgb(250, 250, 80) : Color.FromArgb(255, 255, 255);
         }
 
-        private void PopulateToolbarMenuItems()
+        private void ReloadNamedViews()
         {
             // The list is rebuilt from scratch on every call, so views added or removed in the
             // document are seen on the next key press.
@@ -117,73 +117,73 @@ namespace Motion.Toolbar
             TransparentState = !TransparentState;
             isActive = TransparentState;
 
-            SetPreviewTransparencyState();
+            ApplySwitchState();
         }
 
-        private void SetPreviewTransparencyState()
+        private void ApplySwitchState()
         {
             if (TransparentState)
             {
                 btnNamedViewSwitch.BackColor = Color.FromArgb(250, 250, 80);
                 // Each on-switch adds exactly one subscription and each off-switch removes one.
                 // Strict alternation keeps the handler from running twice per key.
-                Grasshopper.Instances.DocumentEditor.KeyDown += Canvas_KeyDown;
+                Grasshopper.Instances.DocumentEditor.KeyDown += Editor_KeyDown;
             }
             else
             {
                 btnNamedViewSwitch.BackColor = Color.FromArgb(255, 255, 255);
-                Grasshopper.Instances.DocumentEditor.KeyDown -= Canvas_KeyDown;
+                Grasshopper.Instances.DocumentEditor.KeyDown -= Editor_KeyDown;
             }
             Save();
         }
 
-        private void Canvas_KeyDown(object sender, KeyEventArgs e)
+        private void Editor_KeyDown(object sender, KeyEventArgs e)
         {
             // Views are re-read before the check, so the count below reflects the current
             // document.
-            PopulateToolbarMenuItems();
+            ReloadNamedViews();
             if (!TransparentState) return;
 
             // With no views, the modulo below would divide by zero. The method returns here
             // instead, and only Ctrl plus shows the notice.
             if (NamedViews.Count <= 0)
             {
-                var GH_Canvas = Grasshopper.Instances.ActiveCanvas;
+                var canvas = Grasshopper.Instances.ActiveCanvas;
                 bool IncreasePressed = e.Control && (e.KeyCode == Keys.Oemplus || e.KeyCode == Keys.Add);
-                if (GH_Canvas != null && IncreasePressed)
+                if (canvas != null && IncreasePressed)
                 {
-                    setTemporaryButtonText(GH_Canvas, "No named views");
+                    ShowTemporaryNotice(canvas, "No named views");
                 }
                 return;
             }
 
             if (!e.Control) return;
 
-            bool IncreaseTransparent = e.KeyCode == Keys.Oemplus || e.KeyCode == Keys.Add;
-            bool DecreaseTransparent = e.KeyCode == Keys.OemMinus || e.KeyCode == Keys.Subtract;
+            bool nextViewPressed = e.KeyCode == Keys.Oemplus || e.KeyCode == Keys.Add;
+            bool previousViewPressed = e.KeyCode == Keys.OemMinus || e.KeyCode == Keys.Subtract;
 
-            if (IncreaseTransparent)
+            if (nextViewPressed)
             {
                 // The index wraps forward. With 3 views, index 2 goes to 0.
                 currentNamedView = (currentNamedView + 1) % NamedViews.Count;
-                UpdateCanvasTransparency(currentNamedView);
+                SwitchToNamedView(currentNamedView);
             }
-            else if (DecreaseTransparent)
+            else if (previousViewPressed)
             {
                 // Adding Count before the modulo keeps the result non-negative. With 3 views,
                 // index 0 goes to (0 - 1 + 3) % 3 = 2.
                 currentNamedView = (currentNamedView - 1 + NamedViews.Count) % NamedViews.Count;
-                UpdateCanvasTransparency(currentNamedView);
+                SwitchToNamedView(currentNamedView);
             }
         }
 
-        private void UpdateCanvasTransparency(int viewIndex)
+        private void SwitchToNamedView(int viewIndex)
         {
             try
             {
                 // Ensure the Grasshopper canvas and document are accessible
-                var GH_Canvas = Grasshopper.Instances.ActiveCanvas;
-                if (GH_Canvas?.Document == null) return;
+                var canvas = Grasshopper.Instances.ActiveCanvas;
+                if (canvas?.Document == null) return;
 
                 var namedViews = Grasshopper.Instances.ActiveCanvas.Document.Properties.Views;
 
@@ -200,12 +200,12 @@ namespace Motion.Toolbar
             }
         }
 
-        private void setTemporaryButtonText(GH_Canvas canvas, string text)
+        private void ShowTemporaryNotice(GH_Canvas canvas, string text)
         {
             // The field is declared first so that the lambda and the timer can refer to the same
             // delegate for removal.
-            GH_Canvas.CanvasPrePaintObjectsEventHandler CanvasPrePaintObjects = null;
-            CanvasPrePaintObjects = (GH_Canvas canvasArg) =>
+            GH_Canvas.CanvasPrePaintObjectsEventHandler paintHandler = null;
+            paintHandler = (GH_Canvas canvasArg) =>
             {
                 Graphics gr = canvas.Graphics;
                 if (gr == null) return;
@@ -215,23 +215,23 @@ namespace Motion.Toolbar
                 Matrix transform = gr.Transform;
                 gr.ResetTransform();
 
-                SizeF str = new SizeF(30, 30);
+                SizeF size = new SizeF(30, 30);
                 // The position works out to x = 330, y = 50, with a size of 330 by 60 before a 6
                 // by 3 inflate.
-                float x = str.Width + 300;
+                float x = size.Width + 300;
                 float y = 50;
-                RectangleF rec2 = new RectangleF(x, y, str.Width + 300, str.Height + 30);
+                RectangleF bounds = new RectangleF(x, y, size.Width + 300, size.Height + 30);
 
-                rec2.Inflate(6, 3);
+                bounds.Inflate(6, 3);
 
-                GH_Capsule capsule = GH_Capsule.CreateTextCapsule(rec2, rec2, GH_Palette.Blue, text);
+                GH_Capsule capsule = GH_Capsule.CreateTextCapsule(bounds, bounds, GH_Palette.Blue, text);
                 capsule.Render(gr, Color.FromArgb(255, 255, 255, 0));
 
                 capsule.Dispose();
 
                 gr.Transform = transform;
             };
-            canvas.CanvasPrePaintObjects += CanvasPrePaintObjects;
+            canvas.CanvasPrePaintObjects += paintHandler;
             canvas.Refresh();
 
             var timer = new System.Windows.Forms.Timer();
@@ -240,7 +240,7 @@ namespace Motion.Toolbar
             // timer is disposed.
             timer.Tick += (sender, e) =>
             {
-                canvas.CanvasPrePaintObjects -= CanvasPrePaintObjects;
+                canvas.CanvasPrePaintObjects -= paintHandler;
                 canvas.Refresh();
                 timer.Stop();
                 timer.Dispose();
@@ -276,13 +276,13 @@ namespace Motion.Toolbar
             {
                 if (!System.IO.File.Exists(SettingsPath))
                     return;
-                NamedViewSwitchData e = null;
+                NamedViewSwitchData data = null;
                 var serializer = new System.Xml.Serialization.XmlSerializer(typeof(NamedViewSwitchData));
                 using (var reader = new System.IO.StreamReader(SettingsPath))
-                    e = (NamedViewSwitchData)serializer.Deserialize(reader);
-                if (e != null)
+                    data = (NamedViewSwitchData)serializer.Deserialize(reader);
+                if (data != null)
                 {
-                    isActive = e.IsActive;
+                    isActive = data.IsActive;
                 }
             }
             catch (Exception err)
