@@ -214,7 +214,7 @@ namespace Motion.Toolbar
                 }
 
                 // Update enabled state
-                button.Enabled = selectedObjects.Any(XpGetParentEvent);
+                button.Enabled = selectedObjects.Any(HasJumpTarget);
 
                 // Repaint the owning strip so the change in enabled state shows right away.
                 ToolStrip owner = button.Owner;
@@ -233,7 +233,7 @@ namespace Motion.Toolbar
         /// <summary>
         /// Checks if the selected object is an event component that controls something or is controlled by one.
         /// </summary>
-        private bool XpGetParentEvent(IGH_DocumentObject selectedObject)
+        private bool HasJumpTarget(IGH_DocumentObject selectedObject)
         {
             // If it's already an event component and it controls something, it's enabled
             if (selectedObject is Motion.Animation.EventComponent eventComponent)
