@@ -65,13 +65,13 @@ namespace Motion.Toolbar
             this.button.DisplayStyle = ToolStripItemDisplayStyle.Image;
             this.button.Image = Properties.Resources.CreateUnionSlider;
             this.button.ToolTipText = Localization.Resources.CreateUnionSlider_Button_TooltipText;
-            this.button.MouseUp += B_wrench_pack_CreateUnion_MenuItem_MouseClick;
+            this.button.MouseUp += Button_MouseUp;
             this.button.AutoToolTip = false;
         }
 
         #region"Click Events"
 
-        private void B_wrench_pack_CreateUnion_MenuItem_MouseClick(object sender, MouseEventArgs e)
+        private void Button_MouseUp(object sender, MouseEventArgs e)
         {
             GH_Canvas canvas = Grasshopper.Instances.ActiveCanvas;
             if (canvas is null) return;
@@ -196,7 +196,7 @@ namespace Motion.Toolbar
         /// </summary>
         private void ShowMessage(string message)
         {
-            var doc = Grasshopper.Instances.ActiveCanvas;
+            var canvas = Grasshopper.Instances.ActiveCanvas;
 
             var timer = new System.Windows.Forms.Timer
             {
@@ -208,7 +208,7 @@ namespace Motion.Toolbar
 
             paintHandler = (sender) =>
             {
-                var g = doc.Graphics;
+                var g = canvas.Graphics;
                 if (g == null) return;
 
                 // Drawing happens in screen coordinates so the box stays fixed however the canvas
@@ -232,15 +232,15 @@ namespace Motion.Toolbar
                 g.Transform = transform;
             };
 
-            doc.CanvasPostPaintObjects += paintHandler;
-            doc.Refresh();
+            canvas.CanvasPostPaintObjects += paintHandler;
+            canvas.Refresh();
 
             // The timer fires once: it stops and disposes itself on the first tick.
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
-                doc.CanvasPostPaintObjects -= paintHandler;
-                doc.Refresh();
+                canvas.CanvasPostPaintObjects -= paintHandler;
+                canvas.Refresh();
                 timer.Dispose();
             };
 
