@@ -92,9 +92,7 @@ namespace Motion.Toolbar
                 return;
             }
 
-            bool mouseLeftButton = e.Button == MouseButtons.Left;
-
-            if (mouseLeftButton)
+            if (e.Button == MouseButtons.Left)
             {
                 // Find global Min/Max over all sliders
                 var allSliders = canvas.Document.Objects
@@ -136,9 +134,9 @@ namespace Motion.Toolbar
                     // The new slider spans from the leftmost left edge to the rightmost right edge
                     // of the selection; for sliders at X 100 (width 200) and X 400 (width 150) it
                     // is 450 wide from X 100.
-                    float minX  = sliders.Min(s => (float)s.Attributes.Bounds.X);
-                    float maxX  = sliders.Max(s => (float)(s.Attributes.Bounds.X + s.Attributes.Bounds.Width));
-                    float minY  = sliders.Min(s => (float)s.Attributes.Bounds.Y);
+                    float minX  = sliders.Min(s => s.Attributes.Bounds.X);
+                    float maxX  = sliders.Max(s => s.Attributes.Bounds.X + s.Attributes.Bounds.Width);
+                    float minY  = sliders.Min(s => s.Attributes.Bounds.Y);
                     float width = maxX - minX;
 
                     // It sits 50 units above the topmost selected slider and keeps its own default
