@@ -30,8 +30,8 @@ namespace Motion.Toolbar
             // Unsubscribes at once so the button is added only once, even if more canvases are
             // created later.
             Instances.CanvasCreated -= OnCanvasCreated;
-            var graphCanvas = Instances.DocumentEditor;
-            if (graphCanvas == null)
+            var editor = Instances.DocumentEditor;
+            if (editor == null)
                 return;
             InitializeButton();
         }
@@ -74,32 +74,32 @@ namespace Motion.Toolbar
                     return;
                 }
 
-                var newSliders = new Dictionary<Guid, PointF>();
+                var targetPositions = new Dictionary<Guid, PointF>();
                 for (int i = 0; i < selectedSenders.Count; i++)
                 {
                     var motionSender = selectedSenders[i];
-                    var p = motionSender.Attributes as RemoteParamAttributes;
+                    var attributes = motionSender.Attributes as RemoteParamAttributes;
                     // Senders whose attributes are not RemoteParamAttributes are skipped and get
-                    // no entry in newSliders.
-                    if (p == null)
+                    // no entry in targetPositions.
+                    if (attributes == null)
                         continue;
 
-                    var sliderPos = p.Pivot;
+                    var position = attributes.Pivot;
                     // Each sender's components go 300 units right of its pivot and 120 units lower
                     // per list index, e.g. the third sender (i = 2) at pivot (50, 40) gets (350,
                     // 280).
-                    sliderPos = new PointF(sliderPos.X + 300, sliderPos.Y + i * +120);
+                    position = new PointF(position.X + 300, position.Y + i * +120);
 
-                    newSliders[motionSender.InstanceGuid] = sliderPos;
+                    targetPositions[motionSender.InstanceGuid] = position;
 
                     // Integer casts truncate each part separately, so the click point can be off
                     // by up to a unit from the exact centre.
-                    var m1x = (int)p.Bounds.X + (int)p.Bounds.Width / 2;
-                    var loc = new Point(m1x, (int)p.Bounds.Y + (int)p.Bounds.Height / 2);
+                    var centerX = (int)attributes.Bounds.X + (int)attributes.Bounds.Width / 2;
+                    var loc = new Point(centerX, (int)attributes.Bounds.Y + (int)attributes.Bounds.Height / 2);
                     // Simulates a left double-click at the sender's centre, which is what opens
                     // the event creator for it.
                     var arguments = new GH_CanvasMouseEvent(loc, ghCanvas.Viewport.UnprojectPoint(loc), MouseButtons.Left, 2, 0);
-                    p.RespondToMouseDoubleClick(ghCanvas, arguments);
+                    attributes.RespondToMouseDoubleClick(ghCanvas, arguments);
                     // The callback runs after the double-click has added the new components, so
                     // they are looked up by selection and by their wires from this iteration's
                     // sender, which the callback closes over, rather than by reference.
@@ -114,7 +114,7 @@ namespace Motion.Toolbar
 
                         foreach (var obj in objs)
                         {
-                            bool found = newSliders.TryGetValue(motionSender.InstanceGuid, out PointF targetPos);
+                            bool found = targetPositions.TryGetValue(motionSender.InstanceGuid, out PointF targetPos);
 
                             if (found)
                             {
