@@ -88,7 +88,7 @@ namespace Motion.Toolbar
                     // Each sender's components go 300 units right of its pivot and 120 units lower
                     // per list index, e.g. the third sender (i = 2) at pivot (50, 40) gets (350,
                     // 280).
-                    position = new PointF(position.X + 300, position.Y + i * +120);
+                    position = new PointF(position.X + 300, position.Y + i * 120);
 
                     targetPositions[motionSender.InstanceGuid] = position;
 
