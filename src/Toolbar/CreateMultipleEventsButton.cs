@@ -36,7 +36,7 @@ namespace Motion.Toolbar
             InitializeButton();
         }
 
-        private new void InitializeButton()
+        private void InitializeButton()
         {
             InitializeToolbarGroup();
             CreateMultipleEventsToolbarButton = new ToolStripButton();
