@@ -65,13 +65,13 @@ namespace Motion.Toolbar
             this.button.DisplayStyle = ToolStripItemDisplayStyle.Image;
             this.button.Image = Properties.Resources.CreateUnionSlider;
             this.button.ToolTipText = Localization.Resources.CreateUnionSlider_Button_TooltipText;
-            this.button.MouseUp += B_wrench_pack_CreateUnion_MenuItem_MouseClick;
+            this.button.MouseUp += Button_MouseUp;
             this.button.AutoToolTip = false;
         }
 
         #region"Click Events"
 
-        private void B_wrench_pack_CreateUnion_MenuItem_MouseClick(object sender, MouseEventArgs e)
+        private void Button_MouseUp(object sender, MouseEventArgs e)
         {
             GH_Canvas canvas = Grasshopper.Instances.ActiveCanvas;
             if (canvas is null) return;
@@ -92,9 +92,7 @@ namespace Motion.Toolbar
                 return;
             }
 
-            bool mouseLeftButton = e.Button == MouseButtons.Left;
-
-            if (mouseLeftButton)
+            if (e.Button == MouseButtons.Left)
             {
                 // Find global Min/Max over all sliders
                 var allSliders = canvas.Document.Objects
@@ -136,9 +134,9 @@ namespace Motion.Toolbar
                     // The new slider spans from the leftmost left edge to the rightmost right edge
                     // of the selection; for sliders at X 100 (width 200) and X 400 (width 150) it
                     // is 450 wide from X 100.
-                    float minX  = sliders.Min(s => (float)s.Attributes.Bounds.X);
-                    float maxX  = sliders.Max(s => (float)(s.Attributes.Bounds.X + s.Attributes.Bounds.Width));
-                    float minY  = sliders.Min(s => (float)s.Attributes.Bounds.Y);
+                    float minX  = sliders.Min(s => s.Attributes.Bounds.X);
+                    float maxX  = sliders.Max(s => s.Attributes.Bounds.X + s.Attributes.Bounds.Width);
+                    float minY  = sliders.Min(s => s.Attributes.Bounds.Y);
                     float width = maxX - minX;
 
                     // It sits 50 units above the topmost selected slider and keeps its own default
@@ -196,7 +194,7 @@ namespace Motion.Toolbar
         /// </summary>
         private void ShowMessage(string message)
         {
-            var doc = Grasshopper.Instances.ActiveCanvas;
+            var canvas = Grasshopper.Instances.ActiveCanvas;
 
             var timer = new System.Windows.Forms.Timer
             {
@@ -208,7 +206,7 @@ namespace Motion.Toolbar
 
             paintHandler = (sender) =>
             {
-                var g = doc.Graphics;
+                var g = canvas.Graphics;
                 if (g == null) return;
 
                 // Drawing happens in screen coordinates so the box stays fixed however the canvas
@@ -232,15 +230,15 @@ namespace Motion.Toolbar
                 g.Transform = transform;
             };
 
-            doc.CanvasPostPaintObjects += paintHandler;
-            doc.Refresh();
+            canvas.CanvasPostPaintObjects += paintHandler;
+            canvas.Refresh();
 
             // The timer fires once: it stops and disposes itself on the first tick.
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
-                doc.CanvasPostPaintObjects -= paintHandler;
-                doc.Refresh();
+                canvas.CanvasPostPaintObjects -= paintHandler;
+                canvas.Refresh();
                 timer.Dispose();
             };
 
