@@ -61,8 +61,8 @@ namespace Motion.Utils
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool flag = false;
-            bool flag2 = false;
+            bool run = false;
+            bool pinLocation = false;
 
             string text = "";
             int size = 0;
@@ -71,11 +71,11 @@ namespace Motion.Utils
             int width = 50;
 
             // If any input is missing, the solve stops and nothing is added.
-            if (!DA.GetData<bool>(0, ref flag))
+            if (!DA.GetData<bool>(0, ref run))
             {
                 return;
             }
-            if (!DA.GetData<bool>(1, ref flag2))
+            if (!DA.GetData<bool>(1, ref pinLocation))
             {
                 return;
             }
@@ -105,24 +105,24 @@ namespace Motion.Utils
 
             // Notes go beside groups only when the document has at least one group and either flag
             // is set. Otherwise the single-note path below runs.
-            bool v = gHGroups.Any();
-            bool v1;
+            bool hasGroups = gHGroups.Any();
+            bool addToGroups;
 
-            if (v) {
-                v1 = flag | flag2;
+            if (hasGroups) {
+                addToGroups = run | pinLocation;
 
             } else
             {
-                v1 = false;
+                addToGroups = false;
             }
 
-            if (v1)
+            if (addToGroups)
             {
                 // Every solve with a flag set adds a new scribble to each group. Scribbles from
                 // earlier solves are not removed.
                 foreach (GH_Group group in gHGroups)
                 {
-                    GH_Scribble scribble = ScribbleItem(flag, flag2, text, size, fontFamily, (FontStyle)fontStyle, width);
+                    GH_Scribble scribble = ScribbleItem(run, pinLocation, text, size, fontFamily, (FontStyle)fontStyle, width);
                     if (scribble == null)
                     {
                         continue;
@@ -130,13 +130,13 @@ namespace Motion.Utils
 
                     // Add Scribble
                     document.AddObject(scribble, false, int.MaxValue);
-                    RectangleF sRecF = group.Attributes.Bounds;
+                    RectangleF groupBounds = group.Attributes.Bounds;
                     // The scribble's bounds are read after AddObject, so the offset uses its
                     // laid-out size. The note is placed above and to the left of the group by
                     // twice its width and height plus 50.
-                    PointF Loc2 = new PointF(sRecF.X - 2f * scribble.Attributes.Bounds.Width - 50f,
-                        sRecF.Y - 2f * scribble.Attributes.Bounds.Height - 50f);
-                    scribble.Attributes.Pivot = Loc2;
+                    PointF notePivot = new PointF(groupBounds.X - 2f * scribble.Attributes.Bounds.Width - 50f,
+                        groupBounds.Y - 2f * scribble.Attributes.Bounds.Height - 50f);
+                    scribble.Attributes.Pivot = notePivot;
                     Message = "Scribble added to group";
 
                     // The scribble joins the group, so the group's bounds can grow to include it.
@@ -146,13 +146,13 @@ namespace Motion.Utils
                 return;
             }
 
-            if (!(flag | flag2))
+            if (!(run | pinLocation))
             {
                 return;
             }
 
-            PointF Loc = Attributes.Pivot;
-            GH_Scribble single = ScribbleItem(flag, flag2, text, size, fontFamily, (FontStyle)fontStyle, width);
+            PointF pivot = Attributes.Pivot;
+            GH_Scribble single = ScribbleItem(run, pinLocation, text, size, fontFamily, (FontStyle)fontStyle, width);
             if (single == null)
             {
                 return;
@@ -162,13 +162,13 @@ namespace Motion.Utils
             // Add Scribble
             document.AddObject(single, false, int.MaxValue);
             // With no groups, the note is placed 200 units above this component's pivot.
-            single.Attributes.Pivot = new PointF(Loc.X, Loc.Y - 200f);
+            single.Attributes.Pivot = new PointF(pivot.X, pivot.Y - 200f);
             single.Attributes.ExpireLayout();
         }
 
         private GH_Scribble ScribbleItem(bool addTimestamp, bool addText, string i_text, int i_size, string i_fontFamily, FontStyle i_fontStyle, int i_width)
         {
-            GH_Scribble H_Scribble = new GH_Scribble();
+            GH_Scribble scribble = new GH_Scribble();
             // Returns null when neither flag is set. Callers skip adding anything in that case.
             if (!addTimestamp && !addText)
             {
@@ -195,18 +195,18 @@ namespace Motion.Utils
             // less leaves the text unwrapped.
             if (!string.IsNullOrEmpty(content) && i_width > 0)
             {
-                string text2 = "";
-                string[] tab = new string[]
+                string wrappedText = "";
+                string[] separators = new string[]
                 {
                     " ",
                     "\t",
                     "\n"
                 };
-                string[] words = content.Split(tab, StringSplitOptions.RemoveEmptyEntries);
-                List<List<string>> list2 = new List<List<string>>();
-                list2.Add(new List<string>());
+                string[] words = content.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+                List<List<string>> lines = new List<List<string>>();
+                lines.Add(new List<string>());
                 int line = 0;
-                int num4 = 0;
+                int lineLength = 0;
                 for (int i = 0; i < words.Length; i++)
                 {
                     // Each word gets a space appended, so words stay apart when joined.
@@ -219,42 +219,41 @@ namespace Motion.Utils
                     // starts a new line. A word of 10 or more characters always takes a new line.
                     // If the very first word is that long, the first line holds only the line
                     // break.
-                    if (num4 + word.Length <= i_width && word.Length < i_width)
+                    if (lineLength + word.Length <= i_width && word.Length < i_width)
                     {
-                        list2[line].Add(word);
-                        num4 += word.Length;
+                        lines[line].Add(word);
+                        lineLength += word.Length;
                     }
                     else
                     {
-                        list2[line].Add(Environment.NewLine);
+                        lines[line].Add(Environment.NewLine);
                         line++;
-                        num4 = word.Length;
-                        list2.Add(new List<string>());
-                        list2[line].Add(word);
+                        lineLength = word.Length;
+                        lines.Add(new List<string>());
+                        lines[line].Add(word);
                     }
                 }
 
-                List<List<string>> list = list2;
-                foreach (List<string> current in list)
+                foreach (List<string> lineParts in lines)
                 {
-                    foreach (string current2 in current)
+                    foreach (string part in lineParts)
                     {
-                        text2 = text2 + current2;
+                        wrappedText = wrappedText + part;
                     }
                 }
 
-                H_Scribble.Text = text2;
+                scribble.Text = wrappedText;
             }
             else
             {
-                H_Scribble.Text = content;
+                scribble.Text = content;
             }
 
             // Style is cast straight to FontStyle and passed to the Font constructor. The Font
             // constructor throws for a size of zero or less.
-            H_Scribble.Font = new Font(i_fontFamily, (float)i_size, i_fontStyle);
+            scribble.Font = new Font(i_fontFamily, i_size, i_fontStyle);
 
-            return H_Scribble;
+            return scribble;
         }
     }
 }
