@@ -61,18 +61,18 @@ namespace Motion.Utils
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             // If either input is missing, the solve stops early and no output is set.
-            if (!this.TryGetInputs(DA, out Color arg, out double alpha))
+            if (!this.TryGetInputs(DA, out Color color, out double alpha))
                 return;
 
             // When the flag is true, the input is read on the 0–1 scale; when it is false, the
             // input is read on the 0–255 scale.
-            int argb = this.ComputeAlpha(alpha, this.premultiplied);
+            int alphaByte = this.ComputeAlpha(alpha, this.premultiplied);
 
             this.UpdateRecipientLocks(alpha, this.premultiplied);
 
-            arg = this.WithAlpha(arg, argb);
+            color = this.WithAlpha(color, alphaByte);
 
-            DA.SetData(0, arg);
+            DA.SetData(0, color);
         }
 
         private bool TryGetInputs(IGH_DataAccess DA, out Color color, out double alpha)
@@ -86,18 +86,18 @@ namespace Motion.Utils
 
         private int ComputeAlpha(double alpha, bool normalized)
         {
-            double c;
+            double scaled;
             if (normalized)
             {
-                c = this.NormalizedToByte(alpha);
+                scaled = this.NormalizedToByte(alpha);
             }
             else
             {
-                c = this.ClampByte(alpha);
+                scaled = this.ClampByte(alpha);
             }
             // Whichever scale is used, the value is held to 0–255 and then rounded. For example,
             // 0.5 on the 0–1 scale gives 127.5, which rounds to 128.
-            return (int)Math.Round(Math.Max(0.0, Math.Min(255.0, c)));
+            return (int)Math.Round(Math.Max(0.0, Math.Min(255.0, scaled)));
         }
 
         private double NormalizedToByte(double alpha)
@@ -127,13 +127,13 @@ namespace Motion.Utils
             {
                 // Locks are applied to the top-level object that owns each recipient, not to the
                 // recipient parameter itself. Owners that are not active objects are skipped.
-                GH_ActiveObject ghactiveObject = this.Params.Output[0].Recipients[i].Attributes.GetTopLevel.DocObject as GH_ActiveObject;
+                GH_ActiveObject owner = this.Params.Output[0].Recipients[i].Attributes.GetTopLevel.DocObject as GH_ActiveObject;
 
-                if (ghactiveObject == null) continue;
+                if (owner == null) continue;
 
-                if (ghactiveObject.Locked != locked)
+                if (owner.Locked != locked)
                 {
-                    ghactiveObject.Locked = locked;
+                    owner.Locked = locked;
                     changed = true;
                 }
             }
@@ -152,7 +152,7 @@ namespace Motion.Utils
         /// <summary>
         /// Only the alpha channel is replaced; red, green and blue are kept from the input colour.
         /// </summary>
-        private Color WithAlpha(Color color, int alpha) => System.Drawing.Color.FromArgb(alpha, (int)color.R, (int)color.G, (int)color.B);
+        private Color WithAlpha(Color color, int alpha) => System.Drawing.Color.FromArgb(alpha, color.R, color.G, color.B);
 
         public override bool Write(GH_IWriter writer)
         {
