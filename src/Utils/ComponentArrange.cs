@@ -66,31 +66,31 @@ namespace Motion.Utils
 
                 try
                 {
-                    IGH_DocumentObject obj = proxy.CreateInstance();
+                    IGH_DocumentObject instance = proxy.CreateInstance();
 
                     // Every proxy is instantiated only to read its tab, panel, name and exposure;
                     // hidden objects, this component and objects named "Galapagos" are never
                     // placed.
-                    if (obj == null || obj == this || obj.Exposure == GH_Exposure.hidden || obj.Name == "Galapagos")
+                    if (instance == null || instance == this || instance.Exposure == GH_Exposure.hidden || instance.Name == "Galapagos")
                     {
                         continue;
                     }
 
                     // The comparison is exact and case-sensitive, so only components whose
                     // Category equals the input text are collected.
-                    if (obj.Category != tabName)
+                    if (instance.Category != tabName)
                     {
                         continue;
                     }
 
-                    string panelName = obj.SubCategory;
+                    string panelName = instance.SubCategory;
 
                     if (!tabComponents.ContainsKey(panelName))
                     {
                         tabComponents[panelName] = new List<IGH_DocumentObject>();
                     }
 
-                    tabComponents[panelName].Add(obj);
+                    tabComponents[panelName].Add(instance);
                 }
                 catch
                 {
@@ -103,19 +103,19 @@ namespace Motion.Utils
 
             // Each panel begins a new column 500 further right of the last column, with Y reset to
             // 200.
-            foreach (var tab in tabComponents)
+            foreach (var panel in tabComponents)
             {
-                var components = tab.Value;
+                var components = panel.Value;
 
-                bool check = components.Count == 0 || _document.Objects.OfType<GH_Group>().Any(g => g.Name == $"{tabName} Grouping {tab.Key}");
-                if (check)
+                bool skipPanel = components.Count == 0 || _document.Objects.OfType<GH_Group>().Any(g => g.Name == $"{tabName} Grouping {panel.Key}");
+                if (skipPanel)
                 {
                     continue;
                 }
 
                 // Add a special group around the components of each panel
                 var tabGroup = new GH_Group();
-                tabGroup.Name = $"{tabName} Grouping {tab.Key}";
+                tabGroup.Name = $"{tabName} Grouping {panel.Key}";
                 tabGroup.Colour = Color.FromArgb(80, 173, 216, 230); // Light blue for tab groups
                 // The group is added to the document before any members are placed, and members
                 // are attached to it afterwards by InstanceGuid.
@@ -145,9 +145,9 @@ namespace Motion.Utils
                     // IndexOf returns the first matching entry, so this relies on each list
                     // holding distinct instances; indices 9, 19, 29 end a column, giving ten
                     // components per column.
-                    bool newGroup = components.IndexOf(component) % 10 == 9;
+                    bool columnFull = components.IndexOf(component) % 10 == 9;
 
-                    if (newGroup)
+                    if (columnFull)
                     {
                         // Start a new column after every 10th element
                         componentPosition.X += 300;
