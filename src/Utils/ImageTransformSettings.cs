@@ -31,21 +31,21 @@ namespace Motion.Utils
         {
             // Each transform starts as identity, so an entry that is not filled in passes through
             // as no transformation.
-            Transform plaM = Transform.Identity;
-            Transform xform2 = Transform.Identity;
-            Transform xform1 = Transform.Identity;
+            Transform cameraPlane = Transform.Identity;
+            Transform transformB = Transform.Identity;
+            Transform transformA = Transform.Identity;
 
-            DA.GetData<Transform>("Image transform B", ref xform2);
-            DA.GetData<Transform>("Camera plane", ref plaM);
-            DA.GetData<Transform>("Image transform A", ref xform1);
+            DA.GetData<Transform>("Image transform B", ref transformB);
+            DA.GetData<Transform>("Camera plane", ref cameraPlane);
+            DA.GetData<Transform>("Image transform A", ref transformA);
 
             // Order in the list is camera plane, then B, then A; consumers read entries by index,
             // so this order must be kept.
             DA.SetDataList(0, new List<Transform>
             {
-                plaM,
-                xform2,
-                xform1
+                cameraPlane,
+                transformB,
+                transformA
             });
         }
         protected override System.Drawing.Bitmap Icon
