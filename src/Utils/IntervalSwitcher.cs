@@ -118,7 +118,7 @@ namespace Motion.Utils
             // Count of integer steps, inclusive of both ends: a slider from 2 to 7 gives 7 - 2 + 1
             // = 6. It always uses the slider's own range, even when the bounds come from the
             // interval, and assumes whole-number steps.
-            double k = Convert.ToDouble(slider.Slider.Maximum - slider.Slider.Minimum + decimal.One);
+            double stepCount = Convert.ToDouble(slider.Slider.Maximum - slider.Slider.Minimum + decimal.One);
 
             IList<IGH_Param> recipients = Params.Output[3].Recipients;
 
@@ -151,7 +151,7 @@ namespace Motion.Utils
                 }
             }
 
-            DA.SetData(0, k);
+            DA.SetData(0, stepCount);
             DA.SetData(1, minValue);
             DA.SetData(2, maxValue);
             DA.SetData(3, slider);
