@@ -29,20 +29,20 @@ namespace Motion.Utils
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             #region 变量
-            List<double> doubles = new List<double>();//接收2D坐标
+            List<double> coordinates = new List<double>();//接收2D坐标
             Point3d center = new Point3d();//模型空间中圆心的位置坐标
             RhinoViewport viewport = null;
-            string ViewName = "";
+            string viewName = "";
             #endregion
 
             #region 输入
             // Without a view name the active view, the one the mouse last worked in, is used. If
             // any other input is missing, the solve stops here and no output is set.
-            if (!DA.GetData(0, ref ViewName))
+            if (!DA.GetData(0, ref viewName))
             {
-                ViewName = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView?.ActiveViewport.Name;
+                viewName = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView?.ActiveViewport.Name;
             }
-            if (!DA.GetDataList(1, doubles))
+            if (!DA.GetDataList(1, coordinates))
             {
                 return;
             }
@@ -51,14 +51,14 @@ namespace Motion.Utils
                 return;
             }
             // Only the first two entries are read and any further values are ignored.
-            if (doubles.Count < 2)
+            if (coordinates.Count < 2)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid number of coordinate components");
                 return;
             }
             // The name comparison is exact and case-sensitive. When several views share the name,
             // the first one found wins.
-            RhinoView view = Rhino.RhinoDoc.ActiveDoc.Views.FirstOrDefault(v => v.ActiveViewport.Name == ViewName);
+            RhinoView view = Rhino.RhinoDoc.ActiveDoc.Views.FirstOrDefault(v => v.ActiveViewport.Name == viewName);
 
             if (view != null)
             {
@@ -80,21 +80,21 @@ namespace Motion.Utils
             #region 计算x,y的比值
             // Model units divided by viewport pixels. For example, x = 200 with W = 800 gives
             // 0.25. A zero width or height gives infinity or NaN here, with no exception.
-            double ratio_x = doubles[0] / W;
-            double ratio_y = doubles[1] / H;
+            double ratio_x = coordinates[0] / W;
+            double ratio_y = coordinates[1] / H;
             #endregion
 
             #region 计算用户窗口点坐标
             // The centre is flattened onto the ground plane by setting Z to zero.
-            Point3d point0 = new Point3d(center.X, center.Y, 0);
+            Point3d windowPoint = new Point3d(center.X, center.Y, 0);
             // Each axis is scaled on its own and Z is dropped. Center (40, 20) with ratios 0.25
             // and 0.5 gives (10, 10, 0).
-            Point3d point1 = new Point3d(center.X * ratio_x, center.Y * ratio_y, 0);
+            Point3d entryPoint = new Point3d(center.X * ratio_x, center.Y * ratio_y, 0);
             #endregion
 
             #region 输出
-            DA.SetData(0, point0);
-            DA.SetData(1, point1);
+            DA.SetData(0, windowPoint);
+            DA.SetData(1, entryPoint);
 
             #endregion
         }
