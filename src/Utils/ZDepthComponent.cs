@@ -67,25 +67,25 @@ namespace Motion.Utils
 
             var doc = RhinoDoc.ActiveDoc; // Get the active Rhino document
 
-            Rhino.Display.RhinoView capTurgetView = null; // The viewport to capture
+            Rhino.Display.RhinoView captureView = null; // The viewport to capture
             if (string.IsNullOrEmpty(viewportName))
             {
-                capTurgetView = doc.Views.ActiveView;
+                captureView = doc.Views.ActiveView;
             }
             else
             {
-                capTurgetView = doc.Views.Find(viewportName, false);
+                captureView = doc.Views.Find(viewportName, false);
             }
 
             // A name that matches no view falls back to the active view with a warning instead of
             // failing.
-            if (capTurgetView == null)
+            if (captureView == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Viewport " + viewportName + " was not found, generating from the active view.");
-                capTurgetView = doc.Views.ActiveView;
+                captureView = doc.Views.ActiveView;
             }
 
-            Rhino.Display.RhinoViewport viewport = capTurgetView.ActiveViewport;
+            Rhino.Display.RhinoViewport viewport = captureView.ActiveViewport;
             Rhino.Geometry.Point3d cameraLocation = viewport.CameraLocation;
             using (Rhino.Display.ZBufferCapture zBuffer = new Rhino.Display.ZBufferCapture(viewport))
             {
@@ -146,7 +146,7 @@ namespace Motion.Utils
                 viewport.Size = new System.Drawing.Size((int)(originalSize.Width * scale), (int)(originalSize.Height * scale));
                 // The view is redrawn at the enlarged size before the new capture is taken from
                 // the viewport.
-                capTurgetView.Redraw();
+                captureView.Redraw();
 
                 using (Rhino.Display.ZBufferCapture capture = new Rhino.Display.ZBufferCapture(viewport))
                 using (System.Drawing.Bitmap image = capture.GrayscaleDib())
@@ -179,7 +179,7 @@ namespace Motion.Utils
                 // Runs even after a failed save, so the viewport always returns to its on-screen
                 // size and is redrawn at that size.
                 viewport.Size = originalSize;
-                capTurgetView.Redraw();
+                captureView.Redraw();
             }
         }
     }
