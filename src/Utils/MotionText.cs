@@ -43,17 +43,17 @@ namespace Motion.Utils
         
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
-            pManager.AddTextParameter((string)LookupString(13094), (string)LookupString(1144), (string)LookupString(13106), GH_ParamAccess.item);
-            pManager.AddPlaneParameter((string)LookupString(13118), (string)LookupString(1028), (string)LookupString(13132), GH_ParamAccess.item, Plane.WorldXY);
-            pManager.AddNumberParameter((string)LookupString(13150), (string)LookupString(4182), (string)LookupString(13166), GH_ParamAccess.item, 10.0);
-            pManager.AddTextParameter((string)LookupString(13178), (string)LookupString(4494), (string)LookupString(13190), GH_ParamAccess.item, (string)LookupString(13198));
-            pManager.AddIntegerParameter((string)LookupString(13232), (string)LookupString(13256), (string)LookupString(13264), GH_ParamAccess.item, 4);
-            pManager.AddIntegerParameter((string)LookupString(13276), (string)LookupString(13298), (string)LookupString(13306), GH_ParamAccess.item, 1);
-            pManager.AddIntegerParameter((string)LookupString(13318), (string)LookupString(13342), (string)LookupString(13350), GH_ParamAccess.item, 1);
-            pManager.AddIntegerParameter((string)LookupString(13362), (string)LookupString(13386), (string)LookupString(13394), GH_ParamAccess.item, 3);
-            pManager.AddColourParameter((string)LookupString(7884), (string)LookupString(7592), (string)LookupString(13406), GH_ParamAccess.list);
-            pManager.AddNumberParameter((string)LookupString(13436), (string)LookupString(13454), (string)LookupString(13462), GH_ParamAccess.item, 0.0);
-            pManager.AddNumberParameter((string)LookupString(13474), (string)LookupString(13490), (string)LookupString(13496), GH_ParamAccess.item, 0.0);
+            pManager.AddTextParameter(LookupString(13094), LookupString(1144), LookupString(13106), GH_ParamAccess.item);
+            pManager.AddPlaneParameter(LookupString(13118), LookupString(1028), LookupString(13132), GH_ParamAccess.item, Plane.WorldXY);
+            pManager.AddNumberParameter(LookupString(13150), LookupString(4182), LookupString(13166), GH_ParamAccess.item, 10.0);
+            pManager.AddTextParameter(LookupString(13178), LookupString(4494), LookupString(13190), GH_ParamAccess.item, LookupString(13198));
+            pManager.AddIntegerParameter(LookupString(13232), LookupString(13256), LookupString(13264), GH_ParamAccess.item, 4);
+            pManager.AddIntegerParameter(LookupString(13276), LookupString(13298), LookupString(13306), GH_ParamAccess.item, 1);
+            pManager.AddIntegerParameter(LookupString(13318), LookupString(13342), LookupString(13350), GH_ParamAccess.item, 1);
+            pManager.AddIntegerParameter(LookupString(13362), LookupString(13386), LookupString(13394), GH_ParamAccess.item, 3);
+            pManager.AddColourParameter(LookupString(7884), LookupString(7592), LookupString(13406), GH_ParamAccess.list);
+            pManager.AddNumberParameter(LookupString(13436), LookupString(13454), LookupString(13462), GH_ParamAccess.item, 0.0);
+            pManager.AddNumberParameter(LookupString(13474), LookupString(13490), LookupString(13496), GH_ParamAccess.item, 0.0);
 
             // Only the text input (index 0) is required; every other input has a default here or
             // in SolveInstance.
@@ -65,31 +65,31 @@ namespace Motion.Utils
             var weightParam = pManager[4] as Param_Integer;
             if (weightParam != null)
             {
-                weightParam.AddNamedValue((string)LookupString(13518), 1);
-                weightParam.AddNamedValue((string)LookupString(13530), 2);
-                weightParam.AddNamedValue((string)LookupString(13554), 3);
-                weightParam.AddNamedValue((string)LookupString(13568), 4);
-                weightParam.AddNamedValue((string)LookupString(13584), 5);
-                weightParam.AddNamedValue((string)LookupString(13600), 6);
-                weightParam.AddNamedValue((string)LookupString(13620), 7);
-                weightParam.AddNamedValue((string)LookupString(13632), 8);
-                weightParam.AddNamedValue((string)LookupString(13654), 9);
+                weightParam.AddNamedValue(LookupString(13518), 1);
+                weightParam.AddNamedValue(LookupString(13530), 2);
+                weightParam.AddNamedValue(LookupString(13554), 3);
+                weightParam.AddNamedValue(LookupString(13568), 4);
+                weightParam.AddNamedValue(LookupString(13584), 5);
+                weightParam.AddNamedValue(LookupString(13600), 6);
+                weightParam.AddNamedValue(LookupString(13620), 7);
+                weightParam.AddNamedValue(LookupString(13632), 8);
+                weightParam.AddNamedValue(LookupString(13654), 9);
             }
 
             var styleParam = pManager[5] as Param_Integer;
             if (styleParam != null)
             {
-                styleParam.AddNamedValue((string)LookupString(13568), 1);
-                styleParam.AddNamedValue((string)LookupString(13668), 2);
-                styleParam.AddNamedValue((string)LookupString(13684), 3);
+                styleParam.AddNamedValue(LookupString(13568), 1);
+                styleParam.AddNamedValue(LookupString(13668), 2);
+                styleParam.AddNamedValue(LookupString(13684), 3);
             }
 
             var horizontalParam = pManager[6] as Param_Integer;
             if (horizontalParam != null)
             {
-                horizontalParam.AddNamedValue((string)LookupString(13702), 0);
-                horizontalParam.AddNamedValue((string)LookupString(13714), 1);
-                horizontalParam.AddNamedValue((string)LookupString(13730), 2);
+                horizontalParam.AddNamedValue(LookupString(13702), 0);
+                horizontalParam.AddNamedValue(LookupString(13714), 1);
+                horizontalParam.AddNamedValue(LookupString(13730), 2);
             }
 
             var verticalParam = pManager[7] as Param_Integer;
@@ -100,20 +100,20 @@ namespace Motion.Utils
                 return;
             }
 
-            verticalParam.AddNamedValue((string)LookupString(13744), 0);
-            verticalParam.AddNamedValue((string)LookupString(13754), 1);
-            verticalParam.AddNamedValue((string)LookupString(13780), 2);
-            verticalParam.AddNamedValue((string)LookupString(13806), 3);
-            verticalParam.AddNamedValue((string)LookupString(13822), 4);
-            verticalParam.AddNamedValue((string)LookupString(13854), 5);
-            verticalParam.AddNamedValue((string)LookupString(13870), 6);
+            verticalParam.AddNamedValue(LookupString(13744), 0);
+            verticalParam.AddNamedValue(LookupString(13754), 1);
+            verticalParam.AddNamedValue(LookupString(13780), 2);
+            verticalParam.AddNamedValue(LookupString(13806), 3);
+            verticalParam.AddNamedValue(LookupString(13822), 4);
+            verticalParam.AddNamedValue(LookupString(13854), 5);
+            verticalParam.AddNamedValue(LookupString(13870), 6);
         }
         
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
         { 
-            pManager.AddMeshParameter((string)LookupString(13912), (string)LookupString(10670), (string)LookupString(13932), GH_ParamAccess.tree);
-            pManager.AddCurveParameter((string)LookupString(13948), (string)LookupString(7592), (string)LookupString(13972), GH_ParamAccess.tree);
-            pManager.AddRectangleParameter((string)LookupString(13988), (string)LookupString(986), (string)LookupString(14014), GH_ParamAccess.item);
+            pManager.AddMeshParameter(LookupString(13912), LookupString(10670), LookupString(13932), GH_ParamAccess.tree);
+            pManager.AddCurveParameter(LookupString(13948), LookupString(7592), LookupString(13972), GH_ParamAccess.tree);
+            pManager.AddRectangleParameter(LookupString(13988), LookupString(986), LookupString(14014), GH_ParamAccess.item);
         }
         
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -125,7 +125,7 @@ namespace Motion.Utils
             double size = 10.0;
             int weightIndex = 4;
             int styleIndex = 1;
-            string fontName = (string)LookupString(13198);
+            string fontName = LookupString(13198);
             int horizontalIndex = 1;
             int verticalIndex = 3;
             var colours = new List<System.Drawing.Color>();
@@ -478,11 +478,11 @@ namespace Motion.Utils
         {
             get
             {
-                return new System.Guid((string)LookupString(14034));
+                return new System.Guid(LookupString(14034));
             }
         }
         
-        internal static object LookupString(int id)
+        internal static string LookupString(int id)
         {
             return ResourceStrings.StringTable.CekqA1xtlS(id);
         }
