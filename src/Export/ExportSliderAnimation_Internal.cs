@@ -15,45 +15,44 @@ namespace Motion.Export
     public partial class ExportSliderAnimation
     {
         /// <summary>
-        /// Field names do not follow the inputs. See TryGetParameters for which input fills which
-        /// field.
+        /// See TryGetParameters for which input fills which field.
         /// </summary>
         class SliderParameters
         {
-            public string FilePath = "";
+            public string ViewName = "";
 
             public int Width = 1920;
 
             public int Height = 1080;
 
-            public string FileName = "";
+            public string Folder = "";
 
-            public bool IsLooping = false;
+            public bool Replace = false;
 
-            public bool ShowPreview = false;
+            public bool ShowProgress = false;
 
             public int Frames = 1;
 
             public Interval FrameRange = new Interval(0, 0);
 
-            public bool HasError = false;
+            public bool Export = false;
 
-            public double Duration = 0;
+            public double SliderValue = 0;
 
             public bool UseCustomRange = false;
         }
 
         /// <summary>
-        /// Index mapping: 0 view name -&gt; FilePath, 3 folder -&gt; FileName, 4 replace -&gt;
-        /// IsLooping, 5 progress -&gt; ShowPreview, 6 frames -&gt; Frames, 8 export -&gt; HasError,
-        /// 9 slider -&gt; Duration.
+        /// Index mapping: 0 view name -&gt; ViewName, 3 folder -&gt; Folder, 4 replace -&gt;
+        /// Replace, 5 progress -&gt; ShowProgress, 6 frames -&gt; Frames, 8 export -&gt; Export,
+        /// 9 slider -&gt; SliderValue.
         /// </summary>
         bool TryGetParameters(IGH_DataAccess DA, out SliderParameters parameters)
         {
             parameters = new SliderParameters();
-            if (!DA.GetData(0, ref parameters.FilePath) || !DA.GetData(1, ref parameters.Width)
-                || !DA.GetData(2, ref parameters.Height) || !DA.GetData(3, ref parameters.FileName)
-                || !DA.GetData(4, ref parameters.IsLooping) || !DA.GetData(5, ref parameters.ShowPreview)
+            if (!DA.GetData(0, ref parameters.ViewName) || !DA.GetData(1, ref parameters.Width)
+                || !DA.GetData(2, ref parameters.Height) || !DA.GetData(3, ref parameters.Folder)
+                || !DA.GetData(4, ref parameters.Replace) || !DA.GetData(5, ref parameters.ShowProgress)
                 || !DA.GetData(6, ref parameters.Frames))
             {
                 return false;
@@ -63,7 +62,7 @@ namespace Motion.Export
             parameters.UseCustomRange = DA.GetData(7, ref parameters.FrameRange);
             // Export (8) and Slider (9) must both be present; otherwise the solve stops without
             // exporting.
-            if (!DA.GetData(8, ref parameters.HasError) || !DA.GetData(9, ref parameters.Duration))
+            if (!DA.GetData(8, ref parameters.Export) || !DA.GetData(9, ref parameters.SliderValue))
             {
                 return false;
             }
@@ -82,27 +81,27 @@ namespace Motion.Export
                 // error.
                 IGH_Goo FirstData(int index) => Params.Input[index].VolatileData.AllData(true).First();
 
-                // Export (8) is skipped on purpose; HasError is set to true further down instead.
+                // Export (8) is skipped on purpose; parameters.Export is set to true further down instead.
                 var values = new object[]
                 {
                     FirstData(0), FirstData(1), FirstData(2), FirstData(3),
                     FirstData(4), FirstData(5), FirstData(6), FirstData(9)
                 };
-                parameters.FilePath = values[0].ToString();
+                parameters.ViewName = values[0].ToString();
                 parameters.Width = int.Parse(values[1].ToString());
                 parameters.Height = int.Parse(values[2].ToString());
-                parameters.FileName = values[3].ToString();
-                parameters.IsLooping = bool.Parse(values[4].ToString());
-                parameters.ShowPreview = bool.Parse(values[5].ToString());
+                parameters.Folder = values[3].ToString();
+                parameters.Replace = bool.Parse(values[4].ToString());
+                parameters.ShowProgress = bool.Parse(values[5].ToString());
                 parameters.Frames = int.Parse(values[6].ToString());
-                parameters.Duration = double.Parse(values[7].ToString());
+                parameters.SliderValue = double.Parse(values[7].ToString());
 
                 if (Params.Input[7].VolatileData.AllData(true).FirstOrDefault() is GH_Interval range)
                 {
                     parameters.FrameRange = range.Value;
                     parameters.UseCustomRange = true;
                 }
-                parameters.HasError = true;
+                parameters.Export = true;
                 return true;
             }
             catch (Exception e)
@@ -113,13 +112,12 @@ namespace Motion.Export
         }
 
         /// <summary>
-        /// During a solve, an export starts only while the Export toggle (carried in HasError) is
-        /// true.
+        /// During a solve, an export starts only while the Export toggle is true.
         /// </summary>
         protected override async void SolveInstance(IGH_DataAccess DA)
         {
             if (!TryGetParameters(DA, out var parameters)) return;
-            if (!parameters.HasError) return;
+            if (!parameters.Export) return;
             await ExportAnimationAsync(parameters, DA);
         }
 
@@ -134,7 +132,7 @@ namespace Motion.Export
 
             // The folder path is trimmed so stray spaces in the text input do not fail the
             // existence check or misplace the frames.
-            var folder = parameters.FileName.Trim();
+            var folder = parameters.Folder.Trim();
             if (!Directory.Exists(folder))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Folder does not exist: " + folder);
@@ -142,11 +140,11 @@ namespace Motion.Export
             }
 
             var viewTable = RhinoDoc.ActiveDoc.Views;
-            // The view is looked up by the name taken from input 0, which is stored in FilePath.
-            var namedView = viewTable.Find(parameters.FilePath, false);
+            // The view is looked up by the name taken from input 0, which is stored in ViewName.
+            var namedView = viewTable.Find(parameters.ViewName, false);
             if (namedView == null)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "View not found: " + parameters.FilePath);
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "View not found: " + parameters.ViewName);
                 return;
             }
 
@@ -167,7 +165,7 @@ namespace Motion.Export
                     return;
                 }
                 // A frame count below 1 is rejected only for a custom range with progress enabled.
-                if (parameters.ShowPreview && parameters.Frames < 1)
+                if (parameters.ShowProgress && parameters.Frames < 1)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Frames must be at least 1");
                     return;
@@ -214,7 +212,7 @@ namespace Motion.Export
                 // there, because views and sliders must be driven from it.
                 await Task.Run(() => RhinoApp.InvokeOnUiThread((Action)(() =>
                 {
-                    if (parameters.ShowPreview && !useDefaultName)
+                    if (parameters.ShowProgress && !useDefaultName)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The current display mode does not support this option");
                         return;
@@ -247,7 +245,7 @@ namespace Motion.Export
                         if (!animator.SetupAnimationProperties()) return;
                         // The out parameter overwrites the cancelled flag that the progress
                         // callback may have set.
-                        animator.MotionStartAnimation(parameters.IsLooping, parameters.FilePath, parameters.ShowPreview, parameters.Frames,
+                        animator.MotionStartAnimation(parameters.Replace, parameters.ViewName, parameters.ShowProgress, parameters.Frames,
                             out _, out cancelled, progress);
                     }
 
