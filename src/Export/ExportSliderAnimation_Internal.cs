@@ -175,7 +175,7 @@ namespace Motion.Export
             // The display mode comes from the named view being exported.
             var description = namedView.ActiveViewport.DisplayMode;
             var displayString = description.EnglishName;
-            var useDefaultName = displayString == "Rendered" || displayString == "Raytraced";
+            var isRenderedOrRaytraced = displayString == "Rendered" || displayString == "Raytraced";
             viewTable.RedrawEnabled = true;
 
             var timer = Stopwatch.StartNew();
@@ -212,7 +212,7 @@ namespace Motion.Export
                 // there, because views and sliders must be driven from it.
                 await Task.Run(() => RhinoApp.InvokeOnUiThread((Action)(() =>
                 {
-                    if (parameters.ShowProgress && !useDefaultName)
+                    if (parameters.ShowProgress && !isRenderedOrRaytraced)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The current display mode does not support this option");
                         return;
