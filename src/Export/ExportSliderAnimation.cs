@@ -117,7 +117,7 @@ namespace Motion.Export
             {
                 // With explorer.exe found on PATH, "/select," opens the parent folder with the
                 // output folder highlighted. Otherwise the folder itself is opened.
-                if (IsPathConfigured())
+                if (IsExplorerOnPath())
                 {
                     Process.Start("explorer.exe", "/select, \"" + path + "\"");
                     return;
@@ -148,7 +148,7 @@ namespace Motion.Export
         /// Returns true if any non-empty entry of the semicolon-separated PATH contains
         /// explorer.exe. Entries are trimmed before the check.
         /// </summary>
-        static bool IsPathConfigured()
+        static bool IsExplorerOnPath()
         {
             var value = Environment.GetEnvironmentVariable("PATH");
             if (string.IsNullOrEmpty(value)) return false;
