@@ -180,7 +180,7 @@ namespace Motion.Export
         /// Formats a duration, for example 3725 s as "1h 02m 05s", 75 s as "01m 15s" and 42 s as
         /// "42s".
         /// </summary>
-        string CalculateTime(TimeSpan elapsed)
+        string FormatElapsed(TimeSpan elapsed)
         {
             string msg;
             if (elapsed.TotalHours >= 1)

@@ -250,7 +250,7 @@ namespace Motion.Export
                     }
 
                     timer.Stop();
-                    var elapsed = CalculateTime(timer.Elapsed);
+                    var elapsed = FormatElapsed(timer.Elapsed);
                     Message = cancelled ? "Cancelled after " + elapsed : "Saved in " + elapsed;
                     RhinoApp.WriteLine(string.Format("Slider animation {0} at {1}", cancelled ? "cancelled" : "finished", DateTime.Now));
                 })));
@@ -258,13 +258,13 @@ namespace Motion.Export
             catch (OperationCanceledException)
             {
                 timer.Stop();
-                Message = "Cancelled after " + CalculateTime(timer.Elapsed);
+                Message = "Cancelled after " + FormatElapsed(timer.Elapsed);
                 RhinoApp.WriteLine(string.Format("Slider animation cancelled at {0}", DateTime.Now));
             }
             catch (Exception e)
             {
                 timer.Stop();
-                Message = "Error: " + e.Message + " after " + CalculateTime(timer.Elapsed);
+                Message = "Error: " + e.Message + " after " + FormatElapsed(timer.Elapsed);
                 RhinoApp.WriteLine(string.Format("Slider animation failed at {0}", DateTime.Now));
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Error on export: " + e.Message);
             }
