@@ -96,8 +96,7 @@ namespace Motion.Export
         /// </summary>
         private void CalculateMinimaxStep(out double minimum, out double maximum, out double sliderMinimum)
         {
-            bool useCustomRange = UseCustomRange;
-            if (useCustomRange == true)
+            if (UseCustomRange == true)
             {
                 minimum = CustomRange.Min;
                 maximum = CustomRange.Max;
@@ -183,8 +182,7 @@ namespace Motion.Export
                 }
                 else
                 {
-                    long num2 = (ticks - start) / (long)(m_frameIndex + 1);
-                    num = num2;
+                    num = (ticks - start) / (m_frameIndex + 1);
                 }
                 // Remaining time is the average ticks per completed frame times the frames left;
                 // e.g. 3 frames in 30 s with 10 frames total gives 10 s each and 7 x 10 s = 70 s.
@@ -192,8 +190,7 @@ namespace Motion.Export
                 TimeSpan timeSpan = new TimeSpan(ticks2);
                 // Scaling by 0.2, rounding, then multiplying by 5 rounds the estimate to the
                 // nearest 5 seconds, so 72 s is shown as 1min 10sec.
-                double num3 = timeSpan.TotalSeconds * 0.2;
-                double num4 = Math.Round(num3, 0) * 5.0;
+                double num4 = Math.Round(timeSpan.TotalSeconds * 0.2, 0) * 5.0;
                 int num5 = (int)(num4 / 60.0);
                 int num6 = (int)(num4 % 60.0);
                 result = string.Format("  [ {0}min {1}sec remaining ]", num5, num6);
@@ -273,10 +270,9 @@ namespace Motion.Export
                 // steps are never visited; a range of 0 to 10 yields 11 frames (0, 1, ..., 10).
                 while (m_currentValue <= maximum)
                 {
-                    CancellationToken token = CancellationToken;
                     // Cancellation is checked before each frame, and a running Rhino command also
                     // stops the loop so capture does not compete with it.
-                    if (token.IsCancellationRequested || RhinoApp.InFocusCommand())
+                    if (CancellationToken.IsCancellationRequested || RhinoApp.InFocusCommand())
                     {
                         wasAborted = true;
                         break;
