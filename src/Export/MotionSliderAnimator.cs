@@ -119,10 +119,10 @@ namespace Motion.Export
             string text = "Animation frame {0} ({1} to {2}, {3} frames){4}";
             if (UseCustomRange == true)
             {
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeElapsed(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeRemaining(startTime)));
             }
             else
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeElapsed(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeRemaining(startTime)));
         }
 
         private void UpdateViewports(RhinoDoc doc)
@@ -168,32 +168,32 @@ namespace Motion.Export
             return result;
         }
 
-        private string GetTimeElapsed(long start)
+        private string GetTimeRemaining(long start)
         {
             string result;
             try
             {
-                long ticks = DateTime.Now.Ticks;
-                long num;
+                long now = DateTime.Now.Ticks;
+                long ticksPerFrame;
                 // Guards the division below so the first frame never divides by zero.
                 if (m_frameIndex + 1 <= 0)
                 {
-                    num = 0L;
+                    ticksPerFrame = 0L;
                 }
                 else
                 {
-                    num = (ticks - start) / (m_frameIndex + 1);
+                    ticksPerFrame = (now - start) / (m_frameIndex + 1);
                 }
                 // Remaining time is the average ticks per completed frame times the frames left;
                 // e.g. 3 frames in 30 s with 10 frames total gives 10 s each and 7 x 10 s = 70 s.
-                long ticks2 = (m_frameCount - m_frameIndex) * num;
-                TimeSpan timeSpan = new TimeSpan(ticks2);
+                long remainingTicks = (m_frameCount - m_frameIndex) * ticksPerFrame;
+                TimeSpan remaining = new TimeSpan(remainingTicks);
                 // Scaling by 0.2, rounding, then multiplying by 5 rounds the estimate to the
                 // nearest 5 seconds, so 72 s is shown as 1min 10sec.
-                double num4 = Math.Round(timeSpan.TotalSeconds * 0.2, 0) * 5.0;
-                int num5 = (int)(num4 / 60.0);
-                int num6 = (int)(num4 % 60.0);
-                result = string.Format("  [ {0}min {1}sec remaining ]", num5, num6);
+                double roundedSeconds = Math.Round(remaining.TotalSeconds * 0.2, 0) * 5.0;
+                int minutes = (int)(roundedSeconds / 60.0);
+                int seconds = (int)(roundedSeconds % 60.0);
+                result = string.Format("  [ {0}min {1}sec remaining ]", minutes, seconds);
             }
             catch (Exception)
             {
