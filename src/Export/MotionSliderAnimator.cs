@@ -94,7 +94,7 @@ namespace Motion.Export
         /// sliderMinimum is always the slider's own minimum, even when a custom range supplies
         /// minimum and maximum.
         /// </summary>
-        private void CalculateMinimaxStep(out double minimum, out double maximum, out double sliderMinimum)
+        private void GetRange(out double minimum, out double maximum, out double sliderMinimum)
         {
             if (UseCustomRange == true)
             {
@@ -114,15 +114,15 @@ namespace Motion.Export
         /// The prompt shows the current frame, range and remaining-time estimate; the numeric
         /// parameters are not used.
         /// </summary>
-        private void ExpireDisplayDependencies(long startTime, double minimum, double maximum, double step)
+        private void UpdateCommandPrompt(long startTime, double minimum, double maximum, double sliderMinimum)
         {
-            string text = "Animation frame {0} ({1} to {2}, {3} frames){4}";
+            string format = "Animation frame {0} ({1} to {2}, {3} frames){4}";
             if (UseCustomRange == true)
             {
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeRemaining(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(format, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeRemaining(startTime)));
             }
             else
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeRemaining(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(format, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeRemaining(startTime)));
         }
 
         private void UpdateViewports(RhinoDoc doc)
@@ -241,7 +241,7 @@ namespace Motion.Export
                 if (!(m_owner.OnPingDocument() is GH_Document)) return;
 
                 long ticks = DateTime.Now.Ticks;
-                CalculateMinimaxStep(out var minimum, out var maximum, out var sliderMinimum);
+                GetRange(out var minimum, out var maximum, out var sliderMinimum);
                 m_currentValue = minimum;
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 RhinoView rhinoView = doc.Views.Find(viewName, true);
@@ -277,7 +277,7 @@ namespace Motion.Export
                         wasAborted = true;
                         break;
                     }
-                    ExpireDisplayDependencies(ticks, minimum, maximum, sliderMinimum);
+                    UpdateCommandPrompt(ticks, minimum, maximum, sliderMinimum);
                     // Setting the slider value triggers the Grasshopper solution; the redraw and
                     // event pumping that follow let the viewport show the new state before
                     // capture.
@@ -398,7 +398,7 @@ namespace Motion.Export
 
             // With a custom range the file number is offset by the range start, e.g. range 10 to
             // 20 and frame index 3 gives file number 13, matching the prompt text in
-            // ExpireDisplayDependencies.
+            // UpdateCommandPrompt.
             string frameName = string.Format(m_fileTemplate, m_frameIndex + (UseCustomRange ? (int)CustomRange.Min : 0));
             // The folder and file name are joined with the platform separator; the folder is
             // expected without a trailing separator.
