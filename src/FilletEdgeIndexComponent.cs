@@ -32,7 +32,7 @@ namespace Motion
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            Brep brep = (Brep)null;
+            Brep brep = null;
             List<Point3d> fillets = new List<Point3d>();
             int index = 0;
             double tol = 0.0;
