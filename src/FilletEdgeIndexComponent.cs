@@ -69,7 +69,7 @@ namespace Motion
                 BrepEdge edge = brep.Edges[e];
                 List<int> pointsOnEdge = new List<int>();
                 for (int i = 0; i < fillets.Count; i++)
-                    if (distToEdge(edge, fillets[i], tol))
+                    if (isNearEdge(edge, fillets[i], tol))
                         pointsOnEdge.Add(i);
 
                 if (pointsOnEdge.Count >= index)
@@ -78,37 +78,37 @@ namespace Motion
 
             List<Curve> brepEdges = brep.Edges.ToList<Curve>();
 
-            DataTree<int> filletCounts = getFilletCounts(brepEdges);
-            DataTree<int> filletCountsMatched = new DataTree<int>();
+            DataTree<int> edgeChains = getEdgeChains(brepEdges);
+            DataTree<int> matchedChains = new DataTree<int>();
 
             // Each branch is one chain of edge indices. A branch is copied once when one of its
             // edges qualified. The output path uses the chain number, so unmatched chains leave
             // gaps in the numbering.
-            for (int b = 0; b < filletCounts.BranchCount; b++)
+            for (int b = 0; b < edgeChains.BranchCount; b++)
             {
-                List<int> branch = filletCounts.Branch(b);
+                List<int> branch = edgeChains.Branch(b);
                 foreach (int edge_index in branch)
                 {
                     for (int m = 0; m < matchedEdges.Count; m++)
                     {
-                        if (edge_index == matchedEdges[m] && !filletCountsMatched.PathExists(new GH_Path(b)))
-                            filletCountsMatched.AddRange(branch, new GH_Path(b));
+                        if (edge_index == matchedEdges[m] && !matchedChains.PathExists(new GH_Path(b)))
+                            matchedChains.AddRange(branch, new GH_Path(b));
                     }
                 }
             }
 
-            DA.SetDataTree(0, filletCountsMatched);
+            DA.SetDataTree(0, matchedChains);
         }
 
         /// <summary>
         /// Returns true when the point lies within tol of the curve, boundary included. It returns
         /// false when no closest point is found.
         /// </summary>
-        static bool distToEdge(Curve edge, Point3d point, double tol)
+        static bool isNearEdge(Curve edge, Point3d point, double tol)
         {
             double t;
-            bool found1 = edge.ClosestPoint(point, out t);
-            if (found1 == false)
+            bool found = edge.ClosestPoint(point, out t);
+            if (found == false)
                 return false;
             Point3d cp = edge.PointAt(t);
             if (cp.DistanceTo(point) <= tol)
@@ -120,11 +120,11 @@ namespace Motion
         /// Groups edges into chains and returns one branch of edge indices per chain, numbered from
         /// zero. The join tolerance comes from the active document, not from the T input.
         /// </summary>
-        static DataTree<int> getFilletCounts(List<Curve> list)
+        static DataTree<int> getEdgeChains(List<Curve> edges)
         {
             double distTol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
-            int count = list.Count;
+            int count = edges.Count;
 
             Point3d[] edgeStarts = new Point3d[count];
             Point3d[] edgeEnds = new Point3d[count];
@@ -144,18 +144,18 @@ namespace Motion
 
             for (a = 0; a < count; a++)
             {
-                edgeStarts[a] = list[a].PointAtStart;
-                edgeEnds[a] = list[a].PointAtEnd;
+                edgeStarts[a] = edges[a].PointAtStart;
+                edgeEnds[a] = edges[a].PointAtEnd;
 
-                edgeTanStarts[a] = list[a].TangentAtStart;
-                edgeTanEnds[a] = list[a].TangentAtEnd;
+                edgeTanStarts[a] = edges[a].TangentAtStart;
+                edgeTanEnds[a] = edges[a].TangentAtEnd;
 
                 startConnected[a] = -1;
                 endConnected[a] = -1;
 
                 // A closed curve points to itself but sets no start or end flag, so it forms a
                 // chain of its own.
-                if (list[a].IsClosed)
+                if (edges[a].IsClosed)
                 {
                     startConnected[a] = a;
                     endConnected[a] = a;
