@@ -60,8 +60,8 @@ namespace  Motion.Motility
                     if (inConnections.Any()) _inputConnections[component.InstanceGuid] = inConnections;
 
                     var outConnections = new List<Guid>();
-                    foreach (var recipient in p.Sources)
-                        outConnections.Add(recipient.InstanceGuid);
+                    foreach (var source in p.Sources)
+                        outConnections.Add(source.InstanceGuid);
                     if (outConnections.Any()) _outputConnections[component.InstanceGuid] = outConnections;
                 }
             }
@@ -196,9 +196,9 @@ namespace  Motion.Motility
             for (var j = 0; j < outputParamsCount; j++)
             {
                 var outputParam = reader.GetGuid(nameof(_outputConnections) + nameof(_outputConnections.Keys) + j);
-                var outputsConut = reader.GetInt32(nameof(_outputConnections) + nameof(_outputConnections.Values) + j);
+                var outputsCount = reader.GetInt32(nameof(_outputConnections) + nameof(_outputConnections.Values) + j);
                 var outputs = new List<Guid>();
-                for (var i = 0; i < outputsConut; i++)
+                for (var i = 0; i < outputsCount; i++)
                     outputs.Add(reader.GetGuid(nameof(_outputConnections) + nameof(_outputConnections.Values) + "Value" + j + "_" + i));
                 _outputConnections[outputParam] = outputs;
             }
@@ -207,9 +207,9 @@ namespace  Motion.Motility
             for (var j = 0; j < remoteInputSourcesCount; j++)
             {
                 var remoteInputSource = reader.GetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Keys) + j);
-                var remoteInputSourcesCount2 = reader.GetInt32(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + j);
+                var sourcesCount = reader.GetInt32(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + j);
                 var remoteInputSources = new List<Guid>();
-                for (var i = 0; i < remoteInputSourcesCount2; i++)
+                for (var i = 0; i < sourcesCount; i++)
                     remoteInputSources.Add(reader.GetGuid(nameof(_remoteInputSources) + nameof(_remoteInputSources.Values) + "Value" + j + "_" + i));
                 _remoteInputSources[remoteInputSource] = remoteInputSources;
             }
