@@ -68,7 +68,7 @@ public class ControlForm : System.Windows.Forms.Form
         // Apply_Btn
         this.Apply_Btn.Text = "Apply";
         this.Apply_Btn.Location = new System.Drawing.Point(this.OK_Btn.Right + 10, this.trackBar.Bottom + 10);
-        this.Apply_Btn.Click += new System.EventHandler(this.Play_Btn_Click);
+        this.Apply_Btn.Click += new System.EventHandler(this.Apply_Btn_Click);
 
         // SliderApply_Btn
         this.SliderApply_Btn.Text = "Slider Apply";
@@ -93,7 +93,7 @@ public class ControlForm : System.Windows.Forms.Form
     /// <summary>
     /// The apply button.
     /// </summary>
-    private void Play_Btn_Click(object sender, EventArgs e)
+    private void Apply_Btn_Click(object sender, EventArgs e)
     {
         // Steps down by one; scaleToSlider clamps the result to the slider's range.
         scaleToSlider(mSlider.Slider.Value - decimal.One);
