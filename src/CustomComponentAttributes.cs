@@ -18,9 +18,9 @@ public class CustomComponentAttributes : GH_ComponentAttributes
     {
         // The Owner check keeps these attributes inert on other components. OpenControlWindow
         // ignores its arguments, so nulls are passed.
-        if (Owner is SliderControlWinformComponent customer)
+        if (Owner is SliderControlWinformComponent sliderControl)
         {
-            customer.OpenControlWindow(
+            sliderControl.OpenControlWindow(
                 null, null
             );
         }
