@@ -117,7 +117,7 @@ namespace Motion.Export
             {
                 // With explorer.exe found on PATH, "/select," opens the parent folder with the
                 // output folder highlighted. Otherwise the folder itself is opened.
-                if (IsPathConfigured())
+                if (IsExplorerOnPath())
                 {
                     Process.Start("explorer.exe", "/select, \"" + path + "\"");
                     return;
@@ -148,7 +148,7 @@ namespace Motion.Export
         /// Returns true if any non-empty entry of the semicolon-separated PATH contains
         /// explorer.exe. Entries are trimmed before the check.
         /// </summary>
-        static bool IsPathConfigured()
+        static bool IsExplorerOnPath()
         {
             var value = Environment.GetEnvironmentVariable("PATH");
             if (string.IsNullOrEmpty(value)) return false;
@@ -180,7 +180,7 @@ namespace Motion.Export
         /// Formats a duration, for example 3725 s as "1h 02m 05s", 75 s as "01m 15s" and 42 s as
         /// "42s".
         /// </summary>
-        string CalculateTime(TimeSpan elapsed)
+        string FormatElapsed(TimeSpan elapsed)
         {
             string msg;
             if (elapsed.TotalHours >= 1)

@@ -94,10 +94,9 @@ namespace Motion.Export
         /// sliderMinimum is always the slider's own minimum, even when a custom range supplies
         /// minimum and maximum.
         /// </summary>
-        private void CalculateMinimaxStep(out double minimum, out double maximum, out double sliderMinimum)
+        private void GetRange(out double minimum, out double maximum, out double sliderMinimum)
         {
-            bool useCustomRange = UseCustomRange;
-            if (useCustomRange == true)
+            if (UseCustomRange == true)
             {
                 minimum = CustomRange.Min;
                 maximum = CustomRange.Max;
@@ -115,15 +114,15 @@ namespace Motion.Export
         /// The prompt shows the current frame, range and remaining-time estimate; the numeric
         /// parameters are not used.
         /// </summary>
-        private void ExpireDisplayDependencies(long startTime, double minimum, double maximum, double step)
+        private void UpdateCommandPrompt(long startTime, double minimum, double maximum, double sliderMinimum)
         {
-            string text = "Animation frame {0} ({1} to {2}, {3} frames){4}";
+            string format = "Animation frame {0} ({1} to {2}, {3} frames){4}";
             if (UseCustomRange == true)
             {
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeElapsed(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(format, m_frameIndex + (int)CustomRange.Min, (int)CustomRange.Min, (int)CustomRange.Max, (int)CustomRange.Max - (int)CustomRange.Min + 1, GetTimeRemaining(startTime)));
             }
             else
-                RhinoApp.SetCommandPrompt(string.Format(text, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeElapsed(startTime)));
+                RhinoApp.SetCommandPrompt(string.Format(format, m_frameIndex, m_owner.Slider.Minimum, m_owner.Slider.Maximum, m_owner.Slider.Maximum - m_owner.Slider.Minimum + decimal.One, GetTimeRemaining(startTime)));
         }
 
         private void UpdateViewports(RhinoDoc doc)
@@ -169,34 +168,32 @@ namespace Motion.Export
             return result;
         }
 
-        private string GetTimeElapsed(long start)
+        private string GetTimeRemaining(long start)
         {
             string result;
             try
             {
-                long ticks = DateTime.Now.Ticks;
-                long num;
+                long now = DateTime.Now.Ticks;
+                long ticksPerFrame;
                 // Guards the division below so the first frame never divides by zero.
                 if (m_frameIndex + 1 <= 0)
                 {
-                    num = 0L;
+                    ticksPerFrame = 0L;
                 }
                 else
                 {
-                    long num2 = (ticks - start) / (long)(m_frameIndex + 1);
-                    num = num2;
+                    ticksPerFrame = (now - start) / (m_frameIndex + 1);
                 }
                 // Remaining time is the average ticks per completed frame times the frames left;
                 // e.g. 3 frames in 30 s with 10 frames total gives 10 s each and 7 x 10 s = 70 s.
-                long ticks2 = (m_frameCount - m_frameIndex) * num;
-                TimeSpan timeSpan = new TimeSpan(ticks2);
+                long remainingTicks = (m_frameCount - m_frameIndex) * ticksPerFrame;
+                TimeSpan remaining = new TimeSpan(remainingTicks);
                 // Scaling by 0.2, rounding, then multiplying by 5 rounds the estimate to the
                 // nearest 5 seconds, so 72 s is shown as 1min 10sec.
-                double num3 = timeSpan.TotalSeconds * 0.2;
-                double num4 = Math.Round(num3, 0) * 5.0;
-                int num5 = (int)(num4 / 60.0);
-                int num6 = (int)(num4 % 60.0);
-                result = string.Format("  [ {0}min {1}sec remaining ]", num5, num6);
+                double roundedSeconds = Math.Round(remaining.TotalSeconds * 0.2, 0) * 5.0;
+                int minutes = (int)(roundedSeconds / 60.0);
+                int seconds = (int)(roundedSeconds % 60.0);
+                result = string.Format("  [ {0}min {1}sec remaining ]", minutes, seconds);
             }
             catch (Exception)
             {
@@ -244,7 +241,7 @@ namespace Motion.Export
                 if (!(m_owner.OnPingDocument() is GH_Document)) return;
 
                 long ticks = DateTime.Now.Ticks;
-                CalculateMinimaxStep(out var minimum, out var maximum, out var sliderMinimum);
+                GetRange(out var minimum, out var maximum, out var sliderMinimum);
                 m_currentValue = minimum;
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 RhinoView rhinoView = doc.Views.Find(viewName, true);
@@ -273,15 +270,14 @@ namespace Motion.Export
                 // steps are never visited; a range of 0 to 10 yields 11 frames (0, 1, ..., 10).
                 while (m_currentValue <= maximum)
                 {
-                    CancellationToken token = CancellationToken;
                     // Cancellation is checked before each frame, and a running Rhino command also
                     // stops the loop so capture does not compete with it.
-                    if (token.IsCancellationRequested || RhinoApp.InFocusCommand())
+                    if (CancellationToken.IsCancellationRequested || RhinoApp.InFocusCommand())
                     {
                         wasAborted = true;
                         break;
                     }
-                    ExpireDisplayDependencies(ticks, minimum, maximum, sliderMinimum);
+                    UpdateCommandPrompt(ticks, minimum, maximum, sliderMinimum);
                     // Setting the slider value triggers the Grasshopper solution; the redraw and
                     // event pumping that follow let the viewport show the new state before
                     // capture.
@@ -402,7 +398,7 @@ namespace Motion.Export
 
             // With a custom range the file number is offset by the range start, e.g. range 10 to
             // 20 and frame index 3 gives file number 13, matching the prompt text in
-            // ExpireDisplayDependencies.
+            // UpdateCommandPrompt.
             string frameName = string.Format(m_fileTemplate, m_frameIndex + (UseCustomRange ? (int)CustomRange.Min : 0));
             // The folder and file name are joined with the platform separator; the folder is
             // expected without a trailing separator.
