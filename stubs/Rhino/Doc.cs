@@ -62,15 +62,15 @@ namespace Rhino
         }
 
         /// <summary>
-        /// Queued onto the UI thread's Windows Forms context (as the host does) when called from
-        /// another thread and a UI thread is known; otherwise run at once on the calling thread.
+        /// Run on the UI thread's Windows Forms context, the caller waiting for it to end, when called
+        /// from another thread and a UI thread is known; otherwise run at once on the calling thread.
         /// </summary>
         public static void InvokeOnUiThread(Delegate method, params object[] args)
         {
             SynchronizationContext context = uiContext;
             Thread thread = uiThread;
             if (context != null && thread != null && thread.IsAlive && thread != Thread.CurrentThread)
-                context.Post(_ => method.DynamicInvoke(args), null);
+                context.Send(_ => method.DynamicInvoke(args), null);
             else
                 method.DynamicInvoke(args);
         }
