@@ -31,7 +31,7 @@ namespace Motion.Toolbar
         private List<string> NamedViews = new List<string>();
         private int currentNamedView = 0;
 
-        private bool TransparentState = false;
+        private bool SwitchState = false;
         /// <summary>
         /// Assigning through the setter writes the file at once. The click handler sets the backing
         /// field directly and relies on ApplySwitchState to save.
@@ -44,7 +44,7 @@ namespace Motion.Toolbar
             // Load runs before the field is copied, so a new instance starts from the persisted
             // state. If the file is missing or unreadable, the state stays false.
             Load();
-            TransparentState = isActive;
+            SwitchState = isActive;
         }
 
         private void AddToToolBars()
@@ -79,7 +79,7 @@ namespace Motion.Toolbar
             // This method will run after the toolbars are loaded.
             AddToToolBars();
 
-            if (TransparentState)
+            if (SwitchState)
             {
                 // The key handler is attached only when the saved state is on. Otherwise the
                 // button click attaches it later.
@@ -96,8 +96,8 @@ namespace Motion.Toolbar
             btnNamedViewSwitch.ToolTipText = "Named View Switch";
             btnNamedViewSwitch.Click += btnNamedViewSwitch_Click;
             // The colour is taken from the persisted flag, so the button shows the loaded state.
-            TransparentState = isActive;
-            btnNamedViewSwitch.BackColor = TransparentState ? Color.FromArgb(250, 250, 80) : Color.FromArgb(255, 255, 255);
+            SwitchState = isActive;
+            btnNamedViewSwitch.BackColor = SwitchState ? Color.FromArgb(250, 250, 80) : Color.FromArgb(255, 255, 255);
         }
 
         private void ReloadNamedViews()
@@ -114,15 +114,15 @@ namespace Motion.Toolbar
 
         private void btnNamedViewSwitch_Click(object sender, EventArgs e)
         {
-            TransparentState = !TransparentState;
-            isActive = TransparentState;
+            SwitchState = !SwitchState;
+            isActive = SwitchState;
 
             ApplySwitchState();
         }
 
         private void ApplySwitchState()
         {
-            if (TransparentState)
+            if (SwitchState)
             {
                 btnNamedViewSwitch.BackColor = Color.FromArgb(250, 250, 80);
                 // Each on-switch adds exactly one subscription and each off-switch removes one.
@@ -142,7 +142,7 @@ namespace Motion.Toolbar
             // Views are re-read before the check, so the count below reflects the current
             // document.
             ReloadNamedViews();
-            if (!TransparentState) return;
+            if (!SwitchState) return;
 
             // With no views, the modulo below would divide by zero. The method returns here
             // instead, and only Ctrl plus shows the notice.

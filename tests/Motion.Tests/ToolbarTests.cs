@@ -207,7 +207,7 @@ namespace Motion.Tests
             if (on) item.PerformClick();
             item.PerformClick();
             Assert.True(NamedViewSwitch.IsActiveState);
-            Assert.True(new NamedViewSwitch().GetType().GetField("TransparentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new NamedViewSwitch()) is true);
+            Assert.True(new NamedViewSwitch().GetType().GetField("SwitchState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new NamedViewSwitch()) is true);
 
             void Key(Keys key) => TestHost.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Control | key));
             Key(Keys.Oemplus);
